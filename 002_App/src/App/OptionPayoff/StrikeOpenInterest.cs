@@ -1,0 +1,4 @@
+namespace App.OptionPayoff;
+
+/// <summary>موقعیت‌های باز اختیار خرید و فروش در یک قیمت اعمال.</summary>
+internal readonly record struct StrikeOpenInterest(decimal Strike, decimal? CallOpenInterest, decimal? PutOpenInterest);

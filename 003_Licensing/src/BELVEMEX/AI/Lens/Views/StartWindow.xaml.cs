@@ -1,0 +1,12 @@
+namespace BELVEMEX.AI.Lens.Views;
+using Licensing;
+
+internal partial class StartWindow{
+/// <summary>
+/// Binds the window to the activation view model.
+/// </summary>
+public StartWindow(ActivationViewModel viewModel){
+InitializeComponent();
+DataContext=viewModel;
+}
+}

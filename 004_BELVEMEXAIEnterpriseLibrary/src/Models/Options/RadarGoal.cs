@@ -1,0 +1,8 @@
+namespace BELVEMEX.AI.Enterprise.Library.Models.Options;
+
+public enum RadarGoal
+{
+    Income,
+    CapitalGain,
+    Hedging
+}

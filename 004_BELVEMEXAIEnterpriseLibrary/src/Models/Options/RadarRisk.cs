@@ -1,0 +1,8 @@
+namespace BELVEMEX.AI.Enterprise.Library.Models.Options;
+
+public enum RadarRisk
+{
+    Conservative,
+    Balanced,
+    Aggressive
+}

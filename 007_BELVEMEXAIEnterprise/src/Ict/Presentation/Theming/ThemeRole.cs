@@ -1,0 +1,13 @@
+namespace BELVEMEX.AI.Enterprise.Ict.Presentation.Theming;
+
+/// <summary>
+/// Colour roles a theme can assign.
+/// </summary>
+public enum ThemeRole
+{
+    Background,
+    Foreground,
+    Border,
+    Stroke,
+    Fill,
+}
