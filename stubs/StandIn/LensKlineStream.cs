@@ -1,0 +1,8 @@
+namespace BELVEMEX.StandIn;
+
+public static class LensKlineStream
+{
+    public static void Map(WebApplication app)
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace BELVEMEX.StandIn;
+
+public static class LensMarketRoutes
+{
+    public static void Map(WebApplication app)
+    {
+    }
+}
