@@ -75,17 +75,16 @@ public sealed class LiquidityLiveProjectionFactoryV1
             MissingPolicyIds = Array.Empty<string>(),
             Levels = selectedLevels
                 .Select(level => MapLevel(snapshot, level, displayZone, zoneLabelFa, zoneAbbrEn, liquidityOnly, _styleOverrides))
-                .ToArray()
+                .ToArray(),
+            // Sequence, not OccurredAtUtc, fixes the order, so events that share a timestamp keep the
+            // snapshot's order.
+            Timeline = snapshot.Timeline
+                .Where(item => selectedIds.Contains(item.LevelId))
+                .OrderBy(item => item.Sequence)
+                .Select(MapEvent)
+                .ToArray(),
+            Pivots = MapPivots(snapshot)
         };
-
-        // Sequence, not OccurredAtUtc, fixes the order, so events that share a timestamp keep the
-        // snapshot's order.
-        projection.Timeline = snapshot.Timeline
-            .Where(item => selectedIds.Contains(item.LevelId))
-            .OrderBy(item => item.Sequence)
-            .Select(MapEvent)
-            .ToArray();
-        projection.Pivots = MapPivots(snapshot);
 
         // Runs on the finished projection, after Timeline and Pivots are set, so a projection that
         // fails validation is never returned.
@@ -127,33 +126,23 @@ public sealed class LiquidityLiveProjectionFactoryV1
             FirstCloseText = "Close 1: " + Price(level.FirstOriginCandle.Close),
             SecondCloseText = "Close 2: " + Price(level.SecondOriginCandle.Close),
             StateText = "State: " + stateText,
-            AlgorithmVersionText = "Algorithm: " + snapshot.AlgorithmVersion
+            AlgorithmVersionText = "Algorithm: " + snapshot.AlgorithmVersion,
+            MitigationTimeText = level.MitigatedAtUtc.HasValue
+                ? $"Mitigated {zoneAbbrEn}: {Utc(level.MitigatedAtUtc.Value, displayZone)}"
+                : null,
+            // The three branches keep MssConfirmationText null when there is no evidence. When no
+            // broken swing price is recorded, the text shows the engulfed candle's high/low. Otherwise
+            // it compares the close with the swing price.
+            MssConfirmationText = level.MssEvidence is null
+                ? null
+                : !level.MssEvidence.BrokenSwingPrice.HasValue
+                    ? $"MSS {zoneAbbrEn}: {Utc(level.MssEvidence.ConfirmationCandle.CloseTimeUtc, displayZone)} • sweep+engulf prev H/L {Price(level.MssEvidence.EngulfedCandle.High)}/{Price(level.MssEvidence.EngulfedCandle.Low)} • close {Price(level.MssEvidence.ConfirmationCandle.Close)}"
+                    : $"MSS {zoneAbbrEn}: {Utc(level.MssEvidence.ConfirmationCandle.CloseTimeUtc, displayZone)} • sweep+engulf close {Price(level.MssEvidence.ConfirmationCandle.Close)} vs swing {Price(level.MssEvidence.BrokenSwingPrice.Value)}",
+            GapDetectionText = level.GapEvidence is not null
+                ? $"Gap {zoneAbbrEn}: {Utc(level.GapEvidence.ThirdCandle.CloseTimeUtc, displayZone)} • {Price(level.GapEvidence.LowerPrice)}–{Price(level.GapEvidence.UpperPrice)}"
+                : null,
+            NarrativeFa = BuildNarrativeFa(level, displayZone, zoneLabelFa, liquidityOnly)
         };
-
-        tooltip.MitigationTimeText = level.MitigatedAtUtc.HasValue
-            ? $"Mitigated {zoneAbbrEn}: {Utc(level.MitigatedAtUtc.Value, displayZone)}"
-            : null;
-
-        // The three branches keep MssConfirmationText null when there is no evidence. When no
-        // broken swing price is recorded, the text shows the engulfed candle's high/low. Otherwise
-        // it compares the close with the swing price.
-        if (level.MssEvidence is null)
-        {
-            tooltip.MssConfirmationText = null;
-        }
-        else if (!level.MssEvidence.BrokenSwingPrice.HasValue)
-        {
-            tooltip.MssConfirmationText = $"MSS {zoneAbbrEn}: {Utc(level.MssEvidence.ConfirmationCandle.CloseTimeUtc, displayZone)} • sweep+engulf prev H/L {Price(level.MssEvidence.EngulfedCandle.High)}/{Price(level.MssEvidence.EngulfedCandle.Low)} • close {Price(level.MssEvidence.ConfirmationCandle.Close)}";
-        }
-        else
-        {
-            tooltip.MssConfirmationText = $"MSS {zoneAbbrEn}: {Utc(level.MssEvidence.ConfirmationCandle.CloseTimeUtc, displayZone)} • sweep+engulf close {Price(level.MssEvidence.ConfirmationCandle.Close)} vs swing {Price(level.MssEvidence.BrokenSwingPrice.Value)}";
-        }
-
-        tooltip.GapDetectionText = level.GapEvidence is not null
-            ? $"Gap {zoneAbbrEn}: {Utc(level.GapEvidence.ThirdCandle.CloseTimeUtc, displayZone)} • {Price(level.GapEvidence.LowerPrice)}–{Price(level.GapEvidence.UpperPrice)}"
-            : null;
-        tooltip.NarrativeFa = BuildNarrativeFa(level, displayZone, zoneLabelFa, liquidityOnly);
 
         return new LiquidityLevelProjectionV1
         {

@@ -299,17 +299,17 @@ public static class LiquidityReplayProjectionValidator
             return;
 
         var state = level.ScenarioState.Value;
-        if (state is LiquidityScenarioStateV1.AwaitingMitigation or LiquidityScenarioStateV1.Mitigated &&
+        if (state is LiquidityScenarioStateV1.WaitingForMss or LiquidityScenarioStateV1.Mitigated &&
             level.MitigatedAtUtc is null)
             errors.Add($"{path}.scenarioState {state} requires mitigatedAtUtc.");
         // This range check relies on the enum's numeric order. Adding or reordering members
         // between these two bounds changes which states need mssConfirmedAtUtc.
-        if (state is >= LiquidityScenarioStateV1.MssConfirmedAwaitingGap and <= LiquidityScenarioStateV1.SoftConfirmedAwaitingGap &&
+        if (state is >= LiquidityScenarioStateV1.MssConfirmed and <= LiquidityScenarioStateV1.WaitingForGap &&
             level.MssConfirmedAtUtc is null)
             errors.Add($"{path}.scenarioState {state} requires mssConfirmedAtUtc.");
         if (state == LiquidityScenarioStateV1.WaitingForLowerTimeframeGap && level.GapTimeframe is null)
             errors.Add($"{path}.scenarioState {state} requires gapTimeframe.");
-        if (state is LiquidityScenarioStateV1.GapDetected or LiquidityScenarioStateV1.SoftConfirmed &&
+        if (state is LiquidityScenarioStateV1.GapDetected or LiquidityScenarioStateV1.CandidateReady &&
             level.GapDetectedAtUtc is null)
             errors.Add($"{path}.scenarioState {state} requires gapDetectedAtUtc.");
     }
