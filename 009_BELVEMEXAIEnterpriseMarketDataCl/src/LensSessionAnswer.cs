@@ -8,3 +8,6 @@ public sealed record LensChallengeAnswer(string Nonce, DateTimeOffset ExpiresUtc
 /// </summary>
 public sealed record LensSessionAsk(
     string License, string DevicePublicKey, string Nonce, string Proof, string? ClientNonce = null);
+
+/// <summary>The server's answer to a session ask: the bearer token, the signed grant and the grant's times.</summary>
+public sealed record LensSessionAnswer(string Token, string Grant, DateTimeOffset ServerTimeUtc, DateTimeOffset ExpiresUtc);
