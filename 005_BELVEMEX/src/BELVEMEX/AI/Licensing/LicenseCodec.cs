@@ -69,7 +69,7 @@ public static class LicenseCodec
     {
         // Surrounding spaces are ignored. Null, or text that does not decode to exactly 8 bytes,
         // gives null.
-        var bytes = text is not null ? Crockford.Decode(text.Trim(), length: 8) : null;
+        var bytes = text is not null ? Crockford.Decode(text.Trim(), byteCount: 8) : null;
         return bytes is null ? null : BinaryPrimitives.ReadUInt64BigEndian(bytes);
     }
 
@@ -128,7 +128,7 @@ public static class LicenseCodec
         // equal and is refused.
         bytes[18] = (byte)license.UpdatesUntil.Major;
         bytes[19] = (byte)license.UpdatesUntil.Minor;
-        license.Device.Block.CopyTo(bytes, 20);
+        license.Device.Block.CopyTo(bytes.AsSpan(20));
         bytes[57] = (byte)license.MinimumHardwareMatches;
         bytes[58] = (byte)customer.Length;
         customer.CopyTo(bytes, FixedLength);
@@ -226,7 +226,7 @@ public static class LicenseCodec
         var bytes = new byte[payload.Length + signature.Length];
         payload.CopyTo(bytes);
         signature.CopyTo(bytes.AsSpan(payload.Length));
-        return product.LicensePrefix + "-" + Crockford.Group(Crockford.Encode(bytes));
+        return product.LicensePrefix + "-" + Crockford.Group(Crockford.Encode(bytes), 8);
     }
 
     /// <summary>(payload, signature) from a license text (§3.3) — or null when the text is not one of ours at all.</summary>
