@@ -38,8 +38,8 @@ public readonly record struct GapDto
     /// </summary>
     public static GapDto CreateBullish(
         long startTime,
-        decimal previousHigh,
-        decimal nextLow,
+        decimal bottomPrice,
+        decimal topPrice,
         string? color = null,
         bool isMitigated = false)
     {
@@ -47,8 +47,8 @@ public readonly record struct GapDto
         // high. Example: previous high 100, next low 105 gives a 100–105 gap.
         return new GapDto(
             startTime: startTime,
-            topPrice: nextLow,
-            bottomPrice: previousHigh,
+            topPrice: topPrice,
+            bottomPrice: bottomPrice,
             type: GapType.Bullish,
             color: color ?? "#808080",
             isMitigated: isMitigated);
@@ -60,8 +60,8 @@ public readonly record struct GapDto
     /// </summary>
     public static GapDto CreateBearish(
         long startTime,
-        decimal previousLow,
-        decimal nextHigh,
+        decimal topPrice,
+        decimal bottomPrice,
         string? color = null,
         bool isMitigated = false)
     {
@@ -69,8 +69,8 @@ public readonly record struct GapDto
         // high. Example: previous low 95, next high 90 gives a 90–95 gap.
         return new GapDto(
             startTime: startTime,
-            topPrice: previousLow,
-            bottomPrice: nextHigh,
+            topPrice: topPrice,
+            bottomPrice: bottomPrice,
             type: GapType.Bearish,
             color: color ?? "#808080",
             isMitigated: isMitigated);

@@ -174,11 +174,9 @@ public static class TradingSetupDetector
         {
             try
             {
-                // The order blocks for the cluster come from the same candles as the scan, with
-                // the confluence and trend filters off so that more blocks can overlap.
+                // The order blocks for the cluster come from the same candles as the scan.
                 var mtfObs = TechnicalIndicators.DetectOrderBlocksWithMitigationStatus(
-                    candles, strength, useConfluenceFilter: false,
-                    useTrendFilter: false, useClosingPriceBreaker: true);
+                    candles, strength);
                 // DetectMtfObCluster needs at least two blocks to form a cluster.
                 if (mtfObs.Count >= 2)
                 {
@@ -195,10 +193,8 @@ public static class TradingSetupDetector
         // in enabledSetups, so IctEvaluation can be set while its signal is left out of the list.
         if (IctPhaseFlagsExt.HighestEnabled(enabledPhases) > 0)
         {
-            // The minimum sweep percentage is fixed at 4.0 here and is not exposed as a parameter
-            // of this method.
             ictEval = IctStrategyEngine.Evaluate(
-                candles, strength: strength, maxRiskPercent: ictMaxRiskPercent, minSweepPercent: 4.0m, useEma200Filter: useEma200Filter, enabledKillZones: enabledKillZones, killZoneWindows: killZoneWindows, skipKillZoneFilter: skipKillZoneFilter, htfContext: htfContext,
+                candles, strength: strength, maxRiskPercent: ictMaxRiskPercent, useEma200Filter: useEma200Filter, enabledKillZones: enabledKillZones, killZoneWindows: killZoneWindows, skipKillZoneFilter: skipKillZoneFilter, htfContext: htfContext,
                 mssMinBodyMultiplier: ictMssMinBodyMultiplier, fvgOverlapBufferPct: ictFvgOverlapBufferPct,
                 maxMssAgeSeconds: maxMssAgeSeconds, minFvgWidthPercent: minFvgWidthPercent,
                 enterOnTouchCe: ictEnterOnTouchCe, capTpAtPreviousSwing: ictCapTpAtPreviousSwing,
@@ -303,8 +299,7 @@ public static class TradingSetupDetector
 
         // 2. اردر بلاک‌های تازه
         var obs = TechnicalIndicators.DetectOrderBlocksWithMitigationStatus(
-            candles, strength, useConfluenceFilter: false,
-            useTrendFilter: true, useClosingPriceBreaker: true);
+            candles, strength);
 
         // جهت روند سراسری
         var latestBos = bosResults[^1];
@@ -379,7 +374,7 @@ public static class TradingSetupDetector
         });
 
         // چک FVG نزدیک OB
-        var gaps = TechnicalIndicators.FindFairValueGapsWithMitigationStatus(candles, useTrendFilter: true);
+        var gaps = TechnicalIndicators.FindFairValueGapsWithMitigationStatus(candles);
         bool hasFvgNearby = false;
         foreach (var gap in gaps)
         {
@@ -520,8 +515,7 @@ public static class TradingSetupDetector
 
         // 2. اردر بلاک مرکزی
         var obs = TechnicalIndicators.DetectOrderBlocksWithMitigationStatus(
-            candles, strength, useConfluenceFilter: true,
-            useTrendFilter: true, useClosingPriceBreaker: true);
+            candles, strength);
 
         // یافتن اردر بلاک تازه و خاص در جهت روند
         OrderBlockDto? keyOb = null;
@@ -705,8 +699,7 @@ public static class TradingSetupDetector
 
         // اردر بلاک‌های تازه در جهت CHOCH
         var obs = TechnicalIndicators.DetectOrderBlocksWithMitigationStatus(
-            candles, strength, useConfluenceFilter: false,
-            useTrendFilter: true, useClosingPriceBreaker: true);
+            candles, strength);
 
         // شیفت‌های ساختار بازار برای تأیید MSS
         var mssList = TechnicalIndicators.DetectMarketStructureShifts(candles,
@@ -1064,8 +1057,8 @@ public static class TradingSetupDetector
         if (candles.Count < 15)
             return null;
 
-        // The gaps come from the trend-filtered FVG search; without any gap there is no setup.
-        var fvgs = TechnicalIndicators.FindFairValueGapsWithMitigationStatus(candles, useTrendFilter: true);
+        // The gaps come from the FVG search; without any gap there is no setup.
+        var fvgs = TechnicalIndicators.FindFairValueGapsWithMitigationStatus(candles);
         if (fvgs.Count == 0)
             return null;
 

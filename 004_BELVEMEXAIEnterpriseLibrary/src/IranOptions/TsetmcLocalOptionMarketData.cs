@@ -75,12 +75,12 @@ public sealed class TsetmcLocalOptionMarketData : ITsetmcOptionMarketData
 
             // Freshness is judged against the current clock on every read, so the reported state
             // can change while the cached snapshot stays the same.
-            var f = TsetmcFreshness.Evaluate(s, Now(), age: null);
+            var f = TsetmcFreshness.Evaluate(s, Now(), maxAge: null);
             return new TsetmcAnswerInfo(_route.Name, s.ObservedAtUtc, f.State, f.LikelyHoliday,
-                                        riskFreeRate: (decimal)_pricing.RiskFreeRate,
-                                        rateSetOn: _pricing.RateSetOn,
-                                        dividendsExcluded: _pricing.DividendsExcluded,
-                                        rateIsValid: _pricing.IsValid);
+                                        RiskFreeRate: (decimal)_pricing.RiskFreeRate,
+                                        RateSetOn: _pricing.RateSetOn,
+                                        DividendsExcluded: _pricing.DividendsExcluded,
+                                        PricingValid: _pricing.IsValid);
         }
     }
 

@@ -163,7 +163,7 @@ public class MultiTimeframeTrendIndicatorBlock : IIndicatorBlock
         foreach (var b in bos)
         {
             // Any type other than Bullish counts as bearish.
-            if (b.Type == BosType.Bullish) bullishBos++;
+            if (b.Type == BOSType.Bullish) bullishBos++;
             else bearishBos++;
         }
 

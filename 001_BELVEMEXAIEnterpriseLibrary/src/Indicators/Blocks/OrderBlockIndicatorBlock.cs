@@ -24,7 +24,7 @@ public class OrderBlockIndicatorBlock : IIndicatorBlock
 
         var blocks = TechnicalIndicators.DetectOrderBlocksWithMitigationStatus(
             candles,
-            swingStrength: swingStrength,
+            strength: swingStrength,
             requireFreshFVG: requireFreshFVG,
             requireBOS: requireBOS
         ).Where(o => !o.IsMitigated).ToList();

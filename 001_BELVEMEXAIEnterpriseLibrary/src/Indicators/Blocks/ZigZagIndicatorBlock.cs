@@ -20,8 +20,8 @@ public class ZigZagIndicatorBlock : IIndicatorBlock
 
         var result = TechnicalIndicators.CreateZigZag(
             candles,
-            swingStrength: swingStrength,
-            lineColor: "#2196F3",
+            strength: swingStrength,
+            color: "#2196F3",
             lineWidth: 1.5
         );
 

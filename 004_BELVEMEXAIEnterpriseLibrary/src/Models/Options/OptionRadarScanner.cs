@@ -139,7 +139,7 @@ public static class OptionRadarScanner
         var plan = OptionStrategyPlanBuilder.Build(
             definition,
             underlying,
-            new OptionStrategyExpiryMode.SingleExpiry(expiry),
+            [expiry],
             strikes,
             quantity,
             slice,

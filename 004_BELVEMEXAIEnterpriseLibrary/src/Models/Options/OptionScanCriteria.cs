@@ -50,11 +50,11 @@ namespace BELVEMEX.AI.Enterprise.Library.Models.Options
 
         public int MaxResults { get; init; } = 150;
 
-        public OptionScanSort SortBy { get; init; } = OptionScanSort.EdgeScore;
+        public OptionScanSort SortBy { get; init; } = OptionScanSort.ReturnOnRisk;
 
         public int MaxEvaluations { get; init; } = 20_000;
 
-        public OptionScanTargetMode TargetMode { get; init; } = OptionScanTargetMode.None;
+        public OptionScanTargetMode TargetMode { get; init; } = OptionScanTargetMode.Off;
 
         public decimal? TargetPrice { get; init; }
 
@@ -64,7 +64,7 @@ namespace BELVEMEX.AI.Enterprise.Library.Models.Options
 
         /// <summary>
         /// Expected move in percent for each market view, signed so bearish views are negative;
-        /// None and any other value give null, meaning no target.
+        /// Off and any other value give null, meaning no target.
         /// </summary>
         public static decimal? TargetPercentFor(OptionScanTargetMode mode) => mode switch
         {
@@ -79,7 +79,7 @@ namespace BELVEMEX.AI.Enterprise.Library.Models.Options
         /// <summary>
         /// Only TargetMode decides this; TargetPrice is an independent optional value.
         /// </summary>
-        public bool TargetEnabled => TargetMode != OptionScanTargetMode.None;
+        public bool TargetEnabled => TargetMode != OptionScanTargetMode.Off;
 
         /// <summary>
         /// Null turns the range scan off; RangeEnabled reads only this property.

@@ -593,13 +593,13 @@ public static class OptionStrategyScanner
         var target_price = criteria.TargetMode switch
         {
             OptionScanTargetMode.Custom => criteria.TargetPrice,
-            OptionScanTargetMode.Bullish or OptionScanTargetMode.Bearish or OptionScanTargetMode.Neutral or OptionScanTargetMode.Volatile
+            OptionScanTargetMode.Bullish or OptionScanTargetMode.Bearish or OptionScanTargetMode.Neutral or OptionScanTargetMode.VeryBearish or OptionScanTargetMode.VeryBullish
                 when underlyingPrice > 0 => decimal.Round(underlyingPrice * (1 + OptionScanCriteria.TargetPercentFor(criteria.TargetMode).Value / 100), 2, MidpointRounding.AwayFromZero),
             _ => null,
         };
-        // `None`, `Custom` and `Directional` may legitimately reach this point without a target
+        // `Off`, `Custom` and `Directional` may legitimately reach this point without a target
         // price. `Custom` is already guaranteed positive by the validation in `Scan`.
-        if (target_price is null && criteria.TargetMode is not (OptionScanTargetMode.None or OptionScanTargetMode.Custom or OptionScanTargetMode.Directional))
+        if (target_price is null && criteria.TargetMode is not (OptionScanTargetMode.Off or OptionScanTargetMode.Custom or OptionScanTargetMode.Directional))
         {
             Count(reasons, "داده ناکافی");
             return null;
@@ -620,11 +620,11 @@ public static class OptionStrategyScanner
         }
 
         var profit_at_target = target_price is not decimal target_price_ok
-            ? null : decimal.Round(OptionStrategyMath.PayoffAt(plan, target_price_ok), 2, MidpointRounding.AwayFromZero);
+            ? (decimal?)null : decimal.Round(OptionStrategyMath.PayoffAt(plan, target_price_ok), 2, MidpointRounding.AwayFromZero);
 
         // The distance is the percentage move from spot to the target. For example, a spot of 100
         // and a target of 105 give 5.00. It is null when the spot is not positive.
-        var distance = target_price is not decimal target_price_raw || underlyingPrice <= 0 ? null
+        var distance = target_price is not decimal target_price_raw || underlyingPrice <= 0 ? (decimal?)null
             : decimal.Round((target_price_raw - underlyingPrice) / underlyingPrice * 100, 2, MidpointRounding.AwayFromZero);
         decimal? budget_consumed = null;
         if (criteria.MaxBudgetUsd is decimal budget_cap)
@@ -665,7 +665,7 @@ public static class OptionStrategyScanner
         // The expected value weights max profit and max loss by the probability of profit. For
         // example, a probability of 0.6 with a profit of 100 and a loss of 200 gives 60 − 80 =
         // −20.
-        var expected_value = pop is null ? null : decimal.Round(pop.Value * max_profit - (1 - pop.Value) * max_loss, 2, MidpointRounding.AwayFromZero);
+        var expected_value = pop is null ? (decimal?)null : decimal.Round(pop.Value * max_profit - (1 - pop.Value) * max_loss, 2, MidpointRounding.AwayFromZero);
         var worst_open_interest = worst_oi;
 
         return new OptionScanCandidate

@@ -442,7 +442,7 @@ public static class OptionWorkspaceStats
     private static OptionWorkspaceBreakEven WithContext(decimal price, decimal spot)
     {
         if (spot <= 0)
-            return new OptionWorkspaceBreakEven(price);
+            return new OptionWorkspaceBreakEven(price, null, null);
         // Distance is given as a percentage of spot. Example: break-even 105 with spot 100 gives
         // 5.00. When spot is unknown, no side or distance is set.
         var dist = Round2((price - spot) / spot * 100m);
@@ -450,7 +450,7 @@ public static class OptionWorkspaceStats
             ? OptionBreakevenSide.Above
             : price < spot
                 ? OptionBreakevenSide.Below
-                : OptionBreakevenSide.AtSpot;
+                : OptionBreakevenSide.At;
         return new OptionWorkspaceBreakEven(price, side, dist);
     }
 

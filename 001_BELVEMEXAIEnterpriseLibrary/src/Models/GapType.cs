@@ -1,0 +1,3 @@
+namespace BELVEMEX.AI.Enterprise.Library;
+
+public enum GapType { Bullish, Bearish }

@@ -1,0 +1,28 @@
+using BELVEMEX.AI.Enterprise.Library.Models;
+
+namespace BELVEMEX.AI.Enterprise.Library.Services;
+
+public enum OrderBlockType { Bullish, Bearish }
+
+/// <summary>Wick is another name of ShadowTouch.</summary>
+public enum OrderBlockConsumptionType { ShadowTouch, FullShadowBreak, FullCandleBreak, CloseInside, Wick = ShadowTouch }
+
+public enum StructureType { None, HH, HL, LH, LL, FH, FL }
+
+public enum SwingType { High, Low }
+
+public enum BOSType { Bullish, Bearish }
+
+public enum CHOCHType { BullishReversal, BearishReversal }
+
+public enum TrendlineType { Support, Resistance }
+
+public enum TrendDirection { Unknown, Bullish, Bearish, Neutral }
+
+public enum TrendAlignment { Unknown, FullAlignment, PartialAlignment, Conflicting }
+
+public interface IIctPhaseModule
+{
+    IctPhase Phase { get; }
+    bool Evaluate(IctPipelineContext context);
+}
