@@ -6,7 +6,7 @@ using System.Windows.Media;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Base;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Commands;
 
-namespace Licensing;
+namespace BELVEMEX.AI.Lens.Activation;
 
 /// <summary>Drives the paste-your-licence window.</summary>
 /// <remarks>
@@ -21,7 +21,7 @@ internal sealed class ActivationViewModel : ViewModelBase
     /// </summary>
     private const int CopyAttempts = 10;
 
-    private readonly LicenseClient _activation;
+    private readonly LensActivation _activation;
     private readonly Action<string> _copyToClipboard;
 
     private string _licenseText = string.Empty;
@@ -36,7 +36,7 @@ internal sealed class ActivationViewModel : ViewModelBase
     /// A non-null notice starts the window with an error message, for example why an earlier
     /// licence was refused.
     /// </summary>
-    public ActivationViewModel(LicenseClient activation, Action<string> copyToClipboard, string? notice = null)
+    public ActivationViewModel(LensActivation activation, Action<string> copyToClipboard, string? notice = null)
     {
         _activation = activation ?? throw new ArgumentNullException(nameof(activation));
         _copyToClipboard = copyToClipboard ?? throw new ArgumentNullException(nameof(copyToClipboard));
@@ -56,13 +56,13 @@ internal sealed class ActivationViewModel : ViewModelBase
     /// <summary>The product's display name.</summary>
     public string AppName => _activation.App.DisplayName;
 
-    /// <summary>The product's tagline, from <see cref="ProductProfile"/>.</summary>
+    /// <summary>The product's tagline, from <see cref="BELVEMEX.AI.Licensing.Desktop.LicensedApp"/>.</summary>
     public string AppTagline => _activation.App.StartTagline;
 
     /// <summary>The window title bar, naming the product.</summary>
     public string WindowTitle => $"{AppName} - {Appearance.ActivationTitle}";
 
-    /// <summary>The activation window's icon, from <see cref="ProductProfile"/>.</summary>
+    /// <summary>The activation window's icon, from <see cref="BELVEMEX.AI.Licensing.Desktop.LicensedApp"/>.</summary>
     public ImageSource? AppIcon => _activation.App.Icon;
 
     /// <summary>The product's logo.</summary>
@@ -128,7 +128,7 @@ internal sealed class ActivationViewModel : ViewModelBase
         {
             // Exceptions from the check pass through to the command. The finally block still
             // clears IsBusy, so Activate is enabled again.
-            ActivationResult result = await _activation.VerifyAsync(LicenseText, cancellationToken);
+            ActivationResult result = await _activation.ActivateAsync(LicenseText, cancellationToken);
             SetStatus(result.Message, isError: !result.Succeeded);
 
             // Activated fires only on success, after the message is set, so the window shows the

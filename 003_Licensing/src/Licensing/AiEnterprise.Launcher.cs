@@ -4,13 +4,13 @@ using System.Net.Http;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 
-namespace Licensing;
+namespace BELVEMEX.AI.Lens.Connection;
 
 /// <summary>
 /// Pins server trust to the two root certificates embedded below, so a chain is accepted only when
 /// it ends at one of them.
 /// </summary>
-internal static class CertificateTrust
+internal static class LensTls
 {
     /// <summary>
     /// Base64 DER of the first trusted root; it is loaded into Roots once, when the class is first
@@ -72,7 +72,7 @@ internal static class CertificateTrust
     public static SocketsHttpHandler CreateHttpHandler()
     {
         SocketsHttpHandler handler = new SocketsHttpHandler();
-        handler.SslOptions.RemoteCertificateValidationCallback = ValidateServerCertificate;
+        handler.SslOptions.RemoteCertificateValidationCallback = Validate;
         return handler;
     }
 
@@ -80,7 +80,7 @@ internal static class CertificateTrust
     /// A clean system result passes. Chain errors alone get a second check against the pinned
     /// roots. Name mismatches, a missing certificate or mixed errors are always refused.
     /// </summary>
-    public static bool ValidateServerCertificate(object sender, X509Certificate? remote, X509Chain? received, SslPolicyErrors errors) =>
+    public static bool Validate(object sender, X509Certificate? remote, X509Chain? received, SslPolicyErrors errors) =>
         errors == SslPolicyErrors.None ||
         (errors == SslPolicyErrors.RemoteCertificateChainErrors &&
             remote is not null &&

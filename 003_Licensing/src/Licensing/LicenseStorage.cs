@@ -1,10 +1,11 @@
 using System;
 using System.IO;
+using BELVEMEX.AI.Licensing;
 
-namespace Licensing;
+namespace BELVEMEX.AI.Lens.Activation;
 
 /// <summary>Keeps the pasted licence in a text file under the product's local data folder.</summary>
-internal sealed class LicenseStorage
+internal sealed class LensLicenseStore
 {
     /// <summary>
     /// The folder is created only on write, so reads work before anything has been saved.
@@ -13,7 +14,7 @@ internal sealed class LicenseStorage
 
     public const string FileName = "license.txt";
 
-    public LicenseStorage(string folder)
+    public LensLicenseStore(string folder)
     {
         _folder = folder;
     }
@@ -22,15 +23,15 @@ internal sealed class LicenseStorage
     /// Each product keeps its licence under its own folder in local app data. With no product
     /// given, Lens is used.
     /// </summary>
-    public static LicenseStorage ForProduct(ProductDefinition? product = null) =>
+    public static LensLicenseStore ForProduct(LicenseProduct? product = null) =>
         new(Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-            (product ?? ProductDefinition.Lens).DataFolder));
+            (product ?? LicenseProduct.Lens).DataFolder));
 
     public string FilePath => Path.Combine(_folder, FileName);
 
     /// <summary>The stored licence, or null when there is none or it cannot be read.</summary>
-    public string? ReadLicenseText()
+    public string? Read()
     {
         try
         {
@@ -49,7 +50,7 @@ internal sealed class LicenseStorage
         }
     }
 
-    public void WriteLicenseText(string text)
+    public void Save(string text)
     {
         Directory.CreateDirectory(_folder);
         // Overwrites any earlier licence. Text is trimmed the same way as on read, so saving and

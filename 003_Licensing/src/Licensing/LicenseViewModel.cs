@@ -1,32 +1,34 @@
 using System;
 using System.Globalization;
 using System.Windows.Media;
+using BELVEMEX.AI.Licensing;
+using BELVEMEX.AI.Licensing.Desktop;
 
-namespace Licensing;
+namespace BELVEMEX.AI.Lens.Activation;
 
-using PlanKind = Plan;
+using PlanKind = BELVEMEX.AI.Licensing.LicensePlan;
 
 /// <summary>The parts of the licence the Welcome screen shows.</summary>
 /// <remarks>
-/// Built from a <see cref="License"/> rather than from the raw token, so the window never
+/// Built from a <see cref="LicenseData"/> rather than from the raw token, so the window never
 /// parses the licence itself and the figures stay testable.
 /// </remarks>
-internal sealed class LicenseViewModel
+internal sealed class AboutViewModel
 {
-    private License _license;
+    private LicenseData _license;
     private string _machineCode;
     private DateTimeOffset? _renewsOn;
     private Version _appVersion;
-    private readonly ProductProfile _app;
+    private readonly LicensedApp _app;
 
-    public LicenseViewModel(License license, string machineCode, DateTimeOffset? renewsOn, Version appVersion, ProductProfile? app = null)
+    public AboutViewModel(LicenseData license, string machineCode, DateTimeOffset? renewsOn, Version appVersion, LicensedApp? app = null)
     {
         _license = license;
         _machineCode = machineCode;
         _renewsOn = renewsOn;
         _appVersion = appVersion;
         // With no profile given, the Lens profile is used.
-        _app = app ?? ProductProfile.Lens;
+        _app = app ?? LicensedApp.Lens;
     }
 
     /// <summary>The product's display name.</summary>
@@ -35,7 +37,7 @@ internal sealed class LicenseViewModel
     /// <summary>The Welcome window's title bar, naming the product.</summary>
     public string WindowTitle => $"{AppName} - {Appearance.WindowTitle}";
 
-    /// <summary>The Welcome window's icon, from <see cref="ProductProfile"/>.</summary>
+    /// <summary>The Welcome window's icon, from <see cref="LicensedApp"/>.</summary>
     public ImageSource? AppIcon => _app.Icon;
 
     /// <summary>The product's logo.</summary>
@@ -51,10 +53,8 @@ internal sealed class LicenseViewModel
     public string Plan =>
         _license.Plan switch
         {
-            PlanKind.Monthly => Appearance.PlanMonthly,
-            PlanKind.Yearly => Appearance.PlanYearly,
-            PlanKind.Monthly1USD => Appearance.PlanMonthlyUsd,
-            PlanKind.Yearly19USD => Appearance.PlanYearlyUsd,
+            PlanKind.OneMonth => Appearance.PlanMonthly,
+            PlanKind.TwelveMonths => Appearance.PlanYearly,
             _ => _license.Plan.ToString(),
         };
 
@@ -94,7 +94,7 @@ internal sealed class LicenseViewModel
     public string MoveHelp => Appearance.MoveHelp;
 
     /// <summary>The figures for a verified licence, dated by the client's clock.</summary>
-    public static LicenseViewModel FromActivation(LicenseClient client, License license) =>
+    public static AboutViewModel FromActivation(LensActivation client, LicenseData license) =>
         new(
             license,
             client.MachineCode,

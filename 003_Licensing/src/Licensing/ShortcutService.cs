@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 using System.Text;
 
-namespace Licensing;
+namespace BELVEMEX.AI.Lens.Activation;
 
 /// <summary>Puts the program's shortcut in a folder once per machine.</summary>
 /// <remarks>

@@ -10,4 +10,11 @@ public enum ThemeRole
     Border,
     Stroke,
     Fill,
+    Accent,
+    Chrome,
+    GlyphOnContainer,
+    Line,
+    Text,
+    Threshold,
+    Window,
 }

@@ -76,22 +76,21 @@ public sealed class LiquidityLevelDisplayConverter : IValueConverter
     /// </summary>
     private static string StateText(LiquidityLevelProjectionV1 level)
     {
-        // Two scenario states map to the same label. Anything not matched here falls back to the
-        // level status, and any unknown status reads as expired.
+        // Anything not matched here falls back to the level status, and any unknown status reads
+        // as expired.
         return level.ScenarioState switch
         {
-            LiquidityScenarioStateV1.SweptAwaitingMss => "منتظر MSS",
-            LiquidityScenarioStateV1.SweptExhaustedAwaitingReverse => "منتظر گپ",
-            LiquidityScenarioStateV1.ReverseAwaitingMss => "منتظر گپ",
+            LiquidityScenarioStateV1.WaitingForMss => "منتظر MSS",
+            LiquidityScenarioStateV1.WaitingForGap => "منتظر گپ",
             LiquidityScenarioStateV1.MssConfirmed => "MSS تأیید",
-            LiquidityScenarioStateV1.MssAwaitingGap => "گپ یافت شد",
-            LiquidityScenarioStateV1.FullCandidate => "کاندید کامل",
+            LiquidityScenarioStateV1.GapDetected => "گپ یافت شد",
+            LiquidityScenarioStateV1.CandidateReady => "کاندید کامل",
             LiquidityScenarioStateV1.Invalidated => "باطل\u200Cشده",
             LiquidityScenarioStateV1.Expired => "منقضی",
             _ => level.Status switch
             {
                 LiquidityLevelStatusV1.Active => "فعال",
-                LiquidityLevelStatusV1.Swept => "لمس\u200Cشده",
+                LiquidityLevelStatusV1.Mitigated => "لمس\u200Cشده",
                 LiquidityLevelStatusV1.Invalidated => "باطل\u200Cشده",
                 _ => "منقضی",
             },
@@ -104,16 +103,16 @@ public sealed class LiquidityLevelDisplayConverter : IValueConverter
         // Invalidated and Expired.
         return level.ScenarioState switch
         {
-            LiquidityScenarioStateV1.SweptAwaitingMss =>
+            LiquidityScenarioStateV1.WaitingForMss =>
                 "لمس\u200Cشده و منتظرِ MSS: قیمت خط را جارو کرده؛ حالا کندلی لازم است که کلِ بازهٔ کندلِ قبل را "
                 + "انگالف کند و هم\u200Cجهتِ سناریو ببندد.",
-            LiquidityScenarioStateV1.ReverseAwaitingMss or LiquidityScenarioStateV1.SweptExhaustedAwaitingReverse =>
+            LiquidityScenarioStateV1.WaitingForGap =>
                 "MSS تأیید شده و منتظرِ گپ: حالا یک گپِ سه\u200Cکندلی (FVG) داخل/اطرافِ همان کندلِ MSS لازم است.",
             LiquidityScenarioStateV1.MssConfirmed =>
                 "MSS تأیید شد؛ در حالِ گذار به مرحلهٔ گپ.",
-            LiquidityScenarioStateV1.MssAwaitingGap =>
+            LiquidityScenarioStateV1.GapDetected =>
                 "گپ پیدا شد؛ در حالِ نهایی\u200Cشدنِ کاندید.",
-            LiquidityScenarioStateV1.FullCandidate =>
+            LiquidityScenarioStateV1.CandidateReady =>
                 "کاندیدِ کامل: هر سه مرحله (نقدینگی ← MSS ← گپ) کامل شد. فقط تشخیص است؛ سفارش/هشداری ثبت نمی\u200Cشود.",
             LiquidityScenarioStateV1.Invalidated =>
                 "باطل\u200Cشده: سناریو دیگر معتبر نیست.",

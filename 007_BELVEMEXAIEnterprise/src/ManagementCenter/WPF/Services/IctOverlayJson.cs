@@ -1,4 +1,5 @@
 using System.Text.Json;
+using BELVEMEX.AI.Enterprise.Library;
 using BELVEMEX.AI.Enterprise.Library.Enums;
 using BELVEMEX.AI.Enterprise.Library.Models;
 using BELVEMEX.AI.Enterprise.Library.Services;
@@ -221,7 +222,7 @@ public static class IctOverlayJson
                 type = choch.Type.ToString(),
                 color = choch.GetColor(),
                 previousTrend = choch.PreviousTrend,
-                label = choch.Type == CHOCHType.Bullish ? "CHOCH↗" : "CHOCH↘"
+                label = choch.Type == CHOCHType.BullishReversal ? "CHOCH↗" : "CHOCH↘"
             }),
             new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.CamelCase });
     }
@@ -342,7 +343,7 @@ public static class IctOverlayJson
             var showArrows = settings.ShowArrows;
             var showLabels = settings.ShowLabels;
             // Only Background maps to "background"; any other value is written as "foreground".
-            var renderOrder = settings.RenderOrder == MssRenderOrder.Background ? "background" : "foreground";
+            var renderOrder = settings.RenderOrder == OrderBlockRenderOrder.Background ? "background" : "foreground";
 
             return new {
                 t, e, h, l, c, o, type, fillColor, label,
@@ -464,7 +465,7 @@ public static class IctOverlayJson
         var startIdx = lastPivot.CandleIndex + 1;
         // A negative CandleIndex, or a pivot on the final candle, leaves no leg to measure.
         if (startIdx < 0 || startIdx >= candles.Count) return null;
-        var lastSwingWasLow = lastPivot.Type == SwingType.SwingLow;
+        var lastSwingWasLow = lastPivot.Type == SwingType.Low;
 
         // Ab der Kerze nach dem letzten Pivot das Extrem des laufenden Legs suchen
         // (nach einem Swing-Low das höchste High, nach einem Swing-High das tiefste Low).
@@ -487,7 +488,7 @@ public static class IctOverlayJson
         {
             Time = candles[extremeIdx].Time,
             Price = extremePrice,
-            Type = lastSwingWasLow ? SwingType.SwingHigh : SwingType.SwingLow,
+            Type = lastSwingWasLow ? SwingType.High : SwingType.Low,
             Structure = StructureType.None,
             CandleIndex = extremeIdx,
             IsConfirmed = false

@@ -31,13 +31,6 @@ public sealed record LastCandleExtremeLevel
     public required string Label { get; init; }
 }
 
-/// <summary>Which candle of the target timeframe an extreme line photographs.</summary>
-public enum LastCandleExtremeSide
-{
-    Latest,
-    Earliest,
-}
-
 /// <summary>
 /// Visual style shape for <see cref="LastCandleExtremeLevel"/>: timeframe, color,
 /// line width and dash pattern.

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using BELVEMEX.AI.Enterprise.Ict.Core.StructureMarks;
 using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Domain;
-using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Runtime;
 
 namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Services;
 

@@ -1,5 +1,5 @@
 namespace BELVEMEX.AI.Lens.Views;
-using Licensing;
+using BELVEMEX.AI.Lens.Activation;
 
 internal partial class StartWindow{
 /// <summary>

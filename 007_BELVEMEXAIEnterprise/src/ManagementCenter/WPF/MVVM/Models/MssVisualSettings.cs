@@ -14,7 +14,7 @@ public class MssVisualSettings : ViewModelBase
     /// instance and a reset one match; change both together.
     /// </summary>
     private bool _isEnabled;
-    private BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval _mssTimeFrame = BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval.Minutes15;
+    private BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval _mssTimeFrame = BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval.FifteenMinutes;
     private string _bullishColor = "#00C851";
     private string _bearishColor = "#FF3547";
     private double _boxOpacity = 0.15;
@@ -137,7 +137,7 @@ public class MssVisualSettings : ViewModelBase
         // Each assignment goes through its setter, so only properties whose value actually changes
         // raise a notification.
         IsEnabled = false;
-        MssTimeFrame = BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval.Minutes15;
+        MssTimeFrame = BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval.FifteenMinutes;
         BullishColor = "#00C851";
         BearishColor = "#FF3547";
         BoxOpacity = 0.15;

@@ -36,16 +36,16 @@ public class MtfOrderBlockSettings : ViewModelBase
         // Initialize with default time frames (all disabled by default for performance)
         _timeFrameConfigs = new ObservableCollection<MtfTimeFrameConfig>
         {
-            new(KlineInterval.Minutes5, "5m", "#9C27B0", isEnabled: false, opacity: 0.35, borderStyle: OrderBlockBorderStyle.Dotted, borderThickness: 1.0, cornerRadius: 8),
-            new(KlineInterval.Minutes15, "15m", "#2196F3", isEnabled: false, opacity: 0.4, borderStyle: OrderBlockBorderStyle.Dotted, borderThickness: 1.0, cornerRadius: 6),
-            new(KlineInterval.Minutes30, "30m", "#00BCD4", isEnabled: false, opacity: 0.45, borderStyle: OrderBlockBorderStyle.Dashed, borderThickness: 1.5, cornerRadius: 5),
-            new(KlineInterval.Hours1, "1H", "#4CAF50", isEnabled: false, opacity: 0.5, borderStyle: OrderBlockBorderStyle.Dashed, borderThickness: 1.5, cornerRadius: 4),
-            new(KlineInterval.Hours2, "2H", "#8BC34A", isEnabled: false, opacity: 0.45, borderStyle: OrderBlockBorderStyle.Dashed, borderThickness: 2.0, cornerRadius: 4),
-            new(KlineInterval.Hours4, "4H", "#FF9800", isEnabled: false, opacity: 0.4, borderStyle: OrderBlockBorderStyle.Solid, borderThickness: 2.0, cornerRadius: 3),
-            new(KlineInterval.Hours6, "6H", "#FF5722", isEnabled: false, opacity: 0.35, borderStyle: OrderBlockBorderStyle.Solid, borderThickness: 2.5, cornerRadius: 3),
-            new(KlineInterval.Hours12, "12H", "#E91E63", isEnabled: false, opacity: 0.3, borderStyle: OrderBlockBorderStyle.Solid, borderThickness: 3.0, cornerRadius: 2),
-            new(KlineInterval.Days1, "1D", "#F44336", isEnabled: false, opacity: 0.25, borderStyle: OrderBlockBorderStyle.Solid, borderThickness: 3.0, cornerRadius: 2),
-            new(KlineInterval.Weeks1, "1W", "#9C27B0", isEnabled: false, opacity: 0.2, borderStyle: OrderBlockBorderStyle.Solid, borderThickness: 4.0, cornerRadius: 1)
+            new(KlineInterval.FiveMinutes, "5m", "#9C27B0", isEnabled: false, opacity: 0.35, borderStyle: OrderBlockBorderStyle.Dotted, borderThickness: 1.0, cornerRadius: 8),
+            new(KlineInterval.FifteenMinutes, "15m", "#2196F3", isEnabled: false, opacity: 0.4, borderStyle: OrderBlockBorderStyle.Dotted, borderThickness: 1.0, cornerRadius: 6),
+            new(KlineInterval.ThirtyMinutes, "30m", "#00BCD4", isEnabled: false, opacity: 0.45, borderStyle: OrderBlockBorderStyle.Dashed, borderThickness: 1.5, cornerRadius: 5),
+            new(KlineInterval.OneHour, "1H", "#4CAF50", isEnabled: false, opacity: 0.5, borderStyle: OrderBlockBorderStyle.Dashed, borderThickness: 1.5, cornerRadius: 4),
+            new(KlineInterval.TwoHours, "2H", "#8BC34A", isEnabled: false, opacity: 0.45, borderStyle: OrderBlockBorderStyle.Dashed, borderThickness: 2.0, cornerRadius: 4),
+            new(KlineInterval.FourHours, "4H", "#FF9800", isEnabled: false, opacity: 0.4, borderStyle: OrderBlockBorderStyle.Solid, borderThickness: 2.0, cornerRadius: 3),
+            new(KlineInterval.SixHours, "6H", "#FF5722", isEnabled: false, opacity: 0.35, borderStyle: OrderBlockBorderStyle.Solid, borderThickness: 2.5, cornerRadius: 3),
+            new(KlineInterval.TwelveHours, "12H", "#E91E63", isEnabled: false, opacity: 0.3, borderStyle: OrderBlockBorderStyle.Solid, borderThickness: 3.0, cornerRadius: 2),
+            new(KlineInterval.OneDay, "1D", "#F44336", isEnabled: false, opacity: 0.25, borderStyle: OrderBlockBorderStyle.Solid, borderThickness: 3.0, cornerRadius: 2),
+            new(KlineInterval.OneWeek, "1W", "#9C27B0", isEnabled: false, opacity: 0.2, borderStyle: OrderBlockBorderStyle.Solid, borderThickness: 4.0, cornerRadius: 1)
         };
     }
 

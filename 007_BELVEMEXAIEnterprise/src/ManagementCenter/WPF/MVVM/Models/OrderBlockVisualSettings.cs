@@ -194,7 +194,7 @@ public class OrderBlockVisualSettings : ViewModelBase
         RequireFreshFVG = false;
         RequireBOS = false;
         RequireColorPolarity = false;
-        ConsumptionType = OrderBlockConsumptionType.Wick;
+        ConsumptionType = OrderBlockConsumptionType.ShadowTouch;
         RenderOrder = OrderBlockRenderOrder.Background;
         BullishColor = "#00C851";
         BearishColor = "#FF3547";

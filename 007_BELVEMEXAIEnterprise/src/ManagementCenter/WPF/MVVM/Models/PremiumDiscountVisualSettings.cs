@@ -13,7 +13,7 @@ public class PremiumDiscountVisualSettings : ViewModelBase
     /// </summary>
     private bool _isEnabled;
     private bool _followChartTimeFrame = true;
-    private BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval _timeFrame = BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval.Minutes15;
+    private BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval _timeFrame = BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval.FifteenMinutes;
     private string _premiumColor = "#ef5350";
     private string _discountColor = "#26a69a";
     private double _zoneOpacity = 0.3;
@@ -126,7 +126,7 @@ public class PremiumDiscountVisualSettings : ViewModelBase
         // Each setter raises a notification only for properties whose value actually changes.
         IsEnabled = false;
         FollowChartTimeFrame = true;
-        TimeFrame = BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval.Minutes15;
+        TimeFrame = BELVEMEX.AI.Enterprise.Library.Enums.KlineInterval.FifteenMinutes;
         PremiumColor = "#ef5350";
         DiscountColor = "#26a69a";
         ZoneOpacity = 0.3;

@@ -467,14 +467,14 @@ namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Models
         internal static string NormalizeHmm(string? value, string fallback)
         {
             // Validates and zero-pads through the one canonical parse/format pair (KillZoneWindows).
-            return KillZoneWindows.ToHmm(KillZoneWindows.ParseHmm(value, KillZoneWindows.ParseHmm(fallback)));
+            return KillZoneWindows.ToHmm(KillZoneWindows.ParseHmm(value, KillZoneWindows.ParseHmm(fallback, 0)));
         }
         /// <summary>
         /// Same parse as NormalizeHmm but kept as minutes instead of turning back into a string.
         /// </summary>
         private static int Minutes(string? value, string fallback)
         {
-            return KillZoneWindows.ParseHmm(value, KillZoneWindows.ParseHmm(fallback));
+            return KillZoneWindows.ParseHmm(value, KillZoneWindows.ParseHmm(fallback, 0));
         }
     }
 }

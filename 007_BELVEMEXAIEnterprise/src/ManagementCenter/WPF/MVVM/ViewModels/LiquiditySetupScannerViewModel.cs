@@ -18,6 +18,19 @@ namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.ViewModels
         private readonly Func<LiquidityReversalSettings> _settings;
         private List<LiquiditySetupScanResult> _all = new();
 
+        /// <param name="settings">Read at the start of every scan.</param>
+        /// <param name="interval">The interval selected at first; every interval can be chosen.</param>
+        public LiquiditySetupScannerViewModel(IMarketDataFetcher fetcher, IEnumerable<string> symbols,
+            Func<LiquidityReversalSettings> settings, KlineInterval interval)
+            : base(null, "LiquiditySetupScan", "آماده")
+        {
+            _fetcher = fetcher;
+            _settings = settings;
+            foreach (var symbol in symbols) Watchlist.Add(symbol);
+            Intervals = Enum.GetValues<KlineInterval>();
+            _selectedInterval = interval;
+        }
+
         public IReadOnlyList<KlineInterval> Intervals { get; }
 
         public KlineInterval SelectedInterval
@@ -45,8 +58,8 @@ namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.ViewModels
             // disappear.
             _all = res.ToList();
             ShowResults();
-            int setup = _all.Count(r => r.State == LiquidityReversalState.SetupReady);
-            int pend = _all.Count(r => r.State == LiquidityReversalState.DetectingReversal);
+            int setup = _all.Count(r => r.State == LiquidityReversalState.Signal);
+            int pend = _all.Count(r => r.State == LiquidityReversalState.Alert);
             // A result is counted as an error whenever Error is set, regardless of its State.
             int errs = _all.Count(r => r.Error != null);
             return $"کامل شد — {setup} سیگنال، {pend} هشدار، {errs} خطا، {_all.Count} نماد.";

@@ -7,12 +7,9 @@ using BELVEMEX.AI.Enterprise.Ict.Presentation.Theming;
 using BELVEMEX.AI.Enterprise.Library.Enums;
 using BELVEMEX.AI.Enterprise.Library.Models;
 using BELVEMEX.AI.Enterprise.Library.Services.LiquidityReversal;
-using BELVEMEX.AI.Enterprise.Library.ViewModels.MarketAnalysis;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Base;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Commands;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Services;
-using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Services.Analysis;
-using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Services.Infrastructure;
 using BELVEMEX.AI.Enterprise.MarketData.Client;
 using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Contracts.V1;
 
@@ -199,9 +196,9 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
                 LowerTimeframeCandles = lower is not null ? _liquiditySetupLowerCandles : null,
             }, settings);
             PublishLiquiditySetup(result, null);
-            // The lower timeframe fetch starts only once the engine reports ReadyForSignal with an
+            // The lower timeframe fetch starts only once the engine reports Alert with an
             // alert time; the fetch runs without being awaited and re-evaluates when it finishes.
-            if (result.State == LiquidityReversalState.ReadyForSignal && lower is { } li
+            if (result.State == LiquidityReversalState.Alert && lower is { } li
                 && result.AlertTime is { } at)
             {
                 _ = RefreshSetupLowerCandlesAsync(li, at);
@@ -265,7 +262,7 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
         var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
         foreach (var level in _host.LmgLevels ?? Array.Empty<LiquidityLevelProjectionV1>())
         {
-            if (level.Status != LiquidityLevelStatusV1.Open || level.Geometry is not HorizontalLiquidityGeometryV1 hg)
+            if (level.Status != LiquidityLevelStatusV1.Active || level.Geometry is not HorizontalLiquidityGeometryV1 hg)
             {
                 continue;
             }
@@ -398,7 +395,7 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
                 _liquiditySetupLowerCandles = fetched
                     .Where(c => (c.Time > 9_999_999_999L ? c.Time / 1000L : c.Time) + tf <= now)
                     .ToList();
-                // Re-evaluates with the new lower candles; if the state is still ReadyForSignal
+                // Re-evaluates with the new lower candles; if the state is still Alert
                 // this calls back here, but the busy flag is still set, so no nested fetch starts.
                 EvaluateLiquiditySetup();
             }
@@ -433,17 +430,17 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
             return;
         }
 
-        // The first stage that is Active or Triggered is marked "now"; other non-passed,
-        // non-skipped stages show as "wait".
-        var current = result.Stages.FirstOrDefault(static s => s.Status is SetupStageStatus.Active or SetupStageStatus.Triggered);
+        // The first stage that is Waiting or Failed is marked "now"; other non-confirmed,
+        // non-off stages show as "wait".
+        var current = result.Stages.FirstOrDefault(static s => s.Status is SetupStageStatus.Waiting or SetupStageStatus.Failed);
         for (var i = 0; i < result.Stages.Count; i++)
         {
             var stage = result.Stages[i];
             var key = stage.Status switch
             {
-                SetupStageStatus.Passed => "done",
-                SetupStageStatus.Triggered => "fail",
-                SetupStageStatus.Skipped => "off",
+                SetupStageStatus.Confirmed => "done",
+                SetupStageStatus.Failed => "fail",
+                SetupStageStatus.Off => "off",
                 _ => ReferenceEquals(stage, current) ? "now" : "wait",
             };
             LiquiditySetupStages.Add(new LiquiditySetupStageRow(
@@ -455,9 +452,9 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
         }
         OnPropertyChanged(nameof(HasLiquiditySetupStages));
 
-        // Progress ignores skipped stages: 3 passed of 5 stages with 1 skipped reads "3 of 4".
-        var total = result.Stages.Count(static s => s.Status != SetupStageStatus.Skipped);
-        var passed = result.Stages.Count(static s => s.Status == SetupStageStatus.Passed);
+        // Progress ignores stages that are off: 3 confirmed of 5 stages with 1 off reads "3 of 4".
+        var total = result.Stages.Count(static s => s.Status != SetupStageStatus.Off);
+        var passed = result.Stages.Count(static s => s.Status == SetupStageStatus.Confirmed);
         LiquiditySetupProgressText = $"{ToPersianDigits(passed)} از {ToPersianDigits(total)} مرحله";
 
         var isSell = result.Direction == SetupDirection.Sell;
@@ -465,28 +462,28 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
         LiquiditySetupStateTitle = result.State switch
         {
             LiquidityReversalState.Signal => "سیگنالِ " + who,
-            LiquidityReversalState.ReadyForSignal => "آمادهٔ " + who + " — منتظرِ تأییدِ نهایی",
-            LiquidityReversalState.WaitingForFvgRetest => "منتظرِ بازگشت به FVG",
+            LiquidityReversalState.Alert => "آمادهٔ " + who + " — منتظرِ تأییدِ نهایی",
+            LiquidityReversalState.WaitingForReturn => "منتظرِ بازگشت به FVG",
             LiquidityReversalState.WaitingForStructureShift => "منتظرِ تغییرِ ساختار",
-            LiquidityReversalState.WaitingForLiquidityTouch => "منتظرِ برخورد به سطحِ نقدینگی",
-            LiquidityReversalState.TrendRequired => "روند مشخص نیست",
+            LiquidityReversalState.WaitingForLiquidity => "منتظرِ برخورد به سطحِ نقدینگی",
+            LiquidityReversalState.NoTrend => "روند مشخص نیست",
             _ => "دادهٔ کافی نیست",
         };
         var (badgeBrush, tintBrush) = result.State switch
         {
             LiquidityReversalState.Signal when isSell => ("#FFC62828", "#FFFFEBEE"),
             LiquidityReversalState.Signal => ("#FF2E7D32", "#FFE8F5E9"),
-            LiquidityReversalState.ReadyForSignal => ("#FFEF6C00", "#FFFFF3E0"),
-            LiquidityReversalState.WaitingForFvgRetest
+            LiquidityReversalState.Alert => ("#FFEF6C00", "#FFFFF3E0"),
+            LiquidityReversalState.WaitingForReturn
                 or LiquidityReversalState.WaitingForStructureShift
-                or LiquidityReversalState.WaitingForLiquidityTouch => ("#FF5E35B1", "#FFF3EFFB"),
+                or LiquidityReversalState.WaitingForLiquidity => ("#FF5E35B1", "#FFF3EFFB"),
             _ => ("#FF607D8B", "#FFF1F4F6"),
         };
         LiquiditySetupBadgeBrush = badgeBrush;
         LiquiditySetupTintBrush = tintBrush;
-        // Only ReadyForSignal and Signal show an arrow and a coloured direction; earlier states
+        // Only Alert and Signal show an arrow and a coloured direction; earlier states
         // show a grey "setup" label.
-        var counter = result.State is LiquidityReversalState.ReadyForSignal or LiquidityReversalState.Signal;
+        var counter = result.State is LiquidityReversalState.Alert or LiquidityReversalState.Signal;
         LiquiditySetupDirectionText = result.Direction switch
         {
             SetupDirection.Sell when counter => "▼ فروش",
@@ -527,13 +524,13 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
         LiquiditySetupSignalText = result.State switch
         {
             LiquidityReversalState.Signal => $"{(result.Direction == SetupDirection.Sell ? "🔻 فروش" : "🔺 خرید")} {_host.Symbol} @ {result.SignalPrice:0.#####} — حدِ ضررِ پیشنهادی {result.SuggestedStopLoss:0.#####} (آن\u200Cسوی FVG)؛ حدِ سود دستی",
-            LiquidityReversalState.ReadyForSignal => $"⚠ {_host.Symbol} آمادهٔ {(result.Direction == SetupDirection.Sell ? "فروش" : "خرید")} — منتظرِ تأییدِ نهایی",
+            LiquidityReversalState.Alert => $"⚠ {_host.Symbol} آمادهٔ {(result.Direction == SetupDirection.Sell ? "فروش" : "خرید")} — منتظرِ تأییدِ نهایی",
             _ => string.Empty,
         };
-        // Log and status are raised only on entering ReadyForSignal or Signal, not on every
+        // Log and status are raised only on entering Alert or Signal, not on every
         // re-evaluation in the same state.
         if (_liquiditySetupLastState != result.State
-            && result.State is LiquidityReversalState.ReadyForSignal or LiquidityReversalState.Signal)
+            && result.State is LiquidityReversalState.Alert or LiquidityReversalState.Signal)
         {
             _host.Log("ستاپِ نقدینگی: " + LiquiditySetupSignalText);
             _host.ShowStatus(LiquiditySetupSignalText);

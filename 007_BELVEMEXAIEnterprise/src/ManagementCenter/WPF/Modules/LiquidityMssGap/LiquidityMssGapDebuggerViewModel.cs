@@ -300,11 +300,10 @@ public sealed class LiquidityMssGapDebuggerViewModel
             var audit = engine.GetAuditSnapshot();
             var projection = new LiquidityLiveProjectionFactoryV1(_lineStyles.ToStyles()).Create(
                 audit,
-                maxLevelsPerTimeframe: MaxLevelsPerTimeframe,
+                maxLevelsPerSourceTimeframe: MaxLevelsPerTimeframe,
                 displayZone: DisplayTimeZoneService.Resolve(null),
-                displayLabel: DisplayTimeZoneService.CurrentLabel,
-                displayAbbreviation: DisplayTimeZoneService.Abbr(null),
-                deriveLiveBoxes: true);
+                zoneLabelFa: DisplayTimeZoneService.CurrentLabel,
+                zoneAbbrEn: DisplayTimeZoneService.Abbr(null));
             RunOnUi(() => ApplyProjection(projection));
         }
         catch (Exception exception)
@@ -493,7 +492,7 @@ public sealed class LiquidityMssGapDebuggerViewModel
     public int ActiveCount => AllLevels.Count(level => level.Status == LiquidityLevelStatusV1.Active);
     public int MitigatedCount => AllLevels.Count(level => level.Status == LiquidityLevelStatusV1.Mitigated);
     public int WaitingForMssCount => AllLevels.Count(level => level.ScenarioState == LiquidityScenarioStateV1.WaitingForMss);
-    public int WaitingForGapCount => AllLevels.Count(level => level.ScenarioState is LiquidityScenarioStateV1.WaitingForBearishGapTrigger or LiquidityScenarioStateV1.WaitingForBullishGapTrigger);
+    public int WaitingForGapCount => AllLevels.Count(level => level.ScenarioState == LiquidityScenarioStateV1.WaitingForGap);
 
     public LiquidityLevelProjectionV1? SelectedLevel
     {
@@ -830,7 +829,7 @@ public sealed class LiquidityMssGapDebuggerViewModel
                 // EndPump decides whether another pump is needed; closed candles still queued
                 // after the loop exits would otherwise sit until the next trigger, so they count
                 // as pending work here.
-                if (_coalescer.EndPump(hasPendingClosedCandles: !_pendingClosed.IsEmpty))
+                if (_coalescer.EndPump(extraWork: !_pendingClosed.IsEmpty))
                 {
                     // Reads the live context rather than the captured one, so a pump that ended
                     // because the context changed restarts for the new context instead of the dead

@@ -4,17 +4,9 @@ using System.Net.WebSockets;
 using System.Text.Json;
 using Serilog;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Modules.LiquidityMssGap;
-using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Engine.V1;
 using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Domain;
-using BELVEMEX.AI.Enterprise.Ict.Core.V1;
 using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Contracts.V1;
-using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.ChartIntegration;
 using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Configuration;
-using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Constants;
-using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Errors;
-using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Past.PastLiquidityManager.Models;
-using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.SubAlgos;
-using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Utils;
 
 namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Modules.LiquidityMssGap;
 
