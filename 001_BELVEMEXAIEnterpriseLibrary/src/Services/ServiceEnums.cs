@@ -4,8 +4,7 @@ namespace BELVEMEX.AI.Enterprise.Library.Services;
 
 public enum OrderBlockType { Bullish, Bearish }
 
-/// <summary>Wick is another name of ShadowTouch.</summary>
-public enum OrderBlockConsumptionType { ShadowTouch, FullShadowBreak, FullCandleBreak, CloseInside, Wick = ShadowTouch }
+public enum OrderBlockConsumptionType { ShadowTouch, FullShadowBreak, FullCandleBreak, CloseInside }
 
 public enum StructureType { None, HH, HL, LH, LL, FH, FL }
 

@@ -519,8 +519,8 @@ public static class TradingSetupDetector
 
         // یافتن اردر بلاک تازه و خاص در جهت روند
         OrderBlockDto? keyOb = null;
-        // Takes the newest unmitigated block in the trend direction. Here the confluence filter is
-        // on and no BOS is required on the block.
+        // Takes the newest unmitigated block in the trend direction. No BOS is required on the
+        // block.
         for (int i = obs.Count - 1; i >= 0; i--)
         {
             var ob = obs[i];
