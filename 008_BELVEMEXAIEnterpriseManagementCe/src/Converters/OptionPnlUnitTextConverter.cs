@@ -13,9 +13,9 @@ public sealed class OptionPnlUnitTextConverter : IValueConverter
     public object Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
         => value is OptionPnlUnit unit ? unit switch
         {
-            OptionPnlUnit.PercentOfPremium => "٪ نسبت به پریمیوم",
+            OptionPnlUnit.PercentOfCost => "٪ نسبت به پریمیوم",
             OptionPnlUnit.ContractValue    => "ارزش قرارداد",
-            OptionPnlUnit.PercentOfRisk    => "٪ از حداکثر ریسک",
+            OptionPnlUnit.PercentOfMaxRisk    => "٪ از حداکثر ریسک",
             _                              => "سود/زیان دلاری",
         } : "";
 

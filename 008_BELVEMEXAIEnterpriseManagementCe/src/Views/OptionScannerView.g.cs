@@ -87,7 +87,7 @@ namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Views
         static System.ComponentModel.ListSortDirection SortDirectionFor(
             BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort sort) => sort is
             BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.LeggingCost or
-            BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.Expiration
+            BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.NearestExpiry
                 ? System.ComponentModel.ListSortDirection.Ascending
                 : System.ComponentModel.ListSortDirection.Descending;
 
@@ -98,13 +98,13 @@ namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Views
             sort = memberPath switch
             {
                 "Candidate.ReturnOnRisk" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.ReturnOnRisk,
-                "Candidate.ProbabilityOfProfit" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.ProbabilityOfProfit,
+                "Candidate.ProbabilityOfProfit" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.Probability,
                 "Candidate.ExpectedValue" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.ExpectedValue,
                 "Candidate.Metrics.MaxProfit" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.MaxProfit,
                 "Candidate.Metrics.LeggingCostUsd" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.LeggingCost,
-                "Candidate.DaysToExpiry" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.Expiration,
-                "Candidate.ProfitAtTarget" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.TargetProfit,
-                "Candidate.Range.Score" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.Range,
+                "Candidate.DaysToExpiry" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.NearestExpiry,
+                "Candidate.ProfitAtTarget" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.ProfitAtTarget,
+                "Candidate.Range.Score" => BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort.RangeResult,
                 _ => (BELVEMEX.AI.Enterprise.Library.Models.Options.OptionScanSort)(-1)
             };
             return System.Enum.IsDefined(sort);

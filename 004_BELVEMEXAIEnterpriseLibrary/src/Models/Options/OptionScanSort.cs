@@ -24,5 +24,7 @@ public enum OptionScanSort
     /// decide first, before ResultId's credit-first tie-break reaches the budget axis.
     /// When Range is the selected primary tab, <c>IssuancePlanner.ScanRanked</c> applies this
     /// as the primary key instead of whatever <c>ScanOptions.Sort</c> holds.</summary>
-    RangeResult
+    RangeResult,
+
+    Liquidity
 }

@@ -63,7 +63,7 @@ public static class IranOptionChainText
         {
             TsetmcFreshnessState.Live => "زنده",
             TsetmcFreshnessState.Stale => "⚠ کهنه: داده تازه نرسیده",
-            TsetmcFreshnessState.ClosedSnapshot => "بازار بسته؛ آخرین قیمت\u200Cهای جلسه",
+            TsetmcFreshnessState.MarketClosed => "بازار بسته؛ آخرین قیمت\u200Cهای جلسه",
             _ => "وضعیت تازگی نامعلوم",
         });
         if (answer.LikelyHoliday) parts.Add("احتمالاً تعطیل رسمی");

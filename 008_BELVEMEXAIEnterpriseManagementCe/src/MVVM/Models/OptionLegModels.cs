@@ -29,6 +29,13 @@ public enum OptionChainIntent
     PutSell,
     PutBuy,
     StrikeSelect,
+    // The chain desk's column names: figure cells select, a bid cell sells into the bid, an ask cell buys the ask.
+    CallFigure = CallSelect,
+    CallBid = CallSell,
+    CallAsk = CallBuy,
+    PutFigure = PutSelect,
+    PutBid = PutSell,
+    PutAsk = PutBuy,
 }
 
 /// <summary>

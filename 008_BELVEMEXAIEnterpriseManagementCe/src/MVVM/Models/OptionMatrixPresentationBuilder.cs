@@ -82,10 +82,10 @@ public static class OptionMatrixPresentationBuilder
 
         var unitLabel = unit switch
         {
-            OptionPnlUnit.Dollar => "سود/زیان دلاری",
-            OptionPnlUnit.Percent => "٪ نسبت به پریمیوم",
-            OptionPnlUnit.Contracts => "ارزش قرارداد",
-            OptionPnlUnit.RiskPercent => "٪ از حداکثر ریسک",
+            OptionPnlUnit.Usd => "سود/زیان دلاری",
+            OptionPnlUnit.PercentOfCost => "٪ نسبت به پریمیوم",
+            OptionPnlUnit.ContractValue => "ارزش قرارداد",
+            OptionPnlUnit.PercentOfMaxRisk => "٪ از حداکثر ریسک",
             _ => "",
         };
         var fee = matrix.IsFeeAdjusted ? " — خالص پس از کارمزد تخمینی" : "";
@@ -142,7 +142,7 @@ public static class OptionMatrixPresentationBuilder
     /// Contract values are shown with two decimals. Every other unit is rounded to a whole number.
     /// </summary>
     private static string FormatValue(decimal v, OptionPnlUnit unit) =>
-        unit == OptionPnlUnit.Contracts
+        unit == OptionPnlUnit.ContractValue
             ? v.ToString("N2", CultureInfo.InvariantCulture)
             : Math.Round(v, 0).ToString("N0", CultureInfo.InvariantCulture);
 
@@ -169,7 +169,7 @@ public static class OptionMatrixPresentationBuilder
 
         // The dollar value is already in the tooltip, so the unit line is added only for other
         // units.
-        if (unit != OptionPnlUnit.Dollar)
+        if (unit != OptionPnlUnit.Usd)
         {
             parts.Add($"{unitLabel(unit)}: {unitValue.ToString("N2", CultureInfo.InvariantCulture)}");
         }
@@ -179,8 +179,8 @@ public static class OptionMatrixPresentationBuilder
 
     private static string unitLabel(OptionPnlUnit unit) => unit switch
     {
-        OptionPnlUnit.Percent => "٪ پریمیوم",
-        OptionPnlUnit.RiskPercent => "٪ ریسک",
+        OptionPnlUnit.PercentOfCost => "٪ پریمیوم",
+        OptionPnlUnit.PercentOfMaxRisk => "٪ ریسک",
         _ => "",
     };
 }

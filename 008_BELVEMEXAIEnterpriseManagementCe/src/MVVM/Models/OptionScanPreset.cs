@@ -16,7 +16,7 @@ public sealed record OptionScanPreset(string Name, string Description, OptionSca
  new("فروش پریمیوم محافظه‌کار", "شورت دور از پول (دلتا ۰٫۰۸–۰٫۲۰)، بال نزدیک، احتمال بالا و بازده کم — کلاسیک درآمد آرام.",
  new OptionScanCriteria
  {
- Families = [OptionStrategyKind.CreditCallSpread, OptionStrategyKind.CreditPutSpread],
+ Families = [OptionStrategyKind.BearCallSpread, OptionStrategyKind.BullPutSpread],
  MinDaysToExpiry = 7, MaxDaysToExpiry = 30,
  ShortDeltaMin = 0.08m, ShortDeltaMax = 0.20m,
  MaxWidthSteps = 2, MinReturnOnRisk = 0.12m,
@@ -26,7 +26,7 @@ public sealed record OptionScanPreset(string Name, string Description, OptionSca
  new("اسپرد کردیت استاندارد", "باند متعارف ۰٫۱۵–۰٫۳۵ با کف بازده ۲۵٪ — تعادل رایج احتمال و بازده.",
  new OptionScanCriteria
  {
- Families = [OptionStrategyKind.CreditCallSpread, OptionStrategyKind.CreditPutSpread],
+ Families = [OptionStrategyKind.BearCallSpread, OptionStrategyKind.BullPutSpread],
  MinDaysToExpiry = 5, MaxDaysToExpiry = 45,
  ShortDeltaMin = 0.15m, ShortDeltaMax = 0.35m,
  MaxWidthSteps = 3, MinReturnOnRisk = 0.25m,
@@ -36,7 +36,7 @@ public sealed record OptionScanPreset(string Name, string Description, OptionSca
  new("کاندور پهن", "کریدور دوطرفه با شورت‌های دور — از ماندن قیمت در محدوده سود می‌برد.",
  new OptionScanCriteria
  {
- Families = [OptionStrategyKind.Condor],
+ Families = [OptionStrategyKind.IronCondor],
  MinDaysToExpiry = 10, MaxDaysToExpiry = 45,
  ShortDeltaMin = 0.08m, ShortDeltaMax = 0.22m,
  MaxWidthSteps = 3,
@@ -46,13 +46,13 @@ public sealed record OptionScanPreset(string Name, string Description, OptionSca
  new("جهت‌دار با ریسک کران‌دار", "اسپردهای دبیتی روی پای نزدیک پول — نگاه جهت‌دار با زیان قفل‌شده.",
  new OptionScanCriteria
  {
- Families = [OptionStrategyKind.DebitCallSpread, OptionStrategyKind.DebitPutSpread],
+ Families = [OptionStrategyKind.BullCallSpread, OptionStrategyKind.BearPutSpread],
  MinDaysToExpiry = 7, MaxDaysToExpiry = 60,
  LongDeltaMin = 0.40m, LongDeltaMax = 0.65m,
  MaxWidthSteps = 4, MinReturnOnRisk = 0.6m,
  MinOpenInterest = 1m, MaxSpreadPercent = 20m,
  MaxLeggingCostUsd = null,
- SortBy = OptionScanSort.Score,
+ SortBy = OptionScanSort.ReturnOnRisk,
  }),
  new("فقط نقدشوندهٔ درجه‌یک", "سخت‌گیرترین فیلتر نقدشوندگی — وقتی حجم واقعی می‌خواهید ببرید.",
  new OptionScanCriteria

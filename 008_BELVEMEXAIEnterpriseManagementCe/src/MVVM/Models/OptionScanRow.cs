@@ -41,6 +41,9 @@ public sealed partial class OptionScanRow
     private readonly string? _moneyUnit;
     private readonly decimal? _venueNeed;
 
+    /// <summary>The scanner passes a contract size only on a view-only desk.</summary>
+    private bool IsViewOnly => _viewOnlyContractSize is not null;
+
     public string FreeBalanceText => IsViewOnly
         ? "حجم به تعداد قرارداد است. بورس ایران فقط نمایش است و حسابی خوانده نمی‌شود."
         :
@@ -295,6 +298,6 @@ public sealed partial class OptionScanRow
         ? new(M.Curve,
               // هر strike یک‌بار: ساختارهای چند-پایه‌ای دو پا دارند ولی یک strike شطرنجی همزمان.
               P.Legs.Select(l => l.Strike).Distinct().OrderBy(s => s).ToList(),
-              M.BreakEvens, P.UnderlyingPrice)
+              M.BreakEvens, P.UnderlyingPrice, null)
         : OptionPayoffChartData.WithMessage("نموداری برای این ردیف نیست");
 }

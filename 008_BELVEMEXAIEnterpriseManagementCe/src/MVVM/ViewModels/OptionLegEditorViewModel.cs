@@ -121,6 +121,9 @@ public sealed partial class OptionLegEditorViewModel : ViewModelBase
     public bool? CustomEntryIsValid =>
         _isRemoved || string.IsNullOrWhiteSpace(_customEntryText) ? null : _customEntryIsValid;
 
+    /// <summary>Whether the leg is priced from the custom entry instead of the live price.</summary>
+    public bool IsCustomEntryActive => _current.CustomEntryPrice.HasValue;
+
     /// <summary>Hint text for the custom entry box.</summary>
     public string CustomEntryHint =>
         "قیمت واقعی ورود این پا — برای بازسازی یک معاملهٔ بازشده. خالی = قیمت فعلی بازار مبنای محاسبه است.";

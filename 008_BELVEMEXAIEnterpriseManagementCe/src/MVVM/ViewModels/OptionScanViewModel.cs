@@ -74,9 +74,9 @@ public sealed class OptionScanRangeViewOption : ViewModelBase
         View = view;
         Name = OptionScanRange.ViewLabel(view);
         Hint = hint;
-        // Only the out-of-the-money puts view starts selected, so a freshly built list has exactly
+        // Only the default view (StayInside) starts selected, so a freshly built list has exactly
         // one checked option; the other views begin cleared.
-        _isSelected = view == OptionRangeView.OtmPuts;
+        _isSelected = view == OptionRangeView.StayInside;
     }
 
     public OptionRangeView View { get; }

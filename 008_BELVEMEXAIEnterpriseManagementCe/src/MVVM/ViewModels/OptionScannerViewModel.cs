@@ -78,9 +78,9 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
         }, 0);
     }
 
-    public bool ShowsTargetColumns => Rows.Any(r => r.Candidate.TargetPrice is not null);
+    public bool ShowsTargetColumns => Rows.Any(r => r.Candidate.ProfitAtTarget is not null);
 
-    public bool ShowsBudgetColumn => Rows.Any(r => r.Candidate.Sizing is not null);
+    public bool ShowsBudgetColumn => Rows.Any(r => r.Candidate.BudgetConsumed is not null);
 
     public bool ShowsRangeColumns => Rows.Any(r => r.Candidate.Range is not null);
 
@@ -123,11 +123,11 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
     private string _quantity = "";
     public ObservableCollection<OptionScanTargetOption> TargetOptions { get; } = new(
     [
-        new(OptionScanTargetMode.StrongBearish, "خیلی نزولی", "هدف \u200E−۵٪ از قیمت فعلی"),
+        new(OptionScanTargetMode.VeryBearish, "خیلی نزولی", "هدف \u200E−۵٪ از قیمت فعلی"),
         new(OptionScanTargetMode.Bearish, "نزولی", "هدف \u200E−۳٪ از قیمت فعلی"),
         new(OptionScanTargetMode.Neutral, "خنثی", "هدف همان قیمت فعلی"),
         new(OptionScanTargetMode.Bullish, "صعودی", "هدف \u200E+۳٪ از قیمت فعلی"),
-        new(OptionScanTargetMode.StrongBullish, "خیلی صعودی", "هدف \u200E+۵٪ از قیمت فعلی"),
+        new(OptionScanTargetMode.VeryBullish, "خیلی صعودی", "هدف \u200E+۵٪ از قیمت فعلی"),
         new(OptionScanTargetMode.Directional, "جهت\u200Cدار", "هدف = نقطهٔ بیشینهٔ سود هر ساختار"),
     ]);
     private string _targetPriceText = "";
@@ -137,10 +137,10 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
     private string _rangeDaysText = "";
     public ObservableCollection<OptionScanRangeViewOption> RangeViewOptions { get; } = new(
     [
-        new(OptionRangeView.Worst, "سود بدترین نقطهٔ بازه"),
-        new(OptionRangeView.Ceiling, "سود در سقف"),
-        new(OptionRangeView.Floor, "سود در کف"),
-        new(OptionRangeView.Both, "سود کمتر از دو سر"),
+        new(OptionRangeView.StayInside, "سود بدترین نقطهٔ بازه"),
+        new(OptionRangeView.MoveUp, "سود در سقف"),
+        new(OptionRangeView.MoveDown, "سود در کف"),
+        new(OptionRangeView.MoveEitherWay, "سود کمتر از دو سر"),
     ]);
 
     #endregion
@@ -182,9 +182,8 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
         foreach (var preset in OptionScanPreset.All) Presets.Add(preset);
         foreach (var sort in Enum.GetValues<OptionScanSort>())
         {
-            // These two sorts are not offered up front. WithinRange is added only by EnableRange,
-            // and CloseToTarget is never listed.
-            if (sort == OptionScanSort.CloseToTarget || sort == OptionScanSort.WithinRange) continue;
+            // RangeResult is not offered up front; it is added only by EnableRange.
+            if (sort == OptionScanSort.RangeResult) continue;
             SortOptions.Add(new OptionScanSortOption(sort, OptionStrategyScanner.SortLabel(sort)));
         }
         _selectedSort = SortOptions[0];
@@ -272,9 +271,9 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
         {
             SetFilter(ref _targetPriceText, value);
             // Typing a price switches the mode to Custom, and clearing the text switches it back
-            // to None. This keeps the mode and the text in step.
+            // to Off. This keeps the mode and the text in step.
             SelectedTargetMode = string.IsNullOrWhiteSpace(_targetPriceText)
-                ? OptionScanTargetMode.None : OptionScanTargetMode.Custom;
+                ? OptionScanTargetMode.Off : OptionScanTargetMode.Custom;
         }
     }
 
@@ -285,7 +284,7 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
         if (option is null) return;
         // Clicking the already selected option turns target mode off. Any custom price text is
         // cleared first, because its setter would otherwise set the mode to Custom.
-        var mode = _targetMode == option.Mode ? OptionScanTargetMode.None : option.Mode;
+        var mode = _targetMode == option.Mode ? OptionScanTargetMode.Off : option.Mode;
         if (_targetPriceText.Length > 0) TargetPriceText = "";
         SelectedTargetMode = mode;
     }
@@ -296,8 +295,8 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
     {
         if (IsRangeAvailable) return;
         IsRangeAvailable = true;
-        SortOptions.Add(new OptionScanSortOption(OptionScanSort.WithinRange,
-            OptionStrategyScanner.SortLabel(OptionScanSort.WithinRange)));
+        SortOptions.Add(new OptionScanSortOption(OptionScanSort.RangeResult,
+            OptionStrategyScanner.SortLabel(OptionScanSort.RangeResult)));
         OnPropertyChanged(nameof(IsRangeAvailable));
     }
     private bool _rangeEnabled;
@@ -379,9 +378,9 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
         Quantity = Num(c.Quantity);
         MaxBudgetText = c.MaxBudgetUsd is { } mb ? Num(mb) : "";
         TargetPriceText = c.TargetMode == OptionScanTargetMode.Custom && c.TargetPrice is { } tp ? Num(tp) : "";
-        // A Custom mode with no price cannot be scanned, so it falls back to None.
+        // A Custom mode with no price cannot be scanned, so it falls back to Off.
         SelectedTargetMode = c.TargetMode == OptionScanTargetMode.Custom && c.TargetPrice is null
-            ? OptionScanTargetMode.None : c.TargetMode;
+            ? OptionScanTargetMode.Off : c.TargetMode;
         var families = c.Families ?? [];
         foreach (var f in Families) f.IsSelected = families.Contains(f.Definition.Kind);
         var sort = SortOptions.FirstOrDefault(s => s.Sort == c.SortBy);
@@ -393,7 +392,7 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
         RangeFloorText = c.Range is { } rf ? Num(rf.Floor) : "";
         RangeCeilingText = c.Range is { } rc ? Num(rc.Ceiling) : "";
         RangeDaysText = c.Range is { } rd ? Num(rd.Days) : "";
-        SelectedRangeView = c.Range?.View ?? OptionRangeView.Worst;
+        SelectedRangeView = c.Range?.View ?? OptionRangeView.StayInside;
     }
 
     private static string Num(decimal v) => v.ToString("0.####", CultureInfo.InvariantCulture);
@@ -409,7 +408,7 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
             // Range mode ignores the family toggles and the delta, return-on-risk and probability
             // filters, and it scans every listed family. The days field sets the expiry window, so
             // with Days = 7 the scan covers expiries from 1 to 7 days out. Sorting is forced to
-            // WithinRange, and the evaluation cap is fixed at 60,000.
+            // RangeResult, and the evaluation cap is fixed at 60,000.
             var rangeCriteria = new OptionScanCriteria
             {
                 Families = Families.Select(f => f.Definition.Kind).ToList(),
@@ -423,8 +422,8 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
                 MaxSpreadPercent = Dec(MaxSpread, defaults.MaxSpreadPercent),
                 MaxLeggingCostUsd = OptionalDec(MaxLeggingCost),
                 Quantity = Dec(Quantity, defaults.Quantity) * _builder.ContractSize,
-                SortBy = OptionScanSort.WithinRange,
-                TargetMode = OptionScanTargetMode.None,
+                SortBy = OptionScanSort.RangeResult,
+                TargetMode = OptionScanTargetMode.Off,
                 MaxBudgetUsd = StrictOptionalDec(MaxBudgetText, "حداکثر بودجه"),
                 MaxEvaluations = 60_000,
                 FeePolicy = _builder.FeePolicy,
@@ -543,6 +542,7 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
     private DateTime? _snapshotObservedAtUtc;
     private bool _snapshotUsesProviderTime;
     public DateTime? SnapshotObservedAtUtc => _snapshotObservedAtUtc;
+    public bool HasSnapshot => _snapshotObservedAtUtc is not null;
     /// <summary>
     /// The age never goes negative, even if the clock is behind the quote time.
     /// </summary>
@@ -769,7 +769,7 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
             // The list is shown in the sort the scanner actually applied. Range mode beats target
             // mode, and target mode beats the user's choice. Only the displayed selection changes
             // here; _userSort keeps the user's pick for later scans.
-            var effectiveSort = criteria.RangeEnabled ? OptionScanSort.WithinRange
+            var effectiveSort = criteria.RangeEnabled ? OptionScanSort.RangeResult
                 : criteria.TargetEnabled ? OptionScanSort.ProfitAtTarget : _userSort;
             var displayedSort = SortOptions.FirstOrDefault(option => option.Sort == effectiveSort);
             if (displayedSort is not null)

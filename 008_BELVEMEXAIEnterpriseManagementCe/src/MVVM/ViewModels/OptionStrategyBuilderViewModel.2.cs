@@ -62,7 +62,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
             var dte = _plan.DaysToNearestExpiry(Today);
             // Only Diagonal and Calendar strategies get the extra sentence about the near leg
             // disappearing.
-            var isCalendar = SelectedStrategy?.Kind is OptionStrategyKind.Diagonal or OptionStrategyKind.Calendar;
+            var isCalendar = SelectedStrategy?.Kind is OptionStrategyKind.DiagonalCall or OptionStrategyKind.DiagonalPut or OptionStrategyKind.DoubleDiagonal or OptionStrategyKind.CallCalendar or OptionStrategyKind.PutCalendar;
             var warning = BuildExpiryWarningText(dte, isCalendar);
             // The cost clause is attached only when there is a warning, so costs never show on
             // their own.
@@ -104,7 +104,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
                 if (intrinsic <= 0m) continue;
 
                 hasItmLegs = true;
-                var legFee = Library.Models.Options.OptionFeeCalculator.DeliveryFee(policy, true, spot, intrinsic, leg.Quantity);
+                var legFee = Library.Models.Options.OptionFeeCalculator.DeliveryFee(policy, true, spot, intrinsic, leg.Quantity, leg.DeliveryFeeRate);
                 if (legFee is null)
                 {
                     // A single ITM leg with no delivery rate makes the whole total unknown.
@@ -406,7 +406,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
         {
             _suppressRebuild = false;
         }
-        EnsureTickersAsync();
+        EnsureTickersAsync(CancellationToken.None);
         AutoSuggestStrikes(); // پیشنهاد قیمت اعمال در لحظهٔ عوض کردن راهبرد
     }
 
@@ -457,7 +457,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
             _chain.SelectedExpiry = d;
             _ = _chain.LoadLadderAsync();
         }
-        EnsureTickersAsync();
+        EnsureTickersAsync(CancellationToken.None);
         SyncStrikeChoices();
         AutoSuggestStrikes();
     }

@@ -212,7 +212,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
     private List<(OptionInstrumentDto contract, OptionTickerDto ticker, decimal premium)> OwnContractCandidates(OptionWorkspaceLeg leg)
     {
         var tickers = TickerMap();
-        var wantCall = leg.Type == OptionType.CALL;
+        var wantCall = leg.Type == OptionType.Call;
         return _chain.AnalysisContracts
             .Where(c => c.AnalysisSymbol is { } s && s.ExpiryDate == leg.Expiry && s.IsCall == wantCall
                         && s.SettleCoin == leg.SettleCoin)

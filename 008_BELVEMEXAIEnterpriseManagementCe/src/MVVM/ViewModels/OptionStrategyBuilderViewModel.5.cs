@@ -102,14 +102,14 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
         // selection hint.
         PayoffData = primary is { IsPayoffValid: true, Curve.Count: >= 2 }
             ? new OptionPayoffChartData(primary.Curve!, strikes,
-                primary.BreakEvens.Select(b => b.Price).ToList(), _workspace.UnderlyingPrice)
+                primary.BreakEvens.Select(b => b.Price).ToList(), _workspace.UnderlyingPrice, null)
             {
                 Overlays = ScenarioOverlay,
                 Footnote = tag,
                 Legs = legs,
             }
             : estimated is { Curve.Count: >= 2 }
-            ? new OptionPayoffChartData(estimated.Curve!, strikes, estimated.BreakEvens, _workspace.UnderlyingPrice)
+            ? new OptionPayoffChartData(estimated.Curve!, strikes, estimated.BreakEvens, _workspace.UnderlyingPrice, null)
             {
                 Overlays = ScenarioOverlay,
                 Footnote = estimated.Footnote,
@@ -159,10 +159,10 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
             // The fair price is the bid/ask midpoint when both sides are quoted, otherwise the
             // mark. A bid of 10 and an ask of 12 give 11.
             var leg = OptionWorkspaceLeg.Create(symbol, side, ParsedQuantity(), premium,
-                pfair: bid > 0 && ask > 0 ? (bid + ask) / 2 : mark,
+                midPremium: bid > 0 && ask > 0 ? (bid + ask) / 2 : mark,
                 bid: bid, ask: ask, mark: mark,
                 delta: delta, gamma: gamma, vega: vega, theta: theta, markIv: markIv,
-                settleCoin: _chain.SelectedUnderlying);
+                underlyingLabel: _chain.SelectedUnderlying);
 
             // The workspace is replaced, not mutated, so a throw from Create leaves the previous
             // legs intact and only the error status is shown.
@@ -335,7 +335,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
             var alt = OptionWorkspaceLeg.Create(c.Symbol, leg.Side, leg.Quantity, premium,
                 bid: t.Bid1Price, ask: t.Ask1Price, mark: t.MarkPrice,
                 delta: t.Delta, gamma: t.Gamma, vega: t.Vega, theta: t.Theta, markIv: t.MarkIv,
-                pfair: decimal.Zero, deliveryFeeRate: c.DeliveryFeeRate, settleCoin: _chain.SelectedUnderlying);
+                midPremium: decimal.Zero, deliveryFeeRate: c.DeliveryFeeRate, underlyingLabel: _chain.SelectedUnderlying);
             var label = (s.IsCall ? "CALL" : "PUT") + " · " + OptionSymbol.ToExpDate(s.ExpiryDate) + " @ " + OptionNumberFormat.Premium(premium);
             list.Add(new OptionLegAlternative(alt, label, sameExpiry ? "Switch" : "Expiry"));
         }

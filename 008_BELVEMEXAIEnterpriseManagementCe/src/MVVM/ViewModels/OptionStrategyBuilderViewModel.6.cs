@@ -329,8 +329,8 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
             var statusBrush = result.Outcome switch
             {
                 OptionStrategyExecutionOutcome.Complete => "#FF2E7D32",
-                OptionStrategyExecutionOutcome.Rejected => "#FF546E7A",
-                OptionStrategyExecutionOutcome.Unwound => "#FFE65100",
+                OptionStrategyExecutionOutcome.Aborted => "#FF546E7A",
+                OptionStrategyExecutionOutcome.PartialSafe => "#FFE65100",
                 _ => "#FFC62828",
             };
             SetStatus(statusText, statusBrush);
@@ -392,7 +392,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
         SettleCoin = plan.SettleCoin,
         Summary = PlanSummaryText,
         Legs = [.. plan.Legs
-            .OrderBy(l => l.Side == OptionStrategySide.Buy ? 0 : 1) // bought legs listed first
+            .OrderBy(l => l.Side == OrderSide.Buy ? 0 : 1) // bought legs listed first
             .Select(l => $"{l.SideText} {l.Quantity.ToString("0.####", CultureInfo.InvariantCulture)}× {OptionNumberFormat.Strike(l.Strike)} {l.TypeText} · {OptionSymbol.ToExpDate(l.Expiry)} @ {OptionNumberFormat.Premium(l.Premium)}")],
         NetLabel = NetDebitLabel,
         NetText = NetDebitText,

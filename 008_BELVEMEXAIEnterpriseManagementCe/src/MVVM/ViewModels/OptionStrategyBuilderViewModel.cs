@@ -25,7 +25,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
     private bool _suppressRebuild;
     private bool _reseedWorkspace;
     private bool _isFreeform;
-    private OptionStrategyWorkspace _workspace = OptionStrategyWorkspace.Empty;
+    private OptionStrategyWorkspace _workspace = new() { Underlying = "" };
     private OptionStrategyDefinition? _selectedStrategy;
     private string _quantityText = "1";
     private int _widthSteps = 1;
@@ -73,7 +73,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
     public Func<OptionStrategyWorkspace, string>? WorkspaceTitleSource { get; set; }
 
     /// <summary>نرخ بدون ریسک سالانه برای برآورد</summary>
-    private double _projectionRiskFreeRate = OptionProjection.DefaultRiskFreeRate;
+    private double _projectionRiskFreeRate; // OptionProjection.Project's own default rate (0)
     public double ProjectionRiskFreeRate
     {
         get => _projectionRiskFreeRate;
@@ -189,7 +189,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
         OptionStrategyOutlook.Bullish => "#FF2E7D32",
         OptionStrategyOutlook.Bearish => "#FFC62828",
         OptionStrategyOutlook.Neutral => "#FF1565C0",
-        OptionStrategyOutlook.Volatility => "#FF6A1B9A",
+        OptionStrategyOutlook.Volatile => "#FF6A1B9A",
         _ => "#FF546E7A"
     };
 
@@ -411,9 +411,9 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
 
     public string PnlUnitLabel => _pnlUnit switch
     {
-        OptionPnlUnit.PercentOfPremium => "٪ نسبت به پریمیوم",
-        OptionPnlUnit.PerContract => "ارزش قرارداد",
-        OptionPnlUnit.PercentOfRisk => "٪ از حداکثر ریسک",
+        OptionPnlUnit.PercentOfCost => "٪ نسبت به پریمیوم",
+        OptionPnlUnit.ContractValue => "ارزش قرارداد",
+        OptionPnlUnit.PercentOfMaxRisk => "٪ از حداکثر ریسک",
         _ => "سود/زیان دلاری"
     };
 

@@ -162,8 +162,8 @@ public static class OptionChainIntentRules
     /// <summary>
     /// Returns null when the intent names neither calls nor puts.
     /// </summary>
-    public static bool? WantsCall(this OptionChainIntent intent) => intent is OptionChainIntent.Call or OptionChainIntent.CallBuy or OptionChainIntent.CallSell
-        ? true : intent is OptionChainIntent.Put or OptionChainIntent.PutBuy or OptionChainIntent.PutSell ? false : null;
+    public static bool? WantsCall(this OptionChainIntent intent) => intent is OptionChainIntent.CallSelect or OptionChainIntent.CallBuy or OptionChainIntent.CallSell
+        ? true : intent is OptionChainIntent.PutSelect or OptionChainIntent.PutBuy or OptionChainIntent.PutSell ? false : null;
 
     public static bool? WantsBuy(this OptionChainIntent intent) => intent is OptionChainIntent.CallBuy or OptionChainIntent.PutBuy
         ? true : intent is OptionChainIntent.CallSell or OptionChainIntent.PutSell ? false : null;
