@@ -161,20 +161,36 @@ internal partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Order matters: the page must be initialized before any script runs, and the logo image is
-    /// set before its placement. The live timer starts only after the first load, so ticks never
-    /// run against an empty chart.
+    /// Order matters: the runtime is probed before the page opens, the page must be open before any
+    /// script runs, the watermark and the face go on before any candle, and the logo image is set
+    /// before its placement. The live timer starts only after the first load, so ticks never run
+    /// against an empty chart.
     /// </summary>
     private async void OnLoaded(object sender, RoutedEventArgs e)
     {
-        await _page.InitializeAsync();
+        if (WebView2Runtime.InstalledVersion() is null)
+        {
+            _viewModel.ShowError(WebView2Runtime.MissingMessage);
+            return;
+        }
+        if (await _page.OpenAsync() is { } error)
+        {
+            _viewModel.ShowError(error);
+            return;
+        }
+        await _page.RunAsync(LensWatermark.Script(_viewModel.About.Customer, _viewModel.About.LicenseId));
+        if (Views.LensFont.ChartPageScript() is { } face)
+        {
+            await _page.RunAsync(face);
+        }
         var logo = ChartLogoScript();
         if (logo is not null)
         {
             await _page.RunAsync(logo);
         }
         await PlaceLogoAsync();
-        await _viewModel.LoadAsync();
+        // StartAsync fills the symbol list, then opens the stored chart.
+        await _viewModel.StartAsync();
         _live.Start();
     }
 
@@ -186,10 +202,10 @@ internal partial class MainWindow : Window
             switch (message.Type)
             {
                 case "loadMoreHistory":
-                    await _chart.LoadOlderAsync(message.Timestamp);
+                    await _chart.LoadOlderAsync(message.Timestamp, CancellationToken.None);
                     break;
                 case "loadNewerHistory":
-                    await _chart.LoadNewerAsync(message.Timestamp);
+                    await _chart.LoadNewerAsync(message.Timestamp, CancellationToken.None);
                     break;
                 case "chartError" when !string.IsNullOrEmpty(message.Text):
                     _viewModel.ShowError(message.Text);

@@ -52,8 +52,8 @@ internal sealed partial class LensAnalysisViewModel
 
     private static string LabelOf(KlineInterval interval) => interval switch
     {
-        KlineInterval.Hour6 => "6h",
-        KlineInterval.Hour12 => "12h",
+        KlineInterval.SixHours => "6h",
+        KlineInterval.TwelveHours => "12h",
         _ => interval.ToString(),
     };
 }

@@ -2,7 +2,6 @@ using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Models;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Resources;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Services;
 using BELVEMEX.AI.Enterprise.MarketData.Client;
-using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Services;
 
 namespace BELVEMEX.AI.Lens.Analysis;
 

@@ -12,10 +12,8 @@ using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Modules.LiquidityMssGap;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Resources;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Services;
 using BELVEMEX.AI.Enterprise.MarketData.Client;
-using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Services;
 using BELVEMEX.AI.Lens.Activation;
 using BELVEMEX.AI.Lens.Chart;
-using BELVEMEX.AI.Lens.Feed;
 using BELVEMEX.AI.Lens.Main;
 using LastCandleExtremeStyleHost = BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Views.Appearance.ILastCandleExtremeStyleHost;
 using DebugLogHost = BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Modules.Host.IDebugLogHost;
@@ -88,13 +86,13 @@ internal sealed partial class LensAnalysisViewModel : ViewModelBase, LastCandleE
         _isMtfOrderBlockSettingsExpanded, _isMssSettingsExpanded, _isPremiumDiscountSettingsExpanded;
 
 /// <summary>
-/// Wiring order matters: settings objects get their handlers before ApplyState runs, so the
-/// restored values raise the same change events a user edit would.
+/// The settings objects are the saved state's own, so Save hands the same objects back; their
+/// handlers are attached before any redraw can run.
 /// </summary>
 public LensAnalysisViewModel(
-    LensChartSession chart, IChartPage page, IMarketDataFetcher fetcher, string statePath,
-    Func<LastCandleExtremeSettings, Task> saveLastCandle, Action<string, string> showText,
-    TimeProvider time)
+    LensChartSession chart, IChartPage page, IMarketDataFetcher fetcher, AnalysisState state, string statePath,
+    LastCandleExtremeSettings lastCandle, Func<LastCandleExtremeSettings, Task> saveLastCandle,
+    Action<string, string> showText, TimeProvider? time = null, LiquidityMssGapDebuggerViewModel? lmg = null)
 {
     _chart = chart;
     _page = page;
@@ -102,19 +100,19 @@ public LensAnalysisViewModel(
     _statePath = statePath;
     _saveLastCandle = saveLastCandle;
     _showText = showText;
-    _time = time;
+    _time = time ?? TimeProvider.System;
     // Every chart change starts an overlay pass; Run reports a fault through Problem instead of
     // leaving it unobserved.
-    _chart.Changed += change => Run(OnCandlesChangedAsync(change));
+    _chart.CandlesChanged += change => Run(OnCandlesChangedAsync(change));
     SwingStrengthService.Register(this);
 
-    FvgSettings = new FvgVisualSettings();
-    TrendlineSettings = new TrendlineVisualSettings();
-    OrderBlockSettings = new OrderBlockVisualSettings();
-    MtfOrderBlockSettings = new MtfOrderBlockSettings();
-    MssSettings = new MssVisualSettings();
-    PremiumDiscountSettings = new PremiumDiscountVisualSettings();
-    SessionSettings = new SessionVisualSettings();
+    FvgSettings = state.Fvg;
+    TrendlineSettings = state.Trendlines;
+    OrderBlockSettings = state.OrderBlocks;
+    MtfOrderBlockSettings = state.MultiTimeframe;
+    MssSettings = state.Mss;
+    PremiumDiscountSettings = state.PremiumDiscount;
+    SessionSettings = state.Sessions;
     FvgSettings.PropertyChanged += OnFvgSettingsChanged;
     TrendlineSettings.PropertyChanged += (_, _) => Redraw(LensAnalysisViewModel.Local.Trendlines,
         LensAnalysisViewModel.Local.Breaks, LensAnalysisViewModel.Local.ZigZag);
@@ -126,18 +124,12 @@ public LensAnalysisViewModel(
     // The rows need their own subscriptions because a row edit does not raise PropertyChanged on
     // MtfOrderBlockSettings itself.
     WatchTimeframeRows(MtfOrderBlockSettings.TimeFrameConfigs);
-    _lastCandle = LastCandleExtremeSettings.Load();
+    _lastCandle = lastCandle;
     LiquiditySetup = new LiquiditySetupViewModel(this);
 
-    // The lab is fed the very series the chart draws — no second feed subscription.
-    LiquidityMssGapInspector = new LiquidityMssGapDebuggerViewModel(
-        () => _chart.Candles, () => _chart.Symbol, () => (MarketProvider)Enum.Parse(typeof(MarketProvider), LensSettings.Load().Provider, ignoreCase: true));
-    // Cheap overlay recompute; never refetch (the lab owns its own fetch/backfill).
-    _chart.Changed += _ => LiquidityMssGapInspector.RecomputeFromLiveChart();
+    // The LMG debugger the shell built over the live feed; LensLmgChart draws it on the chart.
+    LiquidityMssGapInspector = lmg;
 
-    // Loaded after the handlers are attached, so each ApplyState below may already start a redraw
-    // against whatever candles the chart holds now.
-    var state = AnalysisState.Load(statePath);
     _showGaps = state.ShowGaps;
     _hideMitigatedGaps = state.HideMitigatedGaps;
     _showMarketStructure = state.ShowMarketStructure;
@@ -151,21 +143,14 @@ public LensAnalysisViewModel(
     // applied there only when the state file holds a value.
     if (state.SwingStrength is { } strength) SwingStrengthService.Apply(strength);
     if (state.ZigZagDeviationPercent is { } deviation) SwingStrengthService.ApplyDeviation(deviation);
-    FvgSettings.ApplyState(state.Fvg);
-    TrendlineSettings.ApplyState(state.Trendlines);
-    OrderBlockSettings.ApplyState(state.OrderBlocks);
-    MtfOrderBlockSettings.ApplyState(state.MultiTimeframe);
-    MssSettings.ApplyState(state.Mss);
-    PremiumDiscountSettings.ApplyState(state.PremiumDiscount);
-    SessionSettings.ApplyState(state.Sessions);
 
     // The MSS overlay offers a narrower set of timeframes than premium/discount;
     // FollowChartTimeframe only switches to the chart interval when it appears in the matching
     // list.
-    MssTimeFrames = Choices(KlineInterval.Min15, KlineInterval.Minute30, KlineInterval.Hour1,
-        KlineInterval.Hour4, KlineInterval.Day1);
-    PremiumDiscountTimeFrames = Choices(KlineInterval.Min15, KlineInterval.Minute30, KlineInterval.Hour1,
-        KlineInterval.Hour2, KlineInterval.Hour4, KlineInterval.Hour12, KlineInterval.Day1);
+    MssTimeFrames = Choices(KlineInterval.FifteenMinutes, KlineInterval.ThirtyMinutes, KlineInterval.OneHour,
+        KlineInterval.FourHours, KlineInterval.OneDay);
+    PremiumDiscountTimeFrames = Choices(KlineInterval.FifteenMinutes, KlineInterval.ThirtyMinutes, KlineInterval.OneHour,
+        KlineInterval.TwoHours, KlineInterval.FourHours, KlineInterval.TwelveHours, KlineInterval.OneDay);
     // Enabled only when the chart has candles, no fetch is running, and at least one MTF timeframe
     // is switched on.
     LoadMtfOrderBlocksCommand = new AsyncRelayCommand(_ => RefreshMtfAsync(refetch: true),

@@ -170,9 +170,9 @@ internal sealed class LensLmgChart
         // published, so the first render follows it.
         await _page.RunAsync(Call("setContext", context));
 
-        _lmg.MarkChartReady(symbol);
+        _lmg.MarkChartReady(symbol, chartUsesLiveData: true);
         _lmg.PublishCurrentProjection();
-        await _lmg.StartOrUpdateLiveAsync(_fetcher, Exchange, market.MarketType, symbol, market.TickSize);
+        await _lmg.StartOrUpdateLiveAsync(_fetcher, Exchange, market.MarketType, symbol, market.TickSize, chartUsesLiveData: true);
     }
 
     private async Task DrawAsync(LiquidityReplayProjectionV1 projection)

@@ -259,9 +259,9 @@ internal sealed class LensChartSession
             if (!await DrawAsync(candle, generation))
                 return ChartTick.Nothing;
 
-            // Extended when at least one bar was appended. Updated when only the open bar was
-            // replaced.
-            CandlesChanged?.Invoke(_candles.Count > before ? ChartChange.Extended : ChartChange.Updated);
+            // NewCandle when at least one bar was appended. FormingCandle when only the open bar
+            // was replaced.
+            CandlesChanged?.Invoke(_candles.Count > before ? ChartChange.NewCandle : ChartChange.FormingCandle);
             return new ChartTick(candle, null);
         }
         catch (LensServerException exception)

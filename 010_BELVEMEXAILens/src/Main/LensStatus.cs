@@ -45,10 +45,11 @@ internal static class LensStatus
         }
 
         // Zones whose start equals their end are skipped when picking the next session. If every
-        // zone is skipped, MinBy yields the default tuple, Name is null, and the plain "outside"
-        // label is shown.
+        // zone is skipped, DefaultIfEmpty gives MinBy the default tuple, Name is null, and the plain
+        // "outside" label is shown.
         var next = Zones.Where(zone => zone.Start(settings) != zone.End(settings))
             .Select(zone => (zone.Name, UntilStart: MinutesUntil(minute, zone.Start(settings))))
+            .DefaultIfEmpty()
             .MinBy(zone => zone.UntilStart);
         return next.Name is null
             ? (false, "بیرون از کیل‌زون")

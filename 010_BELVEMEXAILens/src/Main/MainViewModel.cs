@@ -9,6 +9,7 @@ using BELVEMEX.AI.Enterprise.Library.Interfaces;
 using BELVEMEX.AI.Enterprise.MarketData.Client;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Base;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Commands;
+using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Models;
 
 namespace BELVEMEX.AI.Lens.Main;
 
@@ -73,8 +74,8 @@ internal sealed class MainViewModel : ViewModelBase
         new("1h", KlineInterval.OneHour),
         new("2h", KlineInterval.TwoHours),
         new("4h", KlineInterval.FourHours),
-        new("1D", KlineInterval.Daily),
-        new("1W", KlineInterval.Weekly)
+        new("1D", KlineInterval.OneDay),
+        new("1W", KlineInterval.OneWeek)
     ];
 
     /// <summary>The licence details shown in the window.</summary>
@@ -95,7 +96,7 @@ internal sealed class MainViewModel : ViewModelBase
             {
                 // Only a timezone change affects the three radio flags; other settings changes are
                 // ignored.
-                if (e.PropertyName != nameof(LensSessionSettings.ChartTimezone)) return;
+                if (e.PropertyName != nameof(SessionVisualSettings.ChartTimezone)) return;
                 OnPropertyChanged(nameof(DisplayZoneIsTehran));
                 OnPropertyChanged(nameof(DisplayZoneIsUtc));
                 OnPropertyChanged(nameof(DisplayZoneIsNewYork));
@@ -275,7 +276,7 @@ internal sealed class MainViewModel : ViewModelBase
         ShowStatus($"در حال بارگذاری {symbol} {timeframe.Label}...", isError: false);
         try
         {
-            var outcome = await _chart.LoadAsync(symbol, timeframe.Interval);
+            var outcome = await _chart.LoadAsync(symbol, timeframe.Interval, CancellationToken.None);
             // A superseded load returns silently, leaving status to the newer request, whose own
             // finally also clears IsLoading.
             if (!outcome.IsCurrent) return;
@@ -307,7 +308,7 @@ internal sealed class MainViewModel : ViewModelBase
     {
         try
         {
-            var outcome = await _chart.TickAsync();
+            var outcome = await _chart.TickAsync(CancellationToken.None);
             var latest = outcome.Latest;
             if (latest is { } candle)
             {
