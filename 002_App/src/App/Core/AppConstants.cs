@@ -1,4 +1,5 @@
 using System.IO;
+using BELVEMEX.AI.Licensing.Desktop;
 
 namespace App.Core;
 
@@ -6,7 +7,7 @@ internal static class AppConstants
 {
     public const string DataSourceVariable = "BELVEMEX_IRAN_OPTION_DATA";
 
-    public static ReadOnlyList Descriptor => ReadOnlyList.IranOption;
+    public static LicensedApp Descriptor => LicensedApp.IranOption;
     /// <summary>
     /// Settings live per user under local application data, in the descriptor's settings folder.
     /// </summary>

@@ -10,6 +10,15 @@ internal sealed class LicenseInfo
     public byte[] AuthorityKey { get; }
     public byte[] ServerKey { get; }
     private Func<DateTimeOffset?> _expiry;
+
+    /// <param name="expiry">When the server's last signed grant runs out; null while there is none.</param>
+    public LicenseInfo(string license, byte[] authorityKey, byte[] serverKey, Func<DateTimeOffset?> expiry)
+    {
+        License = license;
+        AuthorityKey = authorityKey;
+        ServerKey = serverKey;
+        _expiry = expiry;
+    }
     /// <summary>
     /// A const, so every check against it is fixed when the code is compiled.
     /// </summary>

@@ -54,7 +54,7 @@ namespace App.Core
                 SizeToContent = SizeToContent.WidthAndHeight,
                 ResizeMode = ResizeMode.NoResize, ShowInTaskbar = owner == null,
                 FlowDirection = System.Windows.FlowDirection.RightToLeft,
-                FontFamily = TreeVisitor.Family, FontSize = 13,
+                FontFamily = BELVEMEX.AI.Lens.Views.LensFont.Family, FontSize = 13,
                 Background = CreateBrush(ThemePalette.Window), Foreground = CreateBrush(ThemePalette.Text),
                 Content = new Border
                 {

@@ -182,7 +182,7 @@ internal sealed class OptionMarginCard
         // strategy and symbol.
         var satisfied = workspace.ActiveLegs.Count(a =>
             a.Side == OrderSide.Sell &&
-            _returns.IsSatisfied(new OptionPairKey(a.PageId, a.StrategyId, a.Symbol)));
+            _returns.IsSatisfied(new OptionPairKey(a.Symbol)));
 
         if (satisfied > 0)
         {

@@ -69,53 +69,53 @@ internal sealed partial class OptionRadarViewModel : ViewModelBase
                 Pick("بازار تغییر زیادی نمی‌کند و من می‌خواهم از این کندی پول بگیرم.",
                     "I expect the market to stay quiet and I want to be paid for that."),
                 SelectGoal, Pick("قدیمی", "Old"), IconTone.Accent),
-            new(RadarGoal.FreeStock, Pick("سهم رایگان", "Free stock"),
+            new(RadarGoal.Hedging, Pick("سهم رایگان", "Free stock"),
                 Pick("یا سهم بخرم یا بفروشم؛ پول هر کدام را همان‌جا بده.",
                     "I will buy or sell stock anyway; pay me for the choice."),
                 SelectGoal, Pick("قدیمی", "Old"), IconTone.Accent),
-            new(RadarGoal.Directional, Pick("حدس جهت", "Guess a direction"),
+            new(RadarGoal.CapitalGain, Pick("حدس جهت", "Guess a direction"),
                 Pick("می‌دانم بازار یکی از دو طرف را می‌شکند و می‌خواهم همراه آن باشم.",
                     "I know the market breaks one way and I want to ride it."),
                 SelectGoal, Pick("قدیمی", "Old"), IconTone.Accent)
         };
         Outlooks = new ObservableCollection<RadarChoice<RadarOutlook>>
         {
-            new(RadarOutlook.SidewaysQuiet, Pick("بازار آرام", "Quiet market"),
+            new(RadarOutlook.Neutral, Pick("بازار آرام", "Quiet market"),
                 Pick("بازار نزدیک همین‌جا می‌ماند و جابه‌جایی زیادی در کار نیست.",
                     "The market stays around here with little movement."),
                 SelectOutlook, Pick("قدیمی", "Old"), IconTone.Up),
-            new(RadarOutlook.SidewaysBreakoutUp, Pick("آماده صعود", "Ready to rise"),
+            new(RadarOutlook.Volatile, Pick("آماده صعود", "Ready to rise"),
                 Pick("بازار احتمالاً کنار می‌ماند اما اگر شکست، باید بالا شکند.",
                     "The market likely stays put but, if it breaks, should break upward."),
                 SelectOutlook, Pick("قدیمی", "Old"), IconTone.Up),
-            new(RadarOutlook.SidewaysBreakoutDown, Pick("آماده افت", "Ready to fall"),
+            new(RadarOutlook.Volatile, Pick("آماده افت", "Ready to fall"),
                 Pick("بازار احتمالاً کنار می‌ماند اما اگر شکست، باید پایین بریزد.",
                     "The market likely stays put but, if it breaks, should break downward."),
                 SelectOutlook, Pick("قدیمی", "Old"), IconTone.Down),
-            new(RadarOutlook.ModerateUp, Pick("کمی صعود", "A little up"),
+            new(RadarOutlook.MildBullish, Pick("کمی صعود", "A little up"),
                 Pick("فکر می‌کنم بازار کمی بالا می‌رود.", "I think the market rises a little."),
                 SelectOutlook, Pick("قدیمی", "Old"), IconTone.Down),
-            new(RadarOutlook.ModerateDown, Pick("کمی افت", "A little down"),
+            new(RadarOutlook.MildBearish, Pick("کمی افت", "A little down"),
                 Pick("فکر می‌کنم بازار کمی پایین می‌آید.", "I think the market falls a little."),
                 SelectOutlook, Pick("قدیمی", "Old"), IconTone.Accent),
-            new(RadarOutlook.StrongUp, Pick("صعود شدید", "Strong rise"),
+            new(RadarOutlook.StrongBullish, Pick("صعود شدید", "Strong rise"),
                 Pick("فکر می‌کنم جهش رو به بالاست.", "I think the move is sharply up."),
                 SelectOutlook, Pick("قدیمی", "Old"), IconTone.Accent),
-            new(RadarOutlook.StrongDown, Pick("افت شدید", "Strong fall"),
+            new(RadarOutlook.StrongBearish, Pick("افت شدید", "Strong fall"),
                 Pick("فکر می‌کنم ریزش شدید در راه است.", "I think a sharp fall is coming."),
                 SelectOutlook, Pick("قدیمی", "Old"), IconTone.Accent)
         };
         Risks = new ObservableCollection<RadarChoice<RadarRisk>>
         {
-            new(RadarRisk.Unlimited, Pick("ریسک نامحدود قبول می‌کنم", "I accept unlimited risk"),
+            new(RadarRisk.Aggressive, Pick("ریسک نامحدود قبول می‌کنم", "I accept unlimited risk"),
                 Pick("سرمایه کم، همیشه برای خرید حق‌انتخاب تنها همین را دارید.",
                     "With little capital, this is the only thing you can always get."),
                 SelectRisk, Pick("قدیمی", "Old"), IconTone.Accent),
-            new(RadarRisk.Paid, Pick("خروج با هزینه بیشتر قابل قبول است", "Paying to exit is acceptable"),
+            new(RadarRisk.Balanced, Pick("خروج با هزینه بیشتر قابل قبول است", "Paying to exit is acceptable"),
                 Pick("برای محدود کردن ضرر، خروج هزینه دارد اما سقف در کار است.",
                     "Capping the loss costs something on exit, but the ceiling applies."),
                 SelectRisk, Pick("قدیمی", "Old"), IconTone.Accent),
-            new(RadarRisk.Capped, Pick("حتماً ضرر محدود می‌خواهم", "I want the loss capped"),
+            new(RadarRisk.Conservative, Pick("حتماً ضرر محدود می‌خواهم", "I want the loss capped"),
                 Pick("ضرر هرگز از مقدار مشخصی بیشتر نمی‌شود، هزینه‌اش را قبول می‌کنم.",
                     "The loss never exceeds a fixed amount, and I accept the cost."),
                 SelectRisk, Pick("قدیمی", "Old"), IconTone.Accent)
@@ -277,6 +277,17 @@ internal sealed partial class OptionRadarViewModel : ViewModelBase
             _ = RunAsync();
     }
 
+    /// <summary>The Persian text of a Persian/English pair: the desk is Persian.</summary>
+    private static string Pick(string persian, string english) => persian;
+
+    /// <summary>A step can be left forward once its question is answered.</summary>
+    private bool CanAdvance(int step) => step switch
+    {
+        1 => _goal is not null,
+        2 => _outlook is not null,
+        _ => _risk is not null,
+    };
+
     private void SelectGoal(RadarChoice<RadarGoal> choice) =>
         Select(choice, Goals, g => _goal = g, 1);
 
@@ -434,7 +445,7 @@ internal sealed partial class OptionRadarViewModel : ViewModelBase
                 Rows.Add(new CandidateRowView(
                     candidate,
                     new OptionScanRow(candidate.Scan, rank++,
-                        quantityStep: size, moneyUnit: _chain.AnalysisMoneyUnit),
+                        viewOnlyContractSize: size, moneyUnit: _chain.AnalysisMoneyUnit),
                     FormatMoney));
 
             OnPropertyChanged(nameof(HasRows));

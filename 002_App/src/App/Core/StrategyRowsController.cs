@@ -218,6 +218,19 @@ namespace App.Core
 
         private decimal Factor() => _returns.UnitFactor;
 
+        /// Each box's placeholder is the exchange margin of one contract of its leg in the display unit; its detail, the same in rial.
+        private void Recompute()
+        {
+            BELVEMEX.AI.Enterprise.Library.Models.Options.OptionStrategyWorkspace workspace = _builder.Workspace;
+            decimal f = Factor();
+            foreach (LegRowViewModel row in All)
+            {
+                decimal? margin = _returns.MarginPerContract(workspace, row.Symbol);
+                row.Placeholder = margin is { } m ? Rl(m) : string.Empty;
+                row.Detail = margin is { } r && f > 0 ? Div(Math.Round(r / f, 0)) : string.Empty;
+            }
+        }
+
         /// Gives the box collection of the strike slot a group item stands for.
         private sealed class SlotRowsConverter : IValueConverter
         {

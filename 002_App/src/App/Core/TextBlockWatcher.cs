@@ -98,7 +98,7 @@ internal static class TextBlockWatcher
     /// </summary>
     public static void TranslateTree(DependencyObject root)
     {
-        TreeVisitor.A(root);
+        BELVEMEX.AI.Lens.Views.LensFont.Apply(root);
         if (root is TextBlock textBlock)
         {
             WatchTextBlock(textBlock);

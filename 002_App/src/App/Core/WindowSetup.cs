@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using BELVEMEX.AI.Enterprise.Ict.Presentation.Theming;
+using BELVEMEX.AI.Licensing.Desktop;
 
 namespace App.Core
 {
@@ -62,7 +63,7 @@ namespace App.Core
         /// </summary>
         public static void InsertPersianLabel(DependencyObject root)
         {
-            var persian = ReadOnlyList.IranOption.DisplayName;
+            var persian = LicensedApp.IranOption.DisplayName;
             // Matches on both the exact Persian text and a size of at least 18, so smaller
             // occurrences of the same name are left alone; only the first match in tree order is
             // used.

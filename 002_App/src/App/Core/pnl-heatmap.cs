@@ -13,10 +13,10 @@ namespace App.Core;
 internal sealed record PnlDisplay(OptionPnlUnit Unit, string Text, bool OfMaxProfit = false)
 {
     /// <summary>
-    /// PerShare is counted as a percent unit here, so FormatValue gives it the percent style even
+    /// PercentOfMaxRisk is counted as a percent unit here, so FormatValue gives it the percent style even
     /// though its label reads as a per-contract amount.
     /// </summary>
-    public bool IsPercent => OfMaxProfit || Unit is OptionPnlUnit.Percentage or OptionPnlUnit.PerShare;
+    public bool IsPercent => OfMaxProfit || Unit is OptionPnlUnit.PercentOfCost or OptionPnlUnit.PercentOfMaxRisk;
 }
 
 internal static class PayoffCalculator
@@ -31,11 +31,11 @@ internal static class PayoffCalculator
 
     public static readonly IReadOnlyList<PnlDisplay> Units =
     [
-        new PnlDisplay(OptionPnlUnit.Rial, "ریال", false),
-        new PnlDisplay(OptionPnlUnit.Percentage, "درصد", false),
-        new PnlDisplay(OptionPnlUnit.PerContractShare, "هر تن دارایی پایه", false),
-        new PnlDisplay(OptionPnlUnit.PerShare, "هر قرارداد", false),
-        new PnlDisplay(OptionPnlUnit.Rial, PercentOfMaxProfitText, true),
+        new PnlDisplay(OptionPnlUnit.Usd, "ریال", false),
+        new PnlDisplay(OptionPnlUnit.PercentOfCost, "درصد", false),
+        new PnlDisplay(OptionPnlUnit.ContractValue, "هر تن دارایی پایه", false),
+        new PnlDisplay(OptionPnlUnit.PercentOfMaxRisk, "هر قرارداد", false),
+        new PnlDisplay(OptionPnlUnit.Usd, PercentOfMaxProfitText, true),
     ];
 
     private const double GreenHue = 152d;
@@ -97,24 +97,24 @@ internal static class PayoffCalculator
         return magnitude;
     }
 
-    public static MatrixTable BuildPayoffChart(OptionStrategyWorkspace workspace, OptionWorkspaceMetrics metrics, DateOnly date, PnlDisplay display, double rangePercent, double volatility, double spacingDays,
+    public static MatrixTable BuildPayoffChart(OptionStrategyWorkspace workspace, OptionWorkspaceMetrics metrics, DateOnly date, PnlDisplay display, double rangePercent, double volatility, double riskFreeRate,
         string unitName, string dateText, OptionFeePolicy feePolicy = null)
     {
         var today = date;
 
         if (metrics is null || !metrics.IsPayoffValid || workspace.ActiveLegs.Count == 0)
         {
-            return MatrixTable.A("هیچ پای فعالی وجود ندارد؛ نقشه حرارتی خالی است.");
+            return MatrixTable.Empty("هیچ پای فعالی وجود ندارد؛ نقشه حرارتی خالی است.");
         }
 
         if (workspace.UnderlyingPrice <= 0m)
         {
-            return MatrixTable.A("قیمت دارایی پایه تعیین نشده است.");
+            return MatrixTable.Empty("قیمت دارایی پایه تعیین نشده است.");
         }
 
         if (workspace.ActiveLegs.Max(leg => leg.Expiry) <= today)
         {
-            return MatrixTable.A("گسترهٔ تاریخ خالی است؛ همهٔ اختیارها منقضی‌ شده‌اند.");
+            return MatrixTable.Empty("گسترهٔ تاریخ خالی است؛ همهٔ اختیارها منقضی‌ شده‌اند.");
         }
 
         var spot = workspace.UnderlyingPrice;
@@ -123,10 +123,10 @@ internal static class PayoffCalculator
         // The small addition to the range keeps rungs that sit exactly on the ±range edge after
         // decimal rounding inside the builder's range check.
         var matrix = OptionTimeMatrixBuilder.Build(workspace, today, strikes, (decimal)rangePercent + 0.0001m, MaxDateColumns, volatility,
-            feePolicy: feePolicy, minimumSpacingDays: spacingDays);
+            feePolicy: feePolicy, riskFreeRate: riskFreeRate);
         if (matrix.Strikes.Count == 0 || matrix.Dates.Count == 0)
         {
-            return MatrixTable.A(matrix.Caveat ?? "تولید ماتریس محاسبات ناموفق بود.");
+            return MatrixTable.Empty(matrix.Caveat ?? "تولید ماتریس محاسبات ناموفق بود.");
         }
 
         // The last date is taken as expiry, and only that column shows exact values. Every other
@@ -240,11 +240,11 @@ internal static class PayoffCalculator
 
         return unit.Unit switch
         {
-            OptionPnlUnit.PerContractShare => StringTable.Fy() + FormatNumeral(value) + StringTable.StringEntry034() + unitText,
-            OptionPnlUnit.Percentage => value >= 0m
+            OptionPnlUnit.ContractValue => StringTable.Fy() + FormatNumeral(value) + StringTable.StringEntry034() + unitText,
+            OptionPnlUnit.PercentOfCost => value >= 0m
                 ? StringTable.FY() + Money(value) + StringTable.FZ()
                 : StringTable.FX() + Money(-value) + StringTable.FZ(),
-            OptionPnlUnit.PerShare => value >= 0m
+            OptionPnlUnit.PercentOfMaxRisk => value >= 0m
                 ? StringTable.FY() + Money(value) + StringTable.Fz()
                 : StringTable.FX() + Money(-value) + StringTable.Fz(),
             _ => value >= 0m

@@ -12,8 +12,6 @@ using App.Core;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Helpers;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Views;
 
-using IranOption = BELVEMEX.AI.IranOption.Ict.Properties.Resources;
-
 namespace App.OptionPayoff;
 
 /// <summary>
@@ -75,7 +73,7 @@ internal sealed class WatermarkOverlay : FrameworkElement
     /// <summary>
     /// The brand plus the licensee on one line.
     /// </summary>
-    public static string BuildTitle(string text) => IranOption.DisplayName + " \u00B7 " + text;
+    public static string BuildTitle(string text) => AppConstants.Descriptor.DisplayName + " \u00B7 " + text;
 
     /// <summary>
     /// Adds a watermark to every payoff chart below <paramref name="root"/> whose

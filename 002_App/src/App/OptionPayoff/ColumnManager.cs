@@ -594,7 +594,7 @@ namespace App.OptionPayoff
 
         // Columns the XAML already provides need only their binding; the header, resize
         // bounds, style and context menu are the designer's, untouched.
-        private DataGridColumn BindFigure(DataGridColumn column, bool put, Func<OptionRowFigures, string> text)
+        private DataGridColumn BindFigure(DataGridColumn column, bool put, Func<OptionQuote, string> text)
         {
             // A column that is not bound keeps its own content but is still sorted by the desk.
             if (column is DataGridBoundColumn bound)
@@ -667,7 +667,7 @@ namespace App.OptionPayoff
         }
 
         private DataGridColumn CreateFigureColumn(DataGridColumn column, string heading, bool put,
-            Func<OptionRowFigures, string> text, OptionChainIntent intent)
+            Func<OptionQuote, string> text, OptionChainIntent intent)
         {
             // The cast throws unless the template is a text column. The template itself stays in
             // place as its own column.
@@ -712,7 +712,7 @@ namespace App.OptionPayoff
             return column;
         }
 
-        private Binding FigureBinding(bool put, Func<OptionRowFigures, string> text) =>
+        private Binding FigureBinding(bool put, Func<OptionQuote, string> text) =>
             new Binding(StringTable.FQ()) { Mode = BindingMode.OneWay, Converter = new FigureConverter(_model, put, text) };
 
         /// <summary>
@@ -868,9 +868,9 @@ namespace App.OptionPayoff
         {
             private readonly OptionChainFiguresModel _model;
             private readonly bool _put;
-            private readonly Func<OptionRowFigures, string> _text;
+            private readonly Func<OptionQuote, string> _text;
 
-            public FigureConverter(OptionChainFiguresModel model, bool put, Func<OptionRowFigures, string> text)
+            public FigureConverter(OptionChainFiguresModel model, bool put, Func<OptionQuote, string> text)
             {
                 _model = model;
                 _put = put;

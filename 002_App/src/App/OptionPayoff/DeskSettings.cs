@@ -208,7 +208,7 @@ internal sealed class DeskSettings
         this.Save();
     }
 
-    public void SetColumns(IReadOnlyList<string> favorites)
+    public void SetFavorites(IReadOnlyList<string> favorites)
     {
         this.Favorites = favorites.ToList();
         this.Save();

@@ -9,8 +9,8 @@ namespace App.OptionPayoff;
 /// </summary>
 internal static class KeyVerifier
 {
-    public static readonly string AuthoritySha256 = "AUTHORITY_KEY_SHA256_PLACEHOLDER";
-    public static readonly string ServerSha256 = "SERVER_KEY_SHA256_PLACEHOLDER";
+    public static readonly string AuthoritySha256 = "73BBB88D8E2EB1BA94BFFE01E73076E5EC5793F3B89F8063D575B958E7BF8DF4";
+    public static readonly string ServerSha256 = "08B473F28A592A12AA8D06E52201272D49944B6E622BDE2183B8EA53C9B3C08B";
 
     /// <summary><c>true</c> iff <paramref name="key"/> is non-empty and its SHA-256, as hex, equals the pin.</summary>
     public static bool VerifyKeyHash(byte[] key, string pin) =>

@@ -53,4 +53,6 @@ internal static partial class LegacyFileMigrator
         {
         }
     }
+
+    private static bool IsWritable(string path) => !File.GetAttributes(path).HasFlag(FileAttributes.ReadOnly);
 }

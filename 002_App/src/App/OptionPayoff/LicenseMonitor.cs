@@ -1,3 +1,6 @@
+using System.IO;
+using BELVEMEX.AI.Enterprise.MarketData.Client;
+using BELVEMEX.AI.Lens.Activation;
 using BELVEMEX.AI.Licensing;
 
 namespace App.OptionPayoff;
@@ -26,6 +29,50 @@ internal sealed partial class LicenseMonitor : IDisposable
 
     public event Action<string>? Locked;
     public event Action<string>? StateChanged;
+
+    private readonly Func<string, CancellationToken, Task<string?>> _check;
+
+    /// <param name="check">Re-checks the licence: null when the server granted it again, otherwise the
+    /// refusal's code or reason. A transport fault may also throw.</param>
+    public LicenseMonitor(string license, Func<string, CancellationToken, Task<string?>> check, TimeProvider? time = null)
+    {
+        _license = license;
+        _check = check;
+        _time = time ?? TimeProvider.System;
+        _stop = new CancellationTokenSource();
+        _lastGrant = _time.GetTimestamp();
+    }
+
+    /// <summary>
+    /// One check. A grant restarts the offline window; a licence refusal locks at once; anything
+    /// else counts as offline and locks once the last grant is older than <see cref="Grace"/>.
+    /// </summary>
+    public async Task CheckAsync(CancellationToken cancellationToken)
+    {
+        string? reason;
+        try
+        {
+            reason = await _check(_license, cancellationToken).ConfigureAwait(false);
+        }
+        catch (Exception ex) when (ex is HttpRequestException or TimeoutException or IOException or LensServerException)
+        {
+            reason = ex is LensServerException refused ? LensMessages.For(refused) : ex.Message;
+        }
+
+        if (reason is null)
+        {
+            Interlocked.Exchange(ref _lastGrant, _time.GetTimestamp());
+            StateChanged?.Invoke(string.Empty);
+        }
+        else if (LicenseRefusals.Contains(reason) || _time.GetElapsedTime(Interlocked.Read(ref _lastGrant)) >= Grace)
+        {
+            Lock(reason);
+        }
+        else
+        {
+            StateChanged?.Invoke(reason);
+        }
+    }
 
     /// <summary>Starts the periodic checks; they run until the monitor is disposed.</summary>
     public void Start() => RunPeriodicChecksAsync(_stop.Token);

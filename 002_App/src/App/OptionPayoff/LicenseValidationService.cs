@@ -14,6 +14,11 @@ internal static partial class AuthorityGuard
         value is not null &&
         KeyVerifier.VerifyKeyHash(value.AuthorityKey, KeyVerifier.AuthoritySha256) &&
         VerifyAuthoritySignature(value);
+
+    /// <summary>The licence text carries the authority's P-256 signature over its payload.</summary>
+    private static bool VerifyAuthoritySignature(LicenseInfo value) =>
+        LicenseCodec.Split(value.License) is var (payload, signature) &&
+        P256.Verify(value.AuthorityKey, LicenseCodec.SignedMessage(payload), signature);
 }
 
 internal static partial class ServerGuard
@@ -28,4 +33,11 @@ internal static partial class ServerGuard
         value is not null &&
         KeyVerifier.VerifyKeyHash(value.ServerKey, KeyVerifier.ServerSha256) &&
         VerifyServerSignature(value);
+
+    /// <summary>
+    /// The session only keeps grants whose signature checks against the server key; such a grant
+    /// must have run out no longer than <see cref="Slack"/> ago.
+    /// </summary>
+    private static bool VerifyServerSignature(LicenseInfo value) =>
+        value.GetExpiry() is { } until && DateTimeOffset.UtcNow < until + Slack;
 }

@@ -19,6 +19,8 @@ internal sealed partial class OptionChainStatusViewModel : ViewModelBase
     public const string CompactTag = "Compact";
     public const string SiteUrl = "https://optiondesk.example";
     public const string NoExpiriesTag = "NoExpiries";
+    public const string UpGlyph = "▲ ", DownGlyph = "▼ ", SincePhraseUp = "+", SincePhraseDown = "−";
+    public const string PriceChangeSeparator = " (", PriceChangeSuffix = "٪)";
 
     private readonly ITsetmcOptionMarketData _data;
     private FeedStatus _state;
@@ -274,9 +276,9 @@ internal sealed partial class OptionChainStatusViewModel : ViewModelBase
             ? (FeedStatus.Waiting, I18n.Get("IranOption_StateWaiting"))
             : answer.Freshness switch
             {
-                TsetmcFreshnessState.Fresh => (FeedStatus.Live, I18n.Get("IranOption_StateLive")),
+                TsetmcFreshnessState.Live => (FeedStatus.Live, I18n.Get("IranOption_StateLive")),
                 TsetmcFreshnessState.Stale => (FeedStatus.Stale, I18n.Get("IranOption_StateStale")),
-                TsetmcFreshnessState.Closed => (FeedStatus.Closed, I18n.Get("IranOption_StateClosed")),
+                TsetmcFreshnessState.MarketClosed => (FeedStatus.Closed, I18n.Get("IranOption_StateClosed")),
                 _ => (FeedStatus.Unknown, I18n.Get("IranOption_StateUnknown")),
             };
         State = next.State;

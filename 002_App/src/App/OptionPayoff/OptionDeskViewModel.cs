@@ -244,7 +244,7 @@ namespace App.OptionPayoff
             /// Stands in when no history source is given; every symbol yields an empty list, never
             /// null.
             /// </summary>
-            public Task<IReadOnlyList<(DateOnly Date, decimal Value)>> LoadHistoryAsync(string symbol, CancellationToken cancellationToken) => Task.FromResult<IReadOnlyList<(DateOnly Date, decimal Value)>>(Array.Empty<(DateOnly, decimal)>());
+            public Task<IReadOnlyList<(DateOnly, decimal)>> GetClosePricesAsync(string symbol, CancellationToken cancellationToken) => Task.FromResult<IReadOnlyList<(DateOnly, decimal)>>(Array.Empty<(DateOnly, decimal)>());
             public static readonly EmptyPriceHistory Instance = new EmptyPriceHistory();
         }
     }

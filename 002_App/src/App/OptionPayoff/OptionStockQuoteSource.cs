@@ -60,7 +60,7 @@ internal sealed class OptionStockQuoteSource
 
         // The selection may change while awaiting, so the result is stored only if the underlying
         // is still the same.
-        var book = await _source.a(code, ct);
+        var book = await _source.GetOrderBookAsync(code, ct);
         if (_chain.SelectedUnderlying != key)
             return;
 

@@ -70,6 +70,82 @@ internal sealed partial class OptionStrategyMenu
     private readonly Path _icon;
     private readonly ScrollViewer _body;
 
+    /// <summary>
+    /// The category chips take the strategy list's place in its grid; the open category's rows
+    /// float over the view on its layer grid.
+    /// </summary>
+    private OptionStrategyMenu(OptionStrategyView view, OptionStrategyBuilderViewModel builder, System.Windows.Controls.ListBox currentList,
+        Grid workspace, Grid layer, DeskSettings? settings)
+    {
+        _view = view;
+        _builder = builder;
+        _settings = settings;
+        _workspace = workspace;
+        _layer = new Canvas();
+        _favorites = settings?.StrategyFavorites.ToList() ?? [];
+
+        Menu = new StackPanel();
+        foreach (var category in HelpBuilder.Categories)
+        {
+            Menu.Children.Add(CategoryButton(category));
+        }
+        System.Windows.Controls.Grid.SetRow(Menu, System.Windows.Controls.Grid.GetRow(currentList));
+        System.Windows.Controls.Grid.SetColumn(Menu, System.Windows.Controls.Grid.GetColumn(currentList));
+        currentList.Visibility = Visibility.Collapsed;
+        workspace.Children.Add(Menu);
+
+        _icon = SvgRw(HelpBuilder.StarIcon, StringTable.StringEntry063(), 18.0);
+        _title = Tb(14.0, FontWeights.SemiBold, StringTable.StringEntry072());
+        _english = Tb(11.0, FontWeights.Normal, StringTable.StringEntry073());
+        _english.FlowDirection = FlowDirection.LeftToRight;
+        _count = Tb(12.0, FontWeights.SemiBold, StringTable.StringEntry063());
+        _count.Margin = new Thickness(8.0, 0.0, 8.0, 0.0);
+        CloseButton = ButtonRow(SvgRw("M6 6L18 18 M18 6L6 18", StringTable.StringEntry073(), 12.0), null);
+        CloseButton.Click += delegate { Close(); };
+        var names = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(10.0, 0.0, 0.0, 0.0) };
+        names.Children.Add(_title);
+        names.Children.Add(_english);
+        var header = new DockPanel { Margin = new Thickness(0.0, 0.0, 0.0, 8.0) };
+        DockPanel.SetDock(_icon, Dock.Left);
+        DockPanel.SetDock(CloseButton, Dock.Right);
+        DockPanel.SetDock(_count, Dock.Right);
+        header.Children.Add(_icon);
+        header.Children.Add(CloseButton);
+        header.Children.Add(_count);
+        header.Children.Add(names);
+        _rows = new StackPanel();
+        _body = new ScrollViewer { Content = _rows, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        var content = new DockPanel();
+        DockPanel.SetDock(header, Dock.Top);
+        content.Children.Add(header);
+        content.Children.Add(_body);
+        Panel = new Border
+        {
+            Child = content,
+            Width = PanelWidth,
+            Padding = new Thickness(10.0),
+            CornerRadius = new CornerRadius(6.0),
+            BorderThickness = new Thickness(1.0),
+            HorizontalAlignment = HorizontalAlignment.Left,
+            VerticalAlignment = VerticalAlignment.Top,
+            Visibility = Visibility.Collapsed,
+        };
+        Panel.SetResourceReference(Border.BackgroundProperty, StringTable.StringEntry070());
+        Panel.SetResourceReference(Border.BorderBrushProperty, StringTable.StringEntry071());
+        _layer.Children.Add(Panel);
+        System.Windows.Controls.Grid.SetRowSpan(_layer, Math.Max(1, layer.RowDefinitions.Count));
+        System.Windows.Controls.Grid.SetColumnSpan(_layer, Math.Max(1, layer.ColumnDefinitions.Count));
+        System.Windows.Controls.Panel.SetZIndex(_layer, 50);
+        layer.Children.Add(_layer);
+
+        // A strategy chosen elsewhere is highlighted in the open list too.
+        builder.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(OptionStrategyBuilderViewModel.SelectedStrategy)) Tabs();
+        };
+        Refresh();
+    }
+
     public static OptionStrategyMenu? FindByView(OptionStrategyView view) => ByView.TryGetValue(view, out var result) ? result : null;
 
     public static OptionStrategyMenu? FindByBuilder(OptionStrategyBuilderViewModel builder) =>
@@ -109,7 +185,7 @@ internal sealed partial class OptionStrategyMenu
         IEnumerable<HelpSection> rows = key == StringTable.StringEntry1035()
             ? HelpBuilder.From(_favorites)
             : key == StringTable.StringEntry1238()
-                ? HelpBuilder.Rows.Where((HelpSection row) => MatrixCell.Matches(row, OptionStrategyViewHelpers.Query))
+                ? HelpBuilder.Rows.Where((HelpSection row) => OptionSearchHelper.ContainsAllTermsInFields(row, OptionStrategyViewHelpers.Query))
                 : HelpBuilder.Of(key);
         return rows.Where(Direct).ToList();
     }
@@ -197,7 +273,7 @@ internal sealed partial class OptionStrategyMenu
         // Typing a query that matches anything jumps straight into the search view; clearing the
         // query or losing all matches closes the search view but leaves an ordinary category open
         // and re-rendered so its direction filter and favourite stars stay current.
-        if (OptionStrategyViewHelpers.Query.Length > 0 && MatrixCell.Matches(OptionStrategyViewHelpers.Query).Count > 0)
+        if (OptionStrategyViewHelpers.Query.Length > 0 && OptionSearchHelper.SplitQueryTerms(OptionStrategyViewHelpers.Query).Count > 0)
         {
             Open(StringTable.StringEntry1238());
         }

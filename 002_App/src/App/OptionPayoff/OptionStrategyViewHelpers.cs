@@ -66,7 +66,7 @@ internal static class OptionStrategyViewHelpers
         // driving the same control.
         var strikeSlots = Descendants<ItemsControl>(view).FirstOrDefault(items => ReferenceEquals(items.ItemsSource, builder.StrikeSlots));
         if (strikeSlots is not null && strikeSlots.Tag is not StrategyRowsController)
-            StrikeSlotsPresenter.Attach(strikeSlots, builder, lens);
+            StrikeMenu.Install(strikeSlots, builder, lens);
 
         if (rows is not null)
         {
@@ -175,7 +175,7 @@ internal static class OptionStrategyViewHelpers
             // Both filter values are copied into locals so the predicate keeps the values from
             // this call.
             var direction = Direction;
-            var terms = MatrixCell.Tokenize(Query);
+            var terms = OptionSearchHelper.SplitQueryTerms(Query);
             var query = Query;
             // With no direction and no search terms, the filter is removed rather than set to
             // accept everything. A definition matches the text either directly or through any help
@@ -184,8 +184,8 @@ internal static class OptionStrategyViewHelpers
                 ? null
                 : item => item is OptionStrategyDefinition definition
                     && (direction is null || GetDirectionLabel(definition) == direction)
-                    && (MatrixCell.Matches(definition, query)
-                        || HelpBuilder.Rows.Any(row => row.Kind == definition.Kind && MatrixCell.Matches(row, query)));
+                    && (OptionSearchHelper.ContainsAllTerms(definition, query)
+                        || HelpBuilder.Rows.Any(row => row.Kind == definition.Kind && OptionSearchHelper.ContainsAllTermsInFields(row, query)));
         }
 
         OptionStrategyMenu.FindByBuilder(builder)?.Refresh();

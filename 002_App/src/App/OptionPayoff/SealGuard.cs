@@ -44,7 +44,7 @@ internal static class SealGuard
             return true;
         }
 
-        if (seal.IsCompletedSuccessfully && seal.Result == ChainHealth.Valid)
+        if (seal.IsCompletedSuccessfully && seal.Result == ChainHealth.Sealed)
         {
             return true;
         }

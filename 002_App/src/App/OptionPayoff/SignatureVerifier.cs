@@ -81,7 +81,7 @@ internal static class SignatureVerifier
             // Only the signature value is checked here; trust in the certificate is decided
             // separately by ChainsToPublisher against the embedded root.
             signed.CheckSignature(verifySignatureOnly: true);
-            return ChainsToPublisher(signed) ? ChainHealth.Valid : ChainHealth.Broken;
+            return ChainsToPublisher(signed) ? ChainHealth.Sealed : ChainHealth.Broken;
         }
         catch (Exception ex) when (ex is System.Security.Cryptography.CryptographicException
                                    or AsnContentException

@@ -103,7 +103,7 @@ internal static partial class StrategyBuilderHelpers
 
     public static OptionLegEditorResult ApplyAlternative(OptionWorkspaceLeg leg, OptionLegAlternative alternative)
     {
-        var editor = new OptionLegEditorViewModel(leg, new TreeVisitor<OptionLegAlternative>(alternative));
+        var editor = new OptionLegEditorViewModel(leg, new[] { alternative });
         editor.PickAlternative(alternative);
         return editor.BuildResult();
     }
@@ -416,6 +416,21 @@ internal static partial class StrategyBuilderHelpers
 
         internal Button Down => _down;
         internal Button Up => _up;
+
+        /// <summary>Shows the row's strike; each button is enabled only when a listed strike lies its way.</summary>
+        private void Refresh()
+        {
+            var builder = Builder;
+            if (DataContext is not OptionBuilderLegRow row)
+            {
+                _text.Text = string.Empty;
+                return;
+            }
+            _text.Text = row.StrikeText;
+            bool movable = builder != null && builder.CanDragLeg(row.Index);
+            _down.IsEnabled = movable && OptionPayoffRail.FindNearestStrike(builder!.ListedStrikes(row.Index), row.Leg.Strike, -1) is not null;
+            _up.IsEnabled = movable && OptionPayoffRail.FindNearestStrike(builder!.ListedStrikes(row.Index), row.Leg.Strike, 1) is not null;
+        }
 
         private Button Spin(string text, string tip, int direction)
         {

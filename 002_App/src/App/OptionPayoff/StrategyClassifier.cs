@@ -90,7 +90,7 @@ internal static class StrategyClassifier
     {
         ArgumentNullException.ThrowIfNull(definition);
         // This kind always returns false, whatever its legs add up to.
-        if (definition.Kind == OptionStrategyKind.CashSecured20Pct) return false;
+        if (definition.Kind == OptionStrategyKind.CashSecuredPut) return false;
         // A held stock counts as a long call here, so a covered call with equal quantities nets to
         // zero.
         int netCall = definition.Legs.Where(static l => l.Type == OptionType.Call).Sum(static l => Sign(l.Side) * l.QuantityRatio)

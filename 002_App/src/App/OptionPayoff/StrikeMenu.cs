@@ -78,7 +78,7 @@ internal sealed class StrikeMenu {
         row.SetValue(DockPanel.LastChildFillProperty, true);
 
         var label = new FrameworkElementFactory(typeof(TextBlock));
-        label.SetBinding(TextBlock.TextProperty, new Binding(nameof(OptionStrikeChoice.Label)));
+        label.SetBinding(TextBlock.TextProperty, new Binding(nameof(OptionStrategyStrikeSlot.Label)));
         label.SetValue(FrameworkElement.WidthProperty, 132.0);
         label.SetValue(FrameworkElement.MarginProperty, new Thickness(0, 0, 8, 0));
         label.SetValue(TextBlock.FontSizeProperty, 11.5);
@@ -100,8 +100,8 @@ internal sealed class StrikeMenu {
         var combo = new FrameworkElementFactory(typeof(ComboBox));
         combo.SetValue(Control.FontSizeProperty, 12.0);
         combo.SetValue(FrameworkElement.FlowDirectionProperty, FlowDirection.RightToLeft);
-        combo.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(OptionStrikeChoice.Contracts)));
-        combo.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(OptionStrikeChoice.Selected)) { Mode = BindingMode.TwoWay });
+        combo.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(nameof(OptionStrategyStrikeSlot.Choices)));
+        combo.SetBinding(Selector.SelectedItemProperty, new Binding(nameof(OptionStrategyStrikeSlot.Selected)) { Mode = BindingMode.TwoWay });
         combo.SetValue(ItemsControl.ItemTemplateProperty, itemTemplate);
         // Gives automation clients a stable id to find the combo by.
         combo.SetValue(AutomationProperties.AutomationIdProperty, "StrategyStrikeContractComboBox");

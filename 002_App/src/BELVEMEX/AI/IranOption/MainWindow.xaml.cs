@@ -30,7 +30,7 @@ internal partial class MainWindow : Window
 
     private void OpenMatrix()
     {
-        LabMatrixWindow.ShowMatrix(this, Desk.a());
+        LabMatrixWindow.ShowMatrix(this, Desk.CreateStrategyTable());
     }
 
     private string GetAnalysisMoneyUnit()
@@ -168,7 +168,7 @@ internal partial class MainWindow : Window
         // The new theme is saved before asking, so choosing not to restart still applies it on the
         // next start, as the tooltip then says.
         bool light = !ThemeManager.IsLight;
-        Desk.Settings.A(light);
+        Desk.Settings.SetLightTheme(light);
         if (!MessageDialogs.ShowChoice(ThemeManager.ResolveThemeKey(light) + StringTable.StringEntry048(), StringTable.StringEntry049(), StringTable.StringEntry050(), StringTable.StringEntry051(), this))
         {
             ThemeSwitch.ToolTip = StringTable.StringEntry052() + ThemeManager.ResolveThemeKey(light) + StringTable.StringEntry053();

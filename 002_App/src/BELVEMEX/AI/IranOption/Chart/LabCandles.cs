@@ -102,5 +102,5 @@ internal sealed class LabCandles : FrameworkElement
     static FormattedText Text(string s, Brush brush, double ppd) =>
         new(
             s, CultureInfo.InvariantCulture, FlowDirection.LeftToRight,  // prices and 1404/… dates
-            new Typeface(TreeVisitor.Family), 11, brush, ppd);
+            new Typeface(BELVEMEX.AI.Lens.Views.LensFont.Family, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal), 11, brush, ppd);
 }
