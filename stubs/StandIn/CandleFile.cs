@@ -13,10 +13,10 @@ public static class CandleFile
 {
     static readonly ConcurrentDictionary<string, IReadOnlyList<CandleSeries>> Loaded = new();
 
-    public static string DefaultPath => Path.Combine(StandInApp.DataFolder, "lens", "candles.csv");
+    static string DefaultPath => Path.Combine(StandInApp.DataFolder, "lens", "candles.csv");
 
     /// <summary>'#' lines are comments, '@symbol,category,tickSize,stepSeconds' starts a series, other lines are time(s),o,h,l,c,v.</summary>
-    public static IReadOnlyList<CandleSeries> Load(string? path = null) => Loaded.GetOrAdd(path ?? DefaultPath, p =>
+    public static IReadOnlyList<CandleSeries> Load() => Loaded.GetOrAdd(DefaultPath, p =>
     {
         var all = new List<CandleSeries>();
         List<Candle>? rows = null;
@@ -37,7 +37,7 @@ public static class CandleFile
         return all;
     });
 
-    public static CandleSeries? Find(string symbol, string? path = null) => Load(path).FirstOrDefault(s => s.Symbol == symbol);
+    public static CandleSeries? Find(string symbol) => Load().FirstOrDefault(s => s.Symbol == symbol);
 
     /// <summary>Candles merged into buckets of the given seconds, aligned to multiples of it since the epoch.</summary>
     public static List<Candle> Aggregate(IReadOnlyList<Candle> candles, long seconds)

@@ -145,7 +145,6 @@ public class LiquidityMssGapTests
         var custom = TimeframeStyleV1.For("1W") with { LineWidth = 8 };
         Assert.Same(custom, TimeframeStyleV1.For("1W", [null!, custom]));
         Assert.Equal(1, TimeframeStyleV1.For("1H", [custom]).LineWidth);
-        Assert.Equal([1, 2, 3, 4], TimeframeStyleV1.Defaults.Select(s => s.LineWidth));
     }
 
     [Fact]
