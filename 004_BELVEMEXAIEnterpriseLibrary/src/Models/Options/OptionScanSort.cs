@@ -24,7 +24,5 @@ public enum OptionScanSort
     /// decide first, before ResultId's credit-first tie-break reaches the budget axis.
     /// When Range is the selected primary tab, <c>IssuancePlanner.ScanRanked</c> applies this
     /// as the primary key instead of whatever <c>ScanOptions.Sort</c> holds.</summary>
-    RangeResult,
-
-    Liquidity
+    RangeResult
 }

@@ -63,7 +63,7 @@ public sealed record OptionScanPreset(string Name, string Description, OptionSca
  MaxWidthSteps = 3, MinReturnOnRisk = 0.15m,
  MinOpenInterest = 25m, MinVolume24h = 5m, MaxSpreadPercent = 6m,
  MaxLeggingCostUsd = null,
- SortBy = OptionScanSort.Liquidity,
+ SortBy = OptionScanSort.LeggingCost,
  }),
  ];
 }
