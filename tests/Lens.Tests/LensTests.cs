@@ -8,6 +8,7 @@ using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Models;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Services;
 using BELVEMEX.AI.Enterprise.MarketData.Client;
 using BELVEMEX.AI.Enterprise.Modules.LiquidityMssGap.Contracts.V1;
+using BELVEMEX.AI.Lens.Activation;
 using BELVEMEX.AI.Lens.Analysis;
 using BELVEMEX.AI.Lens.Chart;
 using BELVEMEX.AI.Lens.Connection;
@@ -75,8 +76,7 @@ public sealed class LensTests : IAsyncLifetime
         var preferences = Path.Combine(_folder, ChartPreferences.FileName);
         new ChartPreferences("XRPUSDT", KlineInterval.FourHours).Save(preferences);
         // The licence's figures are no part of this test: an empty About stands in their place.
-        var about = RuntimeHelpers.GetUninitializedObject(typeof(MainViewModel).GetConstructors()[0].GetParameters()[2].ParameterType);
-        var model = (MainViewModel)Activator.CreateInstance(typeof(MainViewModel), chart, _fetcher, about, preferences)!;
+        var model = new MainViewModel(chart, _fetcher, (AboutViewModel)RuntimeHelpers.GetUninitializedObject(typeof(AboutViewModel)), preferences);
         Assert.Equal(KlineInterval.FourHours, model.SelectedTimeframe.Interval);
 
         // The server's list first; the stored XRPUSDT is not on it, so its chart is refused before any fetch.
