@@ -71,6 +71,8 @@ public class OverlayTests
         Assert.Contains(ChartLibrary.Placeholder, page);
         Assert.Contains("id=\"chart-container\"", page);
         Assert.Contains("window.BELVEMEX.liquidityMssGap = Object.freeze", page); // LiquidityMssGapChartScript.Content
+        Assert.Contains("var chart = ", page); // the globals the LMG script draws through
+        Assert.Contains("var candlestickSeries = ", page);
         var scripts = typeof(IctChartScripts).GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
             .Select(m => (string)m.Invoke(null, m.GetParameters().Select(p => p.ParameterType == typeof(bool) ? (object)true : "[]").ToArray())!)
             .Concat(["loadHistory([])", "setLogo('x')", "setLogoPlacement({})"]);
