@@ -178,8 +178,7 @@ internal sealed class OptionMarginCard
             Append(StringTable.StringEntry291(), Money(margin.Rial.IfEveryShortNaked), false);
         }
 
-        // Counts sell legs whose pair key the returns model marks satisfied, matching by page,
-        // strategy and symbol.
+        // Counts sell legs whose pair key the returns model marks satisfied, matching by symbol.
         var satisfied = workspace.ActiveLegs.Count(a =>
             a.Side == OrderSide.Sell &&
             _returns.IsSatisfied(new OptionPairKey(a.Symbol)));

@@ -4,7 +4,7 @@ using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Commands;
 namespace App.Core;
 
 /// <summary>
-/// One answer card of the radar wizard: its value, texts, badge and tone. Choosing it marks it and
+/// One answer card of the radar wizard: its value, texts and badge. Choosing it marks it and
 /// hands it to the wizard, which unmarks the other cards of the same step.
 /// </summary>
 internal sealed class RadarChoice<T> : ViewModelBase
@@ -17,7 +17,6 @@ internal sealed class RadarChoice<T> : ViewModelBase
         Title = title;
         Description = description;
         Badge = badge;
-        Tone = tone;
         SelectCommand = new RelayCommand(_ => { IsSelected = true; select(this); });
     }
 
@@ -25,7 +24,6 @@ internal sealed class RadarChoice<T> : ViewModelBase
     public string Title { get; }
     public string Description { get; }
     public string Badge { get; }
-    public IconTone Tone { get; }
     public RelayCommand SelectCommand { get; }
 
     public bool IsSelected

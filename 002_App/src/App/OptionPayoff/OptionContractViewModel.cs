@@ -17,7 +17,6 @@ internal sealed class OptionContractViewModel : ViewModelBase
     private readonly OptionChainFiguresModel _lab;
     private readonly IOrderBookProvider? _books;
     private readonly IDailyBarProvider? _bars;
-    private readonly Func<DateTime> _utcNow;
     private readonly global::App.Core.MarginModel _margin;
     private decimal _strike;
     private bool _isCall, _isOpen;
@@ -33,26 +32,22 @@ internal sealed class OptionContractViewModel : ViewModelBase
         _lab = lab;
         _books = books;
         _bars = bars;
-        _utcNow = utcNow;
         _margin = margin;
         CloseCommand = new RelayCommand(_ => IsOpen = false);
     }
 
     public RelayCommand CloseCommand { get; }
     public bool IsOpen { get => _isOpen; private set => SetProperty(ref _isOpen, value); }
-    public bool IsCall => _isCall;
     public OptionQuote Figures { get => _figures; private set => SetProperty(ref _figures, value); }
     public TsetmcOrderBook? Book { get => _book; private set => SetProperty(ref _book, value); }
     public IReadOnlyList<TsetmcDailyBar> Bars { get => _candles; private set => SetProperty(ref _candles, value); }
     public string MarginText { get => _marginText; private set => SetProperty(ref _marginText, value); }
-    public DateTime UpdatedUtc { get; private set; }
 
     /// <summary>Opens the page on one side of a ladder row and loads it with its candles.</summary>
     public async Task A(OptionStrikeRow row, bool isCall, CancellationToken cancellationToken)
     {
         _strike = row.Strike;
         _isCall = isCall;
-        OnPropertyChanged(nameof(IsCall));
         IsOpen = true;
         await RefreshAsync(cancellationToken, true);
     }
@@ -76,8 +71,6 @@ internal sealed class OptionContractViewModel : ViewModelBase
         {
             // The page keeps what it last read.
         }
-        UpdatedUtc = _utcNow();
-        OnPropertyChanged(nameof(UpdatedUtc));
     }
 
     private decimal? ContractSize() => _chain.AnalysisContracts.Select(c => c.ContractSize).FirstOrDefault(s => s is > 0m);

@@ -82,7 +82,7 @@ public partial class App : Application
         _monitor = new LicenseMonitor(text, async (licence, ct) =>
         {
             LicenseCheck check = activation.CheckHere(licence);
-            if (!check.IsValid && check.Status != LicenseStatus.SoftwareUpdateRequired)
+            if (!check.IsValid)
                 return check.Status switch
                 {
                     LicenseStatus.Expired => LicenseStatusCodes.LicenseExpired,
@@ -98,7 +98,7 @@ public partial class App : Application
         // A licence file changed on disk is checked again; one that no longer passes closes the desk.
         _watch = new FileWatch(store.FilePath, () => Dispatcher.BeginInvoke(() =>
         {
-            if (activation.CheckHere(store.Read()) is { IsValid: false, Status: not LicenseStatus.SoftwareUpdateRequired } refused && _watch is not null) Close(main, refused.Message);
+            if (activation.CheckHere(store.Read()) is { IsValid: false } refused && _watch is not null) Close(main, refused.Message);
         }));
         main.Show();
     }

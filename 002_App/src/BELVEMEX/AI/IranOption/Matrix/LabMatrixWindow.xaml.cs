@@ -117,7 +117,7 @@ internal partial class LabMatrixWindow : Window
             var row = table.Rows[r];
             double y = HeadHeight + (r * RowHeight);
             // The current-price row is recognised only by this exact marker text.
-            bool current = row.Marker == "قیمت فعلی";
+            bool current = row.Marker == "قیمت فعلی پایه";
             DrawCell(width - PriceWidth, y, PriceWidth, RowHeight, row.PriceText, row.Marker,
                 current ? ThemePalette.Deep : ThemePalette.Raised,
                 ThemePalette.Text,
