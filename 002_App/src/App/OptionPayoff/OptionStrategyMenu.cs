@@ -273,7 +273,7 @@ internal sealed partial class OptionStrategyMenu
         // Typing a query that matches anything jumps straight into the search view; clearing the
         // query or losing all matches closes the search view but leaves an ordinary category open
         // and re-rendered so its direction filter and favourite stars stay current.
-        if (OptionStrategyViewHelpers.Query.Length > 0 && HelpBuilder.Rows.Any(row => OptionSearchHelper.ContainsAllTermsInFields(row, OptionStrategyViewHelpers.Query)))
+        if (OptionStrategyViewHelpers.Query.Length > 0 && OptionSearchHelper.SplitQueryTerms(OptionStrategyViewHelpers.Query).Count > 0)
         {
             Open(StringTable.StringEntry1238());
         }
