@@ -114,6 +114,7 @@ internal sealed class OptionChainFiguresModel
         decimal intrinsic = IranOptionLabFigures.Intrinsic(spot, row.Strike, isCall);
         decimal breakeven = IranOptionLabFigures.Breakeven(row.Strike, premium, isCall);
         decimal? distance = premium > 0m ? IranOptionLabFigures.BreakevenDistance(breakeven, spot) : null;
+        decimal? timeValue = premium > 0m ? IranOptionLabFigures.TimeValue(premium, intrinsic) : null;
         decimal? theoretical = _chain.SelectedExpiry is { } expiry && factor > 0m
             ? ComputeTheoreticalPrice(row.Strike * factor, expiry, isCall) / factor : null;
         decimal? change = side is { LastPrice: > 0m, YesterdayPrice: > 0m } ? (side.LastPrice - side.YesterdayPrice) / side.YesterdayPrice : null;
@@ -130,7 +131,7 @@ internal sealed class OptionChainFiguresModel
             premium > 0m ? Price(breakeven) : dash,
             distance is { } d ? ReturnsModel.FormatPercent(d) : dash,
             Price(intrinsic),
-            premium > 0m ? _chain.IranPrice(IranOptionLabFigures.TimeValue(premium, intrinsic)) : dash,
+            timeValue is { } time ? _chain.IranPrice(time) : dash,
             Count(volume),
             inTheMoney ? StringTable.StringEntry900() : StringTable.StringEntry171(),
             Price(side?.LastPrice))
@@ -153,7 +154,7 @@ internal sealed class OptionChainFiguresModel
                 [nameof(OptionQuote.Breakeven)] = premium > 0m ? breakeven : null,
                 [nameof(OptionQuote.BreakevenDistance)] = distance,
                 [nameof(OptionQuote.Intrinsic)] = intrinsic,
-                [nameof(OptionQuote.TimeValue)] = premium > 0m ? premium - intrinsic : null,
+                [nameof(OptionQuote.TimeValue)] = timeValue,
                 [nameof(OptionQuote.Volume)] = volume,
                 [nameof(OptionQuote.Last)] = side?.LastPrice,
                 [nameof(OptionQuote.ValueTraded)] = value,
