@@ -39,13 +39,13 @@ public static class CandleFile
 
     public static CandleSeries? Find(string symbol) => Load().FirstOrDefault(s => s.Symbol == symbol);
 
-    /// <summary>Candles merged into buckets of the given seconds, aligned to multiples of it since the epoch.</summary>
-    public static List<Candle> Aggregate(IReadOnlyList<Candle> candles, long seconds)
+    /// <summary>Candles merged into buckets of the given seconds, aligned to multiples of it since the epoch plus offset.</summary>
+    public static List<Candle> Aggregate(IReadOnlyList<Candle> candles, long seconds, long offset = 0)
     {
         var result = new List<Candle>();
         foreach (var c in candles)
         {
-            var bucket = c.Time - c.Time % seconds;
+            var bucket = c.Time - (c.Time - offset) % seconds;
             if (result.Count > 0 && result[^1].Time == bucket)
             {
                 var b = result[^1];

@@ -78,12 +78,13 @@ public static class LensKlineStream
         var start = ((end - iv.Offset) / iv.Seconds - 1) * iv.Seconds + iv.Offset;
         var rows = series.Candles.Where(c => c.Time >= start && c.Time < start + iv.Seconds).ToList();
         if (series.Candles[0].Time > start || rows.Count == 0) return null;
+        var bar = CandleFile.Aggregate(rows, iv.Seconds, iv.Offset)[0];
         string S(decimal d) => d.ToString(CultureInfo.InvariantCulture);
         return new
         {
             start = start * 1000, end = (start + iv.Seconds) * 1000 - 1, interval = parts[1],
-            open = S(rows[0].Open), close = S(rows[^1].Close), high = S(rows.Max(c => c.High)), low = S(rows.Min(c => c.Low)),
-            volume = S(rows.Sum(c => c.Volume)), confirm = true, timestamp = end * 1000,
+            open = S(bar.Open), close = S(bar.Close), high = S(bar.High), low = S(bar.Low),
+            volume = S(bar.Volume), confirm = true, timestamp = end * 1000,
         };
     }
 
