@@ -3,6 +3,7 @@ using App.Core;
 using App.OptionPayoff;
 using BELVEMEX.AI.Enterprise.Library.Enums;
 using BELVEMEX.AI.Enterprise.Library.IranOptions;
+using BELVEMEX.AI.Enterprise.Library.IranOptions.Pricing;
 using BELVEMEX.AI.Enterprise.Library.Models;
 using BELVEMEX.AI.Enterprise.Library.Models.Options;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Models;
@@ -36,7 +37,10 @@ public sealed class StandIn : IAsyncLifetime
             ServerCertificateCustomValidationCallback = (_, cert, _, _) => cert?.Thumbprint == StandInApp.Certificate.Thumbprint,
         });
         Data = new TsetmcLocalOptionMarketData(new TsetmcDirectFetchRoute(Http, Time, "stand-in",
-            new Uri(Address, "api/Instrument/GetInstrumentOptionMarketWatch").ToString()), Time);
+            new Uri(Address, "api/Instrument/GetInstrumentOptionMarketWatch").ToString()), Time)
+        {
+            Pricing = IranOptionPricingSettings.Default with { PriceEachSide = true }, // as App.OnStartup builds it
+        };
     }
 
     public async Task DisposeAsync() { if (_app is not null) await _app.DisposeAsync(); }
@@ -90,6 +94,11 @@ public sealed class DeskTests(StandIn f) : IClassFixture<StandIn>
         Assert.Equal("بازار باز", desk.Market);
         // The refresh tick hands the desk's interval (3 s by default) to the source.
         Assert.Equal(TimeSpan.FromSeconds(3), ((TsetmcLocalOptionMarketData)f.Data).RefetchInterval);
+
+        // The contract page asks the 2800 call's book by its instrument code (bestlimits.csv), then the underlying's candles.
+        await desk.ContractPage.A(desk.Chain.Strikes[0], isCall: true, CancellationToken.None);
+        Assert.Equal(("17914401175772326", 316m, 328m), (desk.ContractPage.Book!.InsCode, desk.ContractPage.Book.BestBid, desk.ContractPage.Book.BestAsk));
+        Assert.Equal(30, desk.ContractPage.Bars.Count);
     }
 }
 
@@ -130,6 +139,8 @@ public sealed class LabTests(StandIn f) : IClassFixture<StandIn>
         Assert.Equal(credit, at.ExpiryPnl);
         Assert.Equal(200_000m - credit, at.Capital);
         Assert.Equal(credit / (200_000m - credit), at.Returns.ToExpiry);
+        // Today the sold call, marked from its bid IV, still holds time value: less than the whole credit is made.
+        Assert.True(at.TodayPnl is > 0m and < 117_000m, $"today's P&L {at.TodayPnl}");
 
         string sold = workspace.Legs.Single(l => l.Side == OrderSide.Sell).Symbol;
         desk.Margins.SetRial(sold, 150_000m);

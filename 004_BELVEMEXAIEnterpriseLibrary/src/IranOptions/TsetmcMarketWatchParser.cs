@@ -128,6 +128,7 @@ public static class TsetmcMarketWatchParser
         return new TsetmcOptionQuote
         {
             IsCall = isCall,
+            InsCode = Text(row, "insCode" + s)!,
             Ticker = TsetmcText.Normalize(Text(row, "lVal18AFC" + s, required: false)),
             BestBid = Number(row, "pMeDem" + s)!.Value,
             BestBidQuantity = Number(row, "qTitMeDem" + s)!.Value,

@@ -4,6 +4,8 @@ namespace BELVEMEX.AI.Enterprise.Library.IranOptions;
 public sealed record TsetmcOptionQuote
 {
     public required bool IsCall { get; init; }
+    /// <summary>The contract's TSETMC instrument code (digits), the key of its history and book routes.</summary>
+    public string InsCode { get; init; } = "";
     /// <summary>The contract's ticker; blank when the row carries none.</summary>
     public string Ticker { get; init; } = "";
     public decimal BestBid { get; init; }

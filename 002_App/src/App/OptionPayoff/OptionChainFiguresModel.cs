@@ -62,10 +62,12 @@ internal sealed class OptionChainFiguresModel
     public async Task B(CancellationToken cancellationToken)
     {
         if (_history is not IDailyBarProvider bars) return;
-        foreach (var symbol in _chain.Strikes.SelectMany(r => new[] { r.Call, r.Put }).Where(q => q.Exists).Select(q => q.Symbol).ToList())
+        foreach (var (row, isCall) in _chain.Strikes.SelectMany(r => new[] { (r, true), (r, false) }).ToList())
         {
-            try { _average5[symbol] = TsetmcDailyBars.AverageValue(await bars.GetDailyBarsAsync(symbol, cancellationToken)); }
-            catch (Exception ex) when (ex is HttpRequestException or ArgumentException) { _average5[symbol] = null; }
+            var quote = isCall ? row.Call : row.Put;
+            if (!quote.Exists) continue;
+            try { _average5[quote.Symbol] = InsCodeOf(row, isCall) is { } code ? TsetmcDailyBars.AverageValue(await bars.GetDailyBarsAsync(code, cancellationToken)) : null; }
+            catch (Exception ex) when (ex is HttpRequestException or ArgumentException) { _average5[quote.Symbol] = null; }
         }
         FiguresChanged?.Invoke();
     }
@@ -76,6 +78,10 @@ internal sealed class OptionChainFiguresModel
         string selected = _chain.SelectedUnderlying;
         return (await _data.GetUnderlyingsAsync(cancellationToken)).FirstOrDefault(u => u.Name == selected)?.InsCode;
     }
+
+    /// <summary>The TSETMC instrument code of one side of a ladder row, which its history and book routes take; null when the snapshot lacks the row.</summary>
+    public string? InsCodeOf(OptionStrikeRow row, bool isCall) =>
+        PairAt(_chain.SelectedExpiry, row.Strike) is { } pair ? (isCall ? pair.Call : pair.Put).InsCode : null;
 
     /// <summary>The Black-Scholes price in the analysis unit at the historical volatility and the desk's rate; null without them.</summary>
     public decimal? ComputeTheoreticalPrice(decimal strike, DateOnly expiry, bool isCall) =>

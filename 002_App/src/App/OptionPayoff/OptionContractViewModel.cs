@@ -63,7 +63,7 @@ internal sealed class OptionContractViewModel : ViewModelBase
             : string.Empty;
         try
         {
-            if (_books is not null && quote.Exists) Book = await _books.GetOrderBookAsync(quote.Symbol, cancellationToken);
+            if (_books is not null && quote.Exists && _lab.InsCodeOf(row, _isCall) is { } insCode) Book = await _books.GetOrderBookAsync(insCode, cancellationToken);
             if (withBars && _bars is not null && await _lab.LoadUnderlyingCodeAsync(cancellationToken) is { } code)
                 Bars = await _bars.GetDailyBarsAsync(code, cancellationToken);
         }

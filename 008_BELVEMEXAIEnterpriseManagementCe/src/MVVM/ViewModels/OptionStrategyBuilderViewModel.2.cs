@@ -345,7 +345,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
     public Func<OptionStrategyConfirmation, bool>? ConfirmAction { get; set; }
     /// <summary>میزبان باز/بستن ویرایشگر پا.</summary>
     public Func<OptionLegEditorViewModel, bool>? LegEditorHost { get; set; }
-    /// <summary>تزریق‌شده از خارج (صفحه/تست‌ها) برای نوشتن و خواندن clipboard.</summary>
+    /// <summary>تزریق‌شده از خارج (برنامه/تست‌ها) برای نوشتن و خواندن clipboard.</summary>
     public Action<string>? ClipboardWriter { get; set; }
     public Func<string>? ClipboardReader { get; set; }
 

@@ -3,6 +3,7 @@ using System.Windows;
 using App.Core;
 using App.OptionPayoff;
 using BELVEMEX.AI.Enterprise.Library.IranOptions;
+using BELVEMEX.AI.Enterprise.Library.IranOptions.Pricing;
 using BELVEMEX.AI.Lens.Activation;
 using BELVEMEX.AI.Lens.Connection;
 using BELVEMEX.AI.Lens.Views;
@@ -72,9 +73,13 @@ public partial class App : Application
             origin is null ? null : new Uri(origin, new Uri(TsetmcVenue.OptionMarketWatchBase).AbsolutePath).ToString()))
         {
             FailureBackoff = AppConstants.FailureBackoff,
+            // Each side priced: sold legs are marked from the bid IV (LegGreeksUpdater).
+            Pricing = IranOptionPricingSettings.Default with { PriceEachSide = true },
         };
         var desk = new OptionDeskViewModel(data, DeskSettings.Load(AppConstants.Folder), about.LicenseId, TimeProvider.System,
             new TsetmcHistorySource(http, TimeProvider.System, origin));
+        desk.Strategy.ClipboardWriter = Clipboard.SetText;
+        desk.Strategy.ClipboardReader = Clipboard.GetText;
         var main = new MainWindow(desk, about);
         MainWindow = main;
         ShutdownMode = ShutdownMode.OnMainWindowClose;
