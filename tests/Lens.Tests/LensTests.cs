@@ -143,6 +143,16 @@ public sealed class LensTests : IAsyncLifetime
     }
 
     [Fact]
+    public void Analysis_applies_the_saved_display_zone_when_it_is_built()
+    {
+        var statePath = Path.Combine(_folder, AnalysisState.FileName);
+        new AnalysisState { Sessions = new() { ChartTimezone = DisplayTimeZoneService.TehranId } }.Save(statePath);
+        _ = new LensAnalysisViewModel(new LensChartSession(_fetcher, _page), _page, _fetcher, AnalysisState.Read(statePath), statePath,
+            new LastCandleExtremeSettings(), _ => Task.CompletedTask, (_, _) => { });
+        Assert.Equal(DisplayTimeZoneService.TehranId, DisplayTimeZoneService.CurrentId);
+    }
+
+    [Fact]
     public void Lmg_projection_reaches_the_page_as_a_render_script()
     {
         var lmg = new LiquidityMssGapDebuggerViewModel(new LiquidityMssGapSeedLoader(),

@@ -121,6 +121,8 @@ public LensAnalysisViewModel(
     MssSettings.PropertyChanged += OnMssSettingsChanged;
     PremiumDiscountSettings.PropertyChanged += OnPremiumDiscountSettingsChanged;
     SessionSettings.PropertyChanged += OnSessionSettingsChanged;
+    // The saved display zone is applied once here; OnSessionSettingsChanged applies later changes.
+    DisplayTimeZoneService.Apply(SessionSettings.ChartTimezone);
     // The rows need their own subscriptions because a row edit does not raise PropertyChanged on
     // MtfOrderBlockSettings itself.
     WatchTimeframeRows(MtfOrderBlockSettings.TimeFrameConfigs);

@@ -286,7 +286,23 @@ function drawPremiumDiscount(pd) {
 }
 function clearPremiumDiscount() { return setLayer('premiumDiscount', []); }
 
-// ---- ICT kill zones: bands over the intraday bars whose time of day (chart time zone) is inside a window ----
+// ---- display time zone: the time axis and the crosshair read chartTimezone ----
+// Per tick mark type (year, month, day, time, time with seconds), then the crosshair's date and time.
+const timeFormats = [{ year: 'numeric' }, { month: 'short' }, { day: 'numeric' },
+    { hour: '2-digit', minute: '2-digit', hourCycle: 'h23' }, { hour: '2-digit', minute: '2-digit', second: '2-digit', hourCycle: 'h23' },
+    { day: '2-digit', month: 'short', year: '2-digit', hour: '2-digit', minute: '2-digit', hourCycle: 'h23' }];
+function setDisplayZone(zone) {
+    const f = timeFormats.map(o => {
+        try { return new Intl.DateTimeFormat(navigator.language, Object.assign({ timeZone: zone }, o)); }
+        catch (e) { return new Intl.DateTimeFormat(navigator.language, Object.assign({ timeZone: 'UTC' }, o)); }
+    });
+    chart.applyOptions({
+        localization: { timeFormatter: t => f[5].format(new Date(t * 1000)) },
+        timeScale: { tickMarkFormatter: (t, type) => f[type].format(new Date(t * 1000)) }
+    });
+}
+
+// ---- ICT kill zones: bands over the intraday bars whose New York time of day is inside a window ----
 let sessions = null;
 const formatters = {};
 function minuteOfDay(t, zone) {
@@ -313,7 +329,7 @@ function buildSessions() {
             [s.showIctNewYorkPmSession, s.ictNewYorkPmStartMinutes, s.ictNewYorkPmEndMinutes, s.ictNewYorkPmColor, s.ictNewYorkPmOpacity, 'NY PM'],
             [s.showIctAsiaSession, s.ictAsiaStartMinutes, s.ictAsiaEndMinutes, s.ictAsiaColor, s.ictAsiaOpacity, 'Asia']
         ].filter(z => z[0]);
-        const minutes = d.map(c => minuteOfDay(c.time, s.chartTimezone || 'America/New_York'));
+        const minutes = d.map(c => minuteOfDay(c.time, 'America/New_York'));
         for (const [, start, end, color, opacity, name] of zones) {
             let from = -1;
             for (let i = 0; i <= d.length; i++) {
@@ -328,7 +344,11 @@ function buildSessions() {
     }
     return setLayer('sessions', shapes);
 }
-function updateSessionSettings(settings) { sessions = settings; return buildSessions(); }
+function updateSessionSettings(settings) {
+    sessions = settings;
+    setDisplayZone(settings?.chartTimezone || 'America/New_York');
+    return buildSessions();
+}
 
 // ---- last-candle extremes ----
 function drawLastCandleExtremes(levels) {
