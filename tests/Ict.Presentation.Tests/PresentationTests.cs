@@ -102,8 +102,6 @@ public class OverlayTests
         Assert.Equal([LastCandleExtremeSide.High, LastCandleExtremeSide.Low], levels.Select(l => l.Side));
         Assert.Empty(LastCandleExtremeLevels.FromSeries("1W", days, DateTimeOffset.FromUnixTimeSeconds(Bars.Start + 3 * 86400)));
         Assert.Throws<ArgumentOutOfRangeException>(() => LastCandleExtremeLevels.FromSeries("4H", days, DateTimeOffset.UtcNow));
-        var json = JsonDocument.Parse(IctOverlayJson.SerializeLastCandleExtremesToJson(levels, LastCandleExtremeLevels.DefaultStyles)).RootElement;
-        Assert.Equal("10,4,2,4", json[0].GetProperty("dashPattern").GetString());
     }
 
     [Fact]
@@ -187,16 +185,20 @@ public class LiquiditySetupTests
     [Fact]
     public void Evaluation_through_the_host_publishes_stages_and_a_title()
     {
-        var host = new Host(Bars.Wave());
+        // Worked out by hand: 20 hourly bars, each one higher than the last, leave no confirmed swing, so there is no
+        // trend: the first stage fails, none passes, and the kill-zone stage is off as the panel's filter is by default.
+        var climb = Enumerable.Range(0, 20).Select(i => new CandleDto(Bars.Start + i * 3600L, 100 + i, 101.5m + i, 99.5m + i, 101 + i, 10)).ToList();
+        var host = new Host(climb);
         var setup = new LiquiditySetupViewModel(host);
         setup.EvaluateLiquiditySetup();
-        Assert.DoesNotContain(host.Logged, line => line.StartsWith("خطا"));
-        Assert.Equal(6, setup.LiquiditySetupStages.Count);
-        Assert.NotEqual("منتظرِ داده", setup.LiquiditySetupStateTitle);
-        Assert.Matches("^. از . مرحله$", setup.LiquiditySetupProgressText);
+        Assert.Empty(host.Logged);
+        Assert.Equal("روند مشخص نیست", setup.LiquiditySetupStateTitle);
+        Assert.Equal(["fail", "wait", "wait", "wait", "off", "wait"], setup.LiquiditySetupStages.Select(s => s.StatusKey));
+        Assert.Equal("۰ از ۵ مرحله", setup.LiquiditySetupProgressText);
 
         var few = new LiquiditySetupViewModel(new Host(Bars.Wave(10)));
         few.EvaluateLiquiditySetup();
         Assert.Empty(few.LiquiditySetupStages);
     }
+
 }

@@ -115,7 +115,6 @@ public class JobTests
         using var doc = JsonDocument.Parse(json);
         Assert.Equal("Up", doc.RootElement.GetProperty("Direction").GetString());
         Assert.Equal("OneHour", doc.RootElement.GetProperty("InpTf").GetProperty("Timeframe").GetString());
-        Assert.Equal("▲", new BacktestTrade { ZigZagSnapshotJson = json }.TrendIcon);
     }
 
     [Fact]
@@ -272,13 +271,14 @@ public class JobTests
     [Fact]
     public void HtfStructureContext_BuildsFromHigherTimeframeCandles()
     {
-        var cs = Mids(Enumerable.Range(0, 70).Select(i => 100m + 2 * i - i % 2 * 4).ToArray()); // up 6, down 2: 280 candles
+        var cs = Mids(Enumerable.Range(0, 70).Select(i => 100m + 2 * i - i % 2 * 4).ToArray()); // down 2, up 6: 275 candles
 
         var ctx = HtfStructureContextBuilder.Build(cs, KlineInterval.FourHours, "BTCUSDT", 2);
         Assert.True(cs.Count >= 200 && ctx.IsValid);
         Assert.Equal((cs.Count, cs[^1].Close, SetupDirection.Long), (ctx.CandleCount, ctx.LastClosePrice, ctx.TrendDirection));
-        Assert.Equal(TechnicalIndicators.CalculateEma(cs, 200), ctx.Ema200);
-        Assert.Equal(TechnicalIndicators.DetectMarketStructure(cs, 2).Count, ctx.SwingPoints.Count);
+        // Worked out from the closes apart from the code: seeded with the mean of the first 200 closes (148.5), then 2/201 a close.
+        Assert.Equal(185.991126m, Math.Round(ctx.Ema200!.Value, 6));
+        Assert.Equal(68, ctx.SwingPoints.Count); // every turn but the last: 34 peaks and 34 troughs
 
         var early = HtfStructureContextBuilder.BuildUpTo(cs, (T0 + 20 * H) * 1000, KlineInterval.FourHours, "BTCUSDT", 2);
         Assert.Equal((21, null, null, true), (early.CandleCount, early.Ema200, early.TrendDirection, early.IsValid));

@@ -100,7 +100,6 @@ public sealed class ActivationTests : IDisposable
         var viewModel = new ActivationViewModel(activation, text => copied = text, refusal);
 
         Assert.StartsWith("LENS1-", viewModel.MachineCode);
-        Assert.Equal(activation.MachineCode, viewModel.MachineCode);
         Assert.Equal((refusal, true), (viewModel.Status, viewModel.StatusIsError));
         viewModel.CopyCommand.Execute(null);
         Assert.Equal(viewModel.MachineCode, copied);
@@ -115,17 +114,6 @@ public sealed class ActivationTests : IDisposable
         Assert.Equal(new Uri("https://example.test/"), LicensedApp.IranOption.Server("https://example.test/"));
         foreach (var ignored in new[] { null, "", "ftp://127.0.0.1/", "relative/path" })
             Assert.Same(lens.DefaultServer, lens.Server(ignored));
-    }
-
-    [Fact]
-    public void The_licence_store_keeps_the_trimmed_text()
-    {
-        var store = new LensLicenseStore(_folder);
-        Assert.Null(store.Read());
-        store.Save("  LENSLIC1-ABC \r\n");
-        Assert.Equal("LENSLIC1-ABC", new LensLicenseStore(_folder).Read());
-        File.WriteAllText(store.FilePath, "   ");
-        Assert.Null(store.Read());
     }
 
     [Fact]

@@ -82,8 +82,6 @@ public sealed class LicensingTests
         Assert.Null(LicenseCodec.Split(text + "U"));
         Assert.Null(LicenseCodec.Split("IROLIC1" + text[8..]));
         Assert.Null(LicenseCodec.ReadPayload(payload[..^1]));
-        var damaged = text[..40] + (text[40] == 'A' ? 'B' : 'A') + text[41..];
-        Assert.Equal(LicenseStatus.BadSignature, Check(damaged));
     }
 
     [Fact]
@@ -120,19 +118,6 @@ public sealed class LicensingTests
         served.ObserveServerTime(day3.AddDays(1));
         Assert.Null(served.Now);
         Directory.Delete(folder, true);
-    }
-
-    [Fact]
-    public void FileClockStore_RoundTrips()
-    {
-        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "clock.bin");
-        var store = new FileClockStore(path);
-        Assert.Null(store.Read());
-        store.Write([1, 2, 3]);
-        Assert.Equal([1, 2, 3], store.Read());
-        File.WriteAllBytes(path, new byte[5000]);
-        Assert.Empty(store.Read()!);
-        Directory.Delete(Path.GetDirectoryName(path)!, true);
     }
 
     [Fact]

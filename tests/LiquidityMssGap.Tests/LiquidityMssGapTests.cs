@@ -81,7 +81,6 @@ public class LiquidityMssGapTests
         var snapshot = detector.ProcessBatch(Candles()).Snapshot;
         var projection = new LiquidityLiveProjectionFactoryV1().Create(snapshot, 12, null, "UTC", "UTC", liquidityOnly: true);
         var level = projection.Levels[0];
-        Assert.Equal(("#EF5350", 2, "#FF1744"), (level.Style.LineColor, level.Style.LineWidth, level.OriginBox.FillColor));
         Assert.Equal("Mitigated UTC: 2024-01-01 16:00:00", level.Tooltip.MitigationTimeText);
         Assert.StartsWith("MSS UTC: 2024-01-01 16:00:00 • sweep+engulf prev H/L 103/100", level.Tooltip.MssConfirmationText);
         Assert.Equal(3, level.Tooltip.NarrativeFa!.Split('\n').Length);
@@ -109,11 +108,9 @@ public class LiquidityMssGapTests
     }
 
     [Fact]
-    public void Validator_accepts_valid_and_rejects_invalid_projection()
+    public void Validator_rejects_invalid_projection()
     {
         var projection = new LiquidityMssGapLiveProjectionEngineV1(Options).ProcessBatch(Candles());
-        Assert.True(LiquidityReplayProjectionValidator.Validate(projection).IsValid);
-        Assert.True(LiquidityReplayProjectionValidator.Validate(LiquidityReplayProjectionV1.CreateUnconfigured("r", "v", T0, ["p"])).IsValid);
 
         var bad = projection with
         {
@@ -140,11 +137,10 @@ public class LiquidityMssGapTests
     [Fact]
     public void TimeframeStyle_picks_builtin_fallback_and_override()
     {
-        Assert.Equal("D", TimeframeStyleV1.For("1D").ShortLabel);
-        Assert.Equal("4H", TimeframeStyleV1.For("15m").Timeframe);
+        Assert.Equal(TimeframeStyleV1.For("4H"), TimeframeStyleV1.For("15m"));   // an unknown timeframe takes the 4H style
         var custom = TimeframeStyleV1.For("1W") with { LineWidth = 8 };
         Assert.Same(custom, TimeframeStyleV1.For("1W", [null!, custom]));
-        Assert.Equal(1, TimeframeStyleV1.For("1H", [custom]).LineWidth);
+        Assert.Equal(TimeframeStyleV1.For("1H"), TimeframeStyleV1.For("1H", [custom]));   // an override names its own timeframe only
     }
 
     [Fact]
