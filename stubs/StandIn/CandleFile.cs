@@ -37,6 +37,9 @@ public static class CandleFile
         return all;
     });
 
+    /// <summary>Bucket offset that starts weeks on Monday (1970-01-05, four days after the epoch's Thursday).</summary>
+    public const long MondayWeeks = 345600;
+
     public static CandleSeries? Find(string symbol) => Load().FirstOrDefault(s => s.Symbol == symbol);
 
     /// <summary>Candles merged into buckets of the given seconds, aligned to multiples of it since the epoch plus offset.</summary>

@@ -13,7 +13,7 @@ public static class LensKlineStream
     /// <summary>Topic interval → (bucket seconds, bucket offset); weeks start on Monday (1970-01-05).</summary>
     static readonly Dictionary<string, (long Seconds, long Offset)> Intervals = new()
     {
-        ["60"] = (3600, 0), ["240"] = (14400, 0), ["D"] = (86400, 0), ["W"] = (604800, 345600),
+        ["60"] = (3600, 0), ["240"] = (14400, 0), ["D"] = (86400, 0), ["W"] = (604800, CandleFile.MondayWeeks),
     };
 
     public static void Map(WebApplication app)

@@ -28,7 +28,7 @@ public static class LensMarketRoutes
             var seconds = minutes * 60L;
             if (seconds % series.StepSeconds != 0)
                 return Error(400, "LENS_BAD_REQUEST", $"The interval must be a multiple of {series.StepSeconds / 60} minutes.");
-            var candles = CandleFile.Aggregate(series.Candles, seconds)
+            var candles = CandleFile.Aggregate(series.Candles, seconds, seconds % 604800 == 0 ? CandleFile.MondayWeeks : 0)
                 .Where(c => c.Time * 1000 >= start && c.Time * 1000 <= end).TakeLast(limit)
                 .Select(c => new { time = c.Time, open = c.Open, high = c.High, low = c.Low, close = c.Close, volume = c.Volume });
             return Results.Json(new { candles });

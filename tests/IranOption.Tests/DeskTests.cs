@@ -20,8 +20,10 @@ namespace IranOption.Tests;
 /// </summary>
 public sealed class StandIn : IAsyncLifetime
 {
-    /// <summary>A Tehran session morning before the stand-in's expiries (2026-02-18 and 2026-03-18).</summary>
-    public static readonly DateTime Now = new(2026, 1, 10, 6, 0, 0, DateTimeKind.Utc);
+    /// <summary>Whole weeks the stand-in moves its TSETMC dates today (its rows stand as of the day it runs).</summary>
+    public static readonly int Moved = TsetmcRoutes.DaysMoved(DateTime.UtcNow);
+    /// <summary>A Tehran session morning before the stand-in's expiries (2026-02-18 and 2026-03-18 as served today).</summary>
+    public static readonly DateTime Now = new DateTime(2026, 1, 10, 6, 0, 0, DateTimeKind.Utc).AddDays(Moved);
     WebApplication? _app;
     public Uri Address { get; private set; } = null!;
     public HttpClient Http { get; private set; } = null!;
@@ -148,7 +150,7 @@ public sealed class LabTests(StandIn f) : IClassFixture<StandIn>
         Assert.Equal(15, ladder.Count);
         Assert.Contains(2800m, ladder);
         var matrix = OptionTimeMatrixBuilder.Build(workspace, today, ladder, 15.0001m, PayoffCalculator.MaxDateColumns, 1.0);
-        Assert.Equal(new DateOnly(2026, 2, 18), matrix.Dates[^1]);
+        Assert.Equal(new DateOnly(2026, 2, 18).AddDays(StandIn.Moved), matrix.Dates[^1]);
         var metrics = desk.Strategy.Metrics!;
         int top = matrix.Strikes.Count - 1;
         Assert.Equal((316m - 199m) * 1000m, matrix.At(0, matrix.Dates.Count - 1).Pnl);

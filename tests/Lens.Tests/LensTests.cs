@@ -49,7 +49,7 @@ sealed class FirstPageMidFile(IMarketDataFetcher inner) : IMarketDataFetcher
 
 public sealed class LensTests : IAsyncLifetime
 {
-    internal const long FileStart = 1736121600, FileEnd = FileStart + 2 * 86400; // stubs/data/lens/candles.csv: 2 days of 5-minute bars
+    internal const long FileStart = 1736121600, FileEnd = FileStart + 2 * 86400; // stubs/data/lens/candles.csv: 2 days of 1-minute bars
     internal static DateTime At(long seconds) => DateTimeOffset.FromUnixTimeSeconds(seconds).UtcDateTime;
     readonly string _folder = Directory.CreateTempSubdirectory("lens-tests").FullName;
     readonly Page _page = new();

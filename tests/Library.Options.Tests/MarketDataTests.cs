@@ -39,7 +39,7 @@ public sealed class MarketDataTests(StandInFixture f)
 
         var chain = await data.GetChainAsync("خودرو");
         Assert.Equal(8, chain.Count);
-        Assert.Equal($"{Khodro}-20260218-2800-C", chain[0].Symbol);
+        Assert.Equal($"{Khodro}-{Served(2026, 2, 18):yyyyMMdd}-2800-C", chain[0].Symbol);
 
         var tickers = await data.GetTickersAsync("ذوب");
         Assert.Equal(4, tickers.Count);
@@ -73,7 +73,7 @@ public sealed class MarketDataTests(StandInFixture f)
         var instruments = TsetmcDtoMapper.ToInstruments(f.Snapshot, Khodro);
         Assert.Equal(["Call", "Put"], instruments.Take(2).Select(i => i.OptionsType));
         Assert.Equal(("خودرو", "IRR", 1000m, "ضخود1001"), (instruments[0].BaseCoin, instruments[0].SettleCoin, instruments[0].ContractSize!.Value, instruments[0].DisplayName));
-        Assert.Equal(new DateOnly(2026, 2, 18), instruments[0].AnalysisSymbol!.ExpiryDate);
+        Assert.Equal(Served(2026, 2, 18), instruments[0].AnalysisSymbol!.ExpiryDate);
 
         var raw = TsetmcDtoMapper.ToTickers(f.Snapshot, Khodro);
         Assert.All(raw, t => Assert.True(t.IvMissing && t.GreeksMissing));
@@ -98,7 +98,7 @@ public sealed class MarketDataTests(StandInFixture f)
         var json = await f.Http.GetStringAsync(f.Local(TsetmcDailyCloses.Url(Khodro)));
         var closes = TsetmcDailyCloses.Parse(json);
         Assert.Equal(30, closes.Count);
-        Assert.Equal((new DateOnly(2026, 1, 10), 2950m), closes[^1]);
+        Assert.Equal((Served(2026, 1, 10), 2950m), closes[^1]);
         var bars = TsetmcDailyBars.Parse(json);
         Assert.Equal(closes.Select(c => c.Close), bars.Select(b => b.Close));
         Assert.Equal(bars.TakeLast(5).Average(b => b.Value), TsetmcDailyBars.AverageValue(bars));
@@ -117,13 +117,13 @@ public sealed class MarketDataTests(StandInFixture f)
     [Fact]
     public void IvHistory_AtmIvAndRank()
     {
-        var atm = TsetmcHistory.AtmIv(f.Snapshot, Khodro, new DateOnly(2026, 1, 11), Now, IranOptionPricingSettings.Default)!;
-        Assert.Equal((new DateOnly(2026, 2, 18), 3000m, 3000m), (atm.Expiry, atm.Strike, atm.UnderlyingPrice));
+        var atm = TsetmcHistory.AtmIv(f.Snapshot, Khodro, Served(2026, 1, 11), Now, IranOptionPricingSettings.Default)!;
+        Assert.Equal((Served(2026, 2, 18), 3000m, 3000m), (atm.Expiry, atm.Strike, atm.UnderlyingPrice));
         Assert.InRange(atm.AtmIv, 0.40m, 0.44m);
 
-        Assert.Equal(12, TsetmcHistory.Contracts(f.Snapshot, new DateOnly(2026, 1, 11), Now, IranOptionPricingSettings.Default).Count);
+        Assert.Equal(12, TsetmcHistory.Contracts(f.Snapshot, Served(2026, 1, 11), Now, IranOptionPricingSettings.Default).Count);
         Assert.Null(TsetmcHistory.ClosedTradeDate(f.Snapshot));
-        Assert.Equal(new DateOnly(2026, 1, 11), TsetmcHistory.ClosedTradeDate(f.Snapshot with { ObservedAtUtc = Now.AddHours(3) }));
+        Assert.Equal(Served(2026, 1, 11), TsetmcHistory.ClosedTradeDate(f.Snapshot with { ObservedAtUtc = Now.AddHours(3) }));
 
         var rank = TsetmcHistory.Rank(0.35m, Enumerable.Range(0, 20).Select(i => 0.20m + i * 0.01m));
         Assert.Equal((78.9m, 75m), (rank.Rank!.Value, rank.Percentile!.Value));
@@ -143,7 +143,7 @@ public sealed class MarketDataTests(StandInFixture f)
     public void DisplayUnit_RescalesRialsToTomans()
     {
         var tickers = TsetmcDisplayUnit.Rescale(f.Tickers, 1 / TsetmcDisplayUnit.RialsPerToman);
-        Assert.Equal($"{Khodro}-20260218-280-C", tickers[0].Symbol);
+        Assert.Equal($"{Khodro}-{Served(2026, 2, 18):yyyyMMdd}-280-C", tickers[0].Symbol);
         Assert.Equal(f.Tickers[0].Bid1Price / 10, tickers[0].Bid1Price);
         Assert.Equal(f.Tickers[0].Gamma * 10, tickers[0].Gamma);
         var chain = TsetmcDisplayUnit.Rescale(f.Chain, 0.1m);
@@ -157,7 +157,7 @@ public sealed class MarketDataTests(StandInFixture f)
         Assert.True(TehranMarketClock.IsSessionOpen(Now));
         Assert.False(TehranMarketClock.IsSessionOpen(new DateTime(2026, 1, 15, 7, 0, 0, DateTimeKind.Utc))); // Thursday
         Assert.Equal(new DateTime(2026, 2, 18, 9, 0, 0, DateTimeKind.Utc), TehranMarketClock.ExpiryUtc(new DateOnly(2026, 2, 18)));
-        Assert.Equal(38, TehranMarketClock.CalendarDaysLeft(new DateOnly(2026, 2, 18), Now));
+        Assert.Equal(38, TehranMarketClock.CalendarDaysLeft(Served(2026, 2, 18), Now));
         Assert.Equal("1405/01/01", TsetmcJalali.Format(new DateOnly(2026, 3, 21)));
         Assert.True(TsetmcJalali.TryParse("1404/11/29", out var d) && TsetmcJalali.Format(d) == "1404/11/29");
         Assert.False(TsetmcJalali.TryParse("1404/13/01", out _));

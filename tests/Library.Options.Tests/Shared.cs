@@ -16,9 +16,14 @@ sealed class FixedTime(DateTime utc) : TimeProvider
 /// <summary>The https stand-in for TSETMC, started once, and the snapshot/chain it serves.</summary>
 public sealed class StandInFixture : IAsyncLifetime
 {
-    /// <summary>Sunday 2026-01-11, 10:30 in Tehran: the session is open.</summary>
-    public static readonly DateTime Now = new(2026, 1, 11, 7, 0, 0, DateTimeKind.Utc);
+    /// <summary>Whole weeks the stand-in moves its TSETMC dates today (its rows stand as of the day it runs).</summary>
+    public static readonly int Moved = TsetmcRoutes.DaysMoved(DateTime.UtcNow);
+    /// <summary>Sunday 2026-01-11 as served today, 10:30 in Tehran: the session is open.</summary>
+    public static readonly DateTime Now = new DateTime(2026, 1, 11, 7, 0, 0, DateTimeKind.Utc).AddDays(Moved);
     public const string Khodro = "65883838195688438", Zob = "44818950263583523";
+
+    /// <summary>A date of the files in stubs/data/tsetmc/ as the stand-in serves it today.</summary>
+    public static DateOnly Served(int year, int month, int day) => new DateOnly(year, month, day).AddDays(Moved);
 
     WebApplication _app = null!;
     public Uri Base { get; private set; } = null!;

@@ -10,7 +10,7 @@ namespace Library.Options.Tests;
 [Collection("stand-in")]
 public sealed class StrategyTests(StandInFixture f)
 {
-    static readonly DateOnly Today = new(2026, 1, 11), Expiry = new(2026, 2, 18);
+    static readonly DateOnly Today = StandInFixture.Served(2026, 1, 11), Expiry = StandInFixture.Served(2026, 2, 18);
     static readonly OptionFeePolicy Fees = OptionFeePolicy.FromRates(0.00103m, 0.00103m, 0.0005m);
 
     /// <summary>Bull call spread 2800/3000 on خودرو, one contract (1000 shares), crossable prices: buy at 336, sell at 188.</summary>

@@ -24,7 +24,7 @@ sealed class Tokens(params string[] list) : ILensSessionTokens
 
 public sealed class StandInFetcherTests : IAsyncLifetime
 {
-    const long FileStart = 1736121600, FileEnd = FileStart + 2 * 86400; // stubs/data/lens/candles.csv: 2 days of 5-minute bars
+    const long FileStart = 1736121600, FileEnd = FileStart + 2 * 86400; // stubs/data/lens/candles.csv: 2 days of 1-minute bars
     WebApplication _app;
     LensMarketDataFetcher _fetcher;
 

@@ -13,8 +13,10 @@ namespace Options.Presentation.Tests;
 /// <summary>The TSETMC stand-in on 127.0.0.1 read through the library's own relay route and market data.</summary>
 public sealed class TsetmcStandIn : IAsyncLifetime
 {
-    /// <summary>A Tehran session morning before the stand-in's expiries (2026-02-18 and 2026-03-18).</summary>
-    public static readonly DateTime Now = new(2026, 1, 10, 6, 0, 0, DateTimeKind.Utc);
+    /// <summary>Whole weeks the stand-in moves its TSETMC dates today (its rows stand as of the day it runs).</summary>
+    public static readonly int Moved = TsetmcRoutes.DaysMoved(DateTime.UtcNow);
+    /// <summary>A Tehran session morning before the stand-in's expiries (2026-02-18 and 2026-03-18 as served today).</summary>
+    public static readonly DateTime Now = new DateTime(2026, 1, 10, 6, 0, 0, DateTimeKind.Utc).AddDays(Moved);
     WebApplication? _app;
     public ITsetmcOptionMarketData Data { get; private set; } = null!;
 
@@ -55,8 +57,8 @@ public sealed class DeskTests(TsetmcStandIn standIn) : IClassFixture<TsetmcStand
         Assert.Equal("خودرو", chain.SelectedUnderlying);
 
         await chain.LoadChainAsync();
-        Assert.Equal([new DateOnly(2026, 2, 18), new DateOnly(2026, 3, 18)], chain.ExpiryChips.Select(c => c.Date));
-        Assert.Equal(new DateOnly(2026, 2, 18), chain.SelectedExpiry);
+        Assert.Equal([new DateOnly(2026, 2, 18).AddDays(TsetmcStandIn.Moved), new DateOnly(2026, 3, 18).AddDays(TsetmcStandIn.Moved)], chain.ExpiryChips.Select(c => c.Date));
+        Assert.Equal(new DateOnly(2026, 2, 18).AddDays(TsetmcStandIn.Moved), chain.SelectedExpiry);
         Assert.True(chain.ExpiryChips[0].IsSelected);
         Assert.Equal([2800m, 3000m, 3200m], chain.Strikes.Select(r => r.Strike));
         Assert.Equal(3000m, chain.UnderlyingPrice);
@@ -130,7 +132,7 @@ public sealed class DeskTests(TsetmcStandIn standIn) : IClassFixture<TsetmcStand
         Assert.Equal(OptionScanState.Results, scanner.State);
         Assert.True(scanner.Rows.Count >= 2, scanner.StatusMessage);
         Assert.Equal(scanner.Rows.Select(r => r.Candidate.ReturnOnRisk).OrderByDescending(x => x), scanner.Rows.Select(r => r.Candidate.ReturnOnRisk));
-        Assert.All(scanner.Rows, r => Assert.Equal(new DateOnly(2026, 2, 18), r.Candidate.Plan.Expiries[0]));
+        Assert.All(scanner.Rows, r => Assert.Equal(new DateOnly(2026, 2, 18).AddDays(TsetmcStandIn.Moved), r.Candidate.Plan.Expiries[0]));
 
         scanner.SelectedSort = scanner.SortOptions.Single(o => o.Sort == OptionScanSort.MaxProfit);
         Assert.Equal(scanner.Rows.Select(r => r.Candidate.Metrics.MaxProfit ?? 0).OrderByDescending(x => x),
