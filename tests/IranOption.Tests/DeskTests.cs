@@ -97,7 +97,11 @@ public sealed class DeskTests(StandIn f) : IClassFixture<StandIn>
         // The refresh tick hands the desk's interval (3 s by default) to the source.
         Assert.Equal(TimeSpan.FromSeconds(3), ((TsetmcLocalOptionMarketData)f.Data).RefetchInterval);
 
-        // The contract page asks the 2800 call's book by its instrument code (bestlimits.csv), then the underlying's candles.
+        // Contract figures are asked by instrument code. The 2800 call's five-day average traded value (closingprice.csv):
+        // (561,600 + 827,500 + 386,400 + 287,100 + 652,000) / 5.
+        await desk.LabChain.B(CancellationToken.None);
+        Assert.Equal(542_920m, desk.LabChain.BuildOptionRow(desk.Chain.Strikes[0], isCall: true).Numbers["Average5"]);
+        // The contract page reads its book (bestlimits.csv), then the underlying's candles.
         await desk.ContractPage.A(desk.Chain.Strikes[0], isCall: true, CancellationToken.None);
         Assert.Equal(("17914401175772326", 316m, 328m), (desk.ContractPage.Book!.InsCode, desk.ContractPage.Book.BestBid, desk.ContractPage.Book.BestAsk));
         Assert.Equal(30, desk.ContractPage.Bars.Count);
