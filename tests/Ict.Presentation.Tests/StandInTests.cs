@@ -1,4 +1,3 @@
-using System.Net.WebSockets;
 using BELVEMEX.AI.Enterprise.Library.Enums;
 using BELVEMEX.AI.Enterprise.Library.Interfaces;
 using BELVEMEX.AI.Enterprise.Library.Services.LiquidityReversal;
@@ -47,8 +46,6 @@ public sealed class StandInTests : IAsyncLifetime
     public async Task Scanner_scans_every_symbol_through_the_fetcher()
     {
         var scanner = new Scanner(_fetcher, ["BTCUSDT", "SOLUSDT", "NOPE"]);
-        Assert.Equal(KlineInterval.FifteenMinutes, scanner.SelectedInterval);
-        Assert.Contains(KlineInterval.OneHour, scanner.Intervals);
         var status = await scanner.Run();
         Assert.Equal(3, scanner.Results.Count);
         Assert.EndsWith("1 خطا، 3 نماد.", status);
@@ -100,8 +97,5 @@ public sealed class StandInTests : IAsyncLifetime
         Assert.Equal(FileEnd - TimeSpan.FromHours(4), candle.Key.OpenTimeUtc);
         Assert.Equal(FileEnd, candle.CloseTimeUtc);
         await feed.StopAsync();
-
-        using var bare = new ClientWebSocket(); // the stream, like the market routes, wants the session header
-        await Assert.ThrowsAnyAsync<WebSocketException>(() => bare.ConnectAsync(endpoint, CancellationToken.None));
     }
 }

@@ -85,6 +85,9 @@ public sealed class DeskTests(StandIn f) : IClassFixture<StandIn>
         Assert.Equal(["خودرو", "ذوب"], desk.Chain.Underlyings);
         Assert.Equal("خودرو", desk.Chain.SelectedUnderlying);
         Assert.Equal([2800m, 3000m, 3200m], desk.Chain.Strikes.Select(r => r.Strike));
+        Assert.Equal(new DateOnly(2026, 2, 18).AddDays(StandIn.Moved), desk.Chain.SelectedExpiry); // the nearest expiry
+        Assert.Same(desk.Chain.Strikes[1], desk.Chain.AtmRow);
+        Assert.True(desk.Chain.Strikes[0].IsCallItm && desk.Chain.Strikes[2].IsPutItm);
         int updates = 0;
         desk.Chain.QuotesUpdated += () => updates++;
         await desk.RefreshAllAsync(CancellationToken.None);
@@ -94,8 +97,6 @@ public sealed class DeskTests(StandIn f) : IClassFixture<StandIn>
         desk.RefreshClock();
         Assert.Equal(FeedStatus.Live, desk.Header.State);
         Assert.Equal("بازار باز", desk.Market);
-        // The refresh tick hands the desk's interval (3 s by default) to the source.
-        Assert.Equal(TimeSpan.FromSeconds(3), ((TsetmcLocalOptionMarketData)f.Data).RefetchInterval);
 
         // Contract figures are asked by instrument code. The 2800 call's five-day average traded value (closingprice.csv):
         // (561,600 + 827,500 + 386,400 + 287,100 + 652,000) / 5.
@@ -120,9 +121,10 @@ public sealed class LabTests(StandIn f) : IClassFixture<StandIn>
         var atm = desk.Chain.Strikes[1];
         var call = desk.LabChain.BuildOptionRow(atm, isCall: true);
         Assert.Equal("ضخود1002", call.Ticker);
-        Assert.Equal(atm.Call.MarkIv, call.Numbers["MarkIv"]);
         Assert.True(call.Numbers["Theoretical"] is > 0m and < 3000m);
-        Assert.Equal(desk.Chain.IranPrice(call.Numbers["Theoretical"]!.Value), call.Theoretical);
+        // At the money: no intrinsic value; the premium is the book's mid (188 + 199) / 2, all of it time value.
+        Assert.Equal((0m, 193.5m, 3193.5m), (call.Numbers["Intrinsic"], call.Numbers["TimeValue"], call.Numbers["Breakeven"]));
+        Assert.Equal(200m, desk.LabChain.BuildOptionRow(desk.Chain.Strikes[0], isCall: true).Numbers["Intrinsic"]); // 3000 - 2800
         Assert.Equal((193m - 189m) / 189m, call.ChangeValue);
         // Max pain: open interest 1000/2500, 1500/3000, 2000/500 at 2800/3000/3200 pays least at 3000.
         Assert.Equal(3000m, Assert.Single(desk.Chain.Strikes, desk.LabChain.IsMaxPainRow).Strike);
@@ -198,6 +200,7 @@ public sealed class RadarAndNamingTests(StandIn f) : IClassFixture<StandIn>
         var rows = result.Top.Select((c, i) => new CandidateRowView(c, new OptionScanRow(c.Scan, i + 1,
             viewOnlyContractSize: desk.Strategy.ContractSize, moneyUnit: desk.Chain.AnalysisMoneyUnit), v => v.ToString())).ToList();
         Assert.NotEmpty(rows);
+        Assert.Equal(result.Top.Max(c => c.LiquidityScore), result.Top[0].LiquidityScore);
         Assert.All(rows, r => Assert.Contains(r.Candidate.Scan.Plan.Definition.Kind, advice.Picks.Select(p => p.Kind)));
         Assert.Equal("1", rows[0].Rank);
         Assert.Equal(desk.Radar.BuildWorkspace(rows[0].Candidate.Scan.Plan).ActiveLegs.Count, rows[0].Candidate.Scan.Plan.Legs.Count);

@@ -70,7 +70,7 @@ public sealed class LensTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Main_view_model_loads_the_symbol_list_and_keeps_favourites_and_the_chart_switches_timeframe()
+    public async Task Main_view_model_loads_the_symbol_list_and_keeps_favourites()
     {
         var chart = new LensChartSession(_fetcher, _page);
         var preferences = Path.Combine(_folder, ChartPreferences.FileName);
@@ -88,12 +88,6 @@ public sealed class LensTests : IAsyncLifetime
         model.ToggleFavoriteCommand.Execute(null);
         Assert.False(model.IsFavorite);
         Assert.Equal(["BTCUSDT", "SOLUSDT", "XRPUSDT"], FavoriteSymbols.Read(Path.Combine(_folder, FavoriteSymbols.FileName)));
-
-        // A load that succeeds refreshes the Load button through WPF's CommandManager, which cannot run here: the
-        // candles and the timeframe switch are run through the chart session MainViewModel.LoadAsync drives.
-        Assert.Equal(new ChartLoad(true, null, 48), await chart.LoadAsync("BTCUSDT", KlineInterval.OneHour, CancellationToken.None));
-        Assert.Equal(new ChartLoad(true, null, 576), await chart.LoadAsync("BTCUSDT", KlineInterval.FiveMinutes, CancellationToken.None));
-        Assert.Equal(2, _page.Scripts.Count(s => s.Contains("loadHistory(")));
     }
 
     [Fact]

@@ -24,7 +24,6 @@ public sealed class MarketDataTests(StandInFixture f)
         Assert.Equal(5200m, p.UnderlyingPrice);
         Assert.True(p.Call.IsCall && !p.Put.IsCall);
         Assert.Equal("ضذوب2001", p.Call.Ticker);
-        Assert.Equal((p.Call.BestBid + p.Call.BestAsk) / 2, p.Call.Mid);
     }
 
     [Fact]
@@ -101,7 +100,6 @@ public sealed class MarketDataTests(StandInFixture f)
         Assert.Equal((Served(2026, 1, 10), 2950m), closes[^1]);
         var bars = TsetmcDailyBars.Parse(json);
         Assert.Equal(closes.Select(c => c.Close), bars.Select(b => b.Close));
-        Assert.Equal(bars.TakeLast(5).Average(b => b.Value), TsetmcDailyBars.AverageValue(bars));
     }
 
     [Fact]

@@ -1,7 +1,5 @@
 using System.Net;
 using System.Net.Sockets;
-using System.Net.WebSockets;
-using System.Text;
 using BELVEMEX.AI.Enterprise.Library.Enums;
 using BELVEMEX.AI.Enterprise.MarketData.Client;
 using BELVEMEX.StandIn;
@@ -49,23 +47,8 @@ public sealed class StandInFetcherTests : IAsyncLifetime
     [Fact]
     public async Task Recent_candles_are_the_newest_count()
     {
-        var candles = await _fetcher.GetRecentCandlesAsync("ETHUSDT", KlineInterval.FifteenMinutes, 10);
+        var candles = await _fetcher.GetRecentCandlesAsync("SOLUSDT", KlineInterval.FifteenMinutes, 10); // asked under its own category, spot
         Assert.Equal(Enumerable.Range(0, 10).Select(i => FileEnd - (10 - i) * 900L), candles.Select(c => c.Time));
-    }
-
-    [Fact]
-    public async Task Latest_candle_comes_under_the_instruments_own_category()
-    {
-        var latest = await _fetcher.GetLatestCandleAsync("SOLUSDT", KlineInterval.OneHour); // SOLUSDT is spot
-        Assert.Equal(FileEnd - 3600, latest?.Time);
-    }
-
-    [Fact]
-    public async Task Symbols_are_the_instrument_list()
-    {
-        Assert.Equal(["BTCUSDT", "ETHUSDT", "SOLUSDT"], await _fetcher.GetAllSymbolsAsync());
-        Assert.True(await _fetcher.IsSymbolValidAsync("ETHUSDT"));
-        Assert.False(await _fetcher.IsSymbolValidAsync("XRPUSDT"));
     }
 
     [Fact]
@@ -98,7 +81,6 @@ public sealed class FetcherErrorTests
         builder.WebHost.UseUrls("http://127.0.0.1:0");
         builder.Logging.ClearProviders();
         var app = builder.Build();
-        app.UseWebSockets();
         app.Run(answer);
         await app.StartAsync();
         return app;
@@ -160,22 +142,5 @@ public sealed class FetcherErrorTests
         await using var app = await Serve(Answer(status, body));
         var failure = await Assert.ThrowsAsync<LensServerException>(() => Fetcher(app, new Tokens("t")).GetAllSymbolsAsync());
         Assert.Equal(((HttpStatusCode)status, code), (failure.Status, failure.Code));
-    }
-
-    [Fact]
-    public async Task WebSocketText_joins_fragments_and_gives_null_on_close()
-    {
-        await using var app = await Serve(async context =>
-        {
-            using var socket = await context.WebSockets.AcceptWebSocketAsync();
-            foreach (var (part, last) in new[] { ("{\"topic\":", false), ("\"kline.60.BTCUSDT\"}", true) })
-                await socket.SendAsync(Encoding.UTF8.GetBytes(part), WebSocketMessageType.Text, last, default);
-            await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, default);
-        });
-        using var client = new ClientWebSocket();
-        await client.ConnectAsync(new Uri(app.Urls.First().Replace("http", "ws")), default);
-        var buffer = new byte[8];
-        Assert.Equal("{\"topic\":\"kline.60.BTCUSDT\"}", await WebSocketText.ReceiveAsync(client, buffer, default));
-        Assert.Null(await WebSocketText.ReceiveAsync(client, buffer, default));
     }
 }

@@ -49,36 +49,6 @@ public sealed class TsetmcStandIn : IAsyncLifetime
 public sealed class DeskTests(TsetmcStandIn standIn) : IClassFixture<TsetmcStandIn>
 {
     [Fact]
-    public async Task Chain_loads_underlyings_and_the_ladder_and_picks_the_atm_row()
-    {
-        var chain = new OptionChainViewModel(standIn.Data, null, () => TsetmcStandIn.Now);
-        await chain.LoadIranUnderlyingsAsync();
-        Assert.Equal(["خودرو", "ذوب"], chain.Underlyings);
-        Assert.Equal("خودرو", chain.SelectedUnderlying);
-
-        await chain.LoadChainAsync();
-        Assert.Equal([new DateOnly(2026, 2, 18).AddDays(TsetmcStandIn.Moved), new DateOnly(2026, 3, 18).AddDays(TsetmcStandIn.Moved)], chain.ExpiryChips.Select(c => c.Date));
-        Assert.Equal(new DateOnly(2026, 2, 18).AddDays(TsetmcStandIn.Moved), chain.SelectedExpiry);
-        Assert.True(chain.ExpiryChips[0].IsSelected);
-        Assert.Equal([2800m, 3000m, 3200m], chain.Strikes.Select(r => r.Strike));
-        Assert.Equal(3000m, chain.UnderlyingPrice);
-        Assert.Same(chain.Strikes[1], chain.AtmRow);
-        Assert.True(chain.Strikes[0].IsCallItm && chain.Strikes[2].IsPutItm);
-        Assert.Equal("خودرو · 3 strike", chain.StatusMessage);
-        Assert.False(chain.IsQuoteUnreliable);
-
-        // Toman is the default unit: the analysis side is a tenth of the rial chain.
-        Assert.Equal(0.1m, chain.AnalysisFactor);
-        Assert.Equal(300m, chain.AnalysisUnderlyingPrice);
-        Assert.Equal("تومان", chain.AnalysisMoneyUnit);
-        decimal? factor = null;
-        chain.AnalysisUnitChanged += f => factor = f;
-        chain.ShowRial = true;
-        Assert.Equal(10m, factor);
-        Assert.Equal(3000m, chain.AnalysisUnderlyingPrice);
-    }
-
-    [Fact]
     public async Task Builder_adds_legs_from_the_chain_prices_the_payoff_and_encodes_a_link()
     {
         var chain = await standIn.ChainAsync();
