@@ -3,6 +3,7 @@ using BELVEMEX.AI.Enterprise.Database.Models;
 using BELVEMEX.AI.Enterprise.Library;
 using BELVEMEX.AI.Enterprise.Library.Enums;
 using BELVEMEX.AI.Enterprise.Library.Indicators;
+using BELVEMEX.AI.Enterprise.Library.Indicators.Blocks;
 using BELVEMEX.AI.Enterprise.Library.Models;
 using BELVEMEX.AI.Enterprise.Library.Services;
 using BELVEMEX.AI.Enterprise.Library.Services.LiquidityReversal;
@@ -47,6 +48,10 @@ public class JobTests
         var down = TechnicalIndicators.DetectMarketStructure(Up.Mirror(210), 2);
         Assert.Equal("FL105 FH109 LL103 LH107 LL101 LH105 LL99", string.Join(" ", down.Select(p => $"{p.Structure}{p.Price}")));
         Assert.Equal("نزولی", TechnicalIndicators.CalculateMarketStructureStatistics(down).DominantTrend);
+
+        // Two rising highs and two rising lows: each kind's one comparison rises, a majority.
+        var two = new MarketStructureIndicatorBlock().Evaluate(Up.Take(15).ToList(), new() { ["swingStrength"] = 2 });
+        Assert.Equal((2, 2, "Bullish"), (two.Fields["HighCount"], two.Fields["LowCount"], two.Fields["Trend"]));
     }
 
     [Fact]

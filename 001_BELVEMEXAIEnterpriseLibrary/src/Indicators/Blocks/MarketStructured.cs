@@ -47,12 +47,12 @@ public class MarketStructureIndicatorBlock : IIndicatorBlock
             for (int i = 1; i < lows.Count; i++)
                 if (lows[i].Price > lows[i - 1].Price) lowerLows++;
 
-            // A strict majority is needed, using integer division. Example: with 5 highs the half
-            // is 2, so 3 or more rises count as bullish. Any result between the two thresholds
+            // A strict majority of the comparisons is needed. Example: with 5 highs there are 4
+            // comparisons, so 3 or more rises count as bullish. Any result between the two thresholds
             // stays "Ranging".
-            if (higherHighs > highs.Count / 2 && lowerLows > lows.Count / 2)
+            if (higherHighs * 2 > highs.Count - 1 && lowerLows * 2 > lows.Count - 1)
                 trend = "Bullish";
-            else if (higherHighs < highs.Count / 2 && lowerLows < lows.Count / 2)
+            else if (higherHighs * 2 < highs.Count - 1 && lowerLows * 2 < lows.Count - 1)
                 trend = "Bearish";
         }
 
