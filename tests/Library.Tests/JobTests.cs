@@ -179,7 +179,7 @@ public class JobTests
         Assert.Equal("ran 7", all.Step7_Signal.Description);
 
         ran.Clear();
-        // Step 3 is off, so steps 4 and on are skipped as confirmed; step 2 returns false and stops the run.
+        // Step 3 is off, so steps 4 and on are skipped; step 2 returns false and stops the run.
         var r = new IctPipeline(modules).Run(Ctx(), IctPhaseFlags.All & ~IctPhaseFlags.SwingLevel);
         Assert.Equal([IctPhase.Step1_Trend, IctPhase.Step2_KillZone], ran);
         Assert.Equal(("ran 2", false), (r.Step2_KillZone.Description, r.Step2_KillZone.IsConfirmed));

@@ -108,11 +108,11 @@ public sealed class IctPipeline
         {
             if (!effective.IsEnabled(module.Phase))
             {
-                // Skipped steps are recorded as confirmed so the result does not read them as
-                // failed.
+                // Disabled steps are recorded as confirmed so the result does not read them as
+                // failed; enabled steps cut off by a gap are recorded as not confirmed.
                 ctx.Result.SetPhase(module.Phase, new IctStrategyEngine.IctStepResult
                 {
-                    IsConfirmed = true,
+                    IsConfirmed = !enabled.IsEnabled(module.Phase),
                     Description = "غیرفعال — رد شد (pipeline skip)"
                 });
                 continue;
