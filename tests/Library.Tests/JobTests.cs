@@ -319,11 +319,13 @@ public class JobTests
         var signal = IctStrategyEngine.Evaluate(Ict, strength: 2, maxRiskPercent: 5m, useEma200Filter: false, skipKillZoneFilter: true).Signal!;
         var tracker = new ConsumedFvgTracker();
 
-        Assert.Equal("108.00_109.00", ConsumedFvgTracker.BuildKey(signal));
+        Assert.Equal("108_109", ConsumedFvgTracker.BuildKey(signal));
         Assert.False(tracker.IsConsumedForSignal(signal));
         Assert.True(tracker.MarkConsumedForSignal(signal));
-        Assert.False(tracker.MarkConsumed("108.00_109.00"));
-        Assert.True(tracker.IsConsumed("108.00_109.00"));
+        Assert.False(tracker.MarkConsumed("108_109"));
+        Assert.True(tracker.IsConsumed("108_109"));
+        // Gaps that agree to two decimals are still two gaps.
+        Assert.False(tracker.IsConsumedForSignal(new TradingSetupSignal { SetupMetadata = { ["FvgBottom"] = 108.004m, ["FvgTop"] = 109m } }));
         Assert.Null(ConsumedFvgTracker.BuildKey(new TradingSetupSignal()));
         Assert.False(tracker.MarkConsumed(" "));
         Assert.Equal(1, tracker.Count);

@@ -18,9 +18,9 @@ if (!signal.SetupMetadata.TryGetValue("FvgBottom", out var bottomObj) ||
     return null;
 }
 if (bottomObj is not decimal bottom || topObj is not decimal top) return null;
-// Rounding to two decimals means gaps differing only past the second decimal share a key, e.g.
-// 1.234 and 1.231 both give 1.23.
-return string.Format(CultureInfo.InvariantCulture, "{0:F2}_{1:F2}", bottom, top);
+// Full precision keeps gaps that differ past the second decimal apart, e.g. 1.234 and 1.231;
+// trailing zeros are dropped so equal values share a key.
+return string.Format(CultureInfo.InvariantCulture, "{0:G29}_{1:G29}", bottom, top);
 }
 public bool IsConsumed(string? fvgKey)
 {
