@@ -64,6 +64,8 @@ public class JobTests
         var choch = Assert.Single(TechnicalIndicators.DetectCHOCH(cs, 2));
         Assert.Equal((38, CHOCHType.BearishReversal, 102m, "صعودی"), (choch.CandleIndex, choch.Type, choch.Price, choch.PreviousTrend));
         Assert.Equal("نزولی", TechnicalIndicators.AnalyzeMarketStructure(cs, 2).CurrentTrend);
+        // Bearish breaks, then three bullish ones: the second bullish break flips the trend, so only the first is a reversal.
+        Assert.Equal([38], TechnicalIndicators.DetectCHOCH(Reversal.Mirror(210).Walk(110, 106, 114, 110, 118, 115), 2).Select(c => c.CandleIndex));
 
         // Structure-break MSS: the close above the first high (105) at candle 9, zone from that swing to the break.
         var mss = TechnicalIndicators.DetectStructureBreakShifts(cs, H, 2);

@@ -2021,7 +2021,7 @@ public static partial class TechnicalIndicators
                     reversalType = CHOCHType.BearishReversal;
                 }
 
-                if (isReversal)
+                if (isReversal && bos.Type != lastBosType)
                 {
                     chochEventsList.Add(new ChangeOfCharacterDto
                     {
