@@ -40,7 +40,7 @@ internal static class SpacingAdjuster {
         {
             // Each items control is subscribed only once; without this set, every call to Apply on
             // the same view would add another StatusChanged handler.
-            if (Watched.Add(list))
+            if (Watched.TryAdd(list, new object()))
             {
                 list.ItemContainerGenerator.StatusChanged += (_, _) =>
                 {
@@ -56,9 +56,9 @@ internal static class SpacingAdjuster {
     }
 
     /// <summary>
-    /// Holds strong references, so a watched items control stays reachable after its view is gone.
+    /// Holds weak references, so a watched items control can be collected once its view is gone.
     /// </summary>
-    private static readonly System.Collections.Generic.HashSet<ItemsControl> Watched = new();
+    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ItemsControl, object> Watched = new();
 
     /// <summary>
     /// One depth-first pass over the root and its visual descendants:
