@@ -121,7 +121,7 @@ namespace App.Core
         /// <summary>Maps every locally set solid brush in the visual tree to the current theme.</summary>
         public static void ApplyThemeRecursively(DependencyObject element)
         {
-            foreach (var entry in Brushes)
+            foreach (var entry in Brushes.DistinctBy(candidate => candidate.Property))
             {
                 // The window itself is skipped because its brushes were already set from the
                 // palette; remapping them would map an already themed colour a second time.
