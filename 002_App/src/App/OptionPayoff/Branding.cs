@@ -88,7 +88,7 @@ internal sealed class WatermarkOverlay : FrameworkElement
             // so repeated calls never stack watermarks.
             if (chart.Content is not Grid g || g.Children.OfType<WatermarkOverlay>().Any())
                 continue;
-            var w = new WatermarkOverlay(text, id, showsLogo: true);
+            var w = new WatermarkOverlay(text, id ?? string.Empty, showsLogo: true);
             // Placed in the loss band's row and margin when the chart has one.
             if (chart.FindName("lossStretchBand") is FrameworkElement loss)
             {
