@@ -22,7 +22,7 @@ namespace App.OptionPayoff
             Func<DateTime> utcNow = () => _time.GetUtcNow().UtcDateTime;
             Chain = new OptionChainViewModel(data, null, utcNow);
             Strategy = new OptionStrategyBuilderViewModel(Chain, data, null, null);
-            Scanner = new OptionScannerViewModel(Chain, data, Strategy, null, () => DateOnly.FromDateTime(utcNow()), utcNow);
+            Scanner = new OptionScannerViewModel(Chain, data, Strategy, null, () => DateOnly.FromDateTime(TehranMarketClock.ToTehran(utcNow())), utcNow);
             OptionViewOnlyDesk.Apply(Strategy, Scanner);
             Chain.ShowRial = settings.ShowRial;
             LabChain = new OptionChainFiguresModel(Chain, data, history ?? EmptyPriceHistory.Instance, settings, utcNow);
