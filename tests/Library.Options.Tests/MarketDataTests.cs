@@ -64,6 +64,24 @@ public sealed class MarketDataTests(StandInFixture f)
 
         var bothDown = await new TsetmcFailoverFetchRoute([broken], time).FetchAsync(MarketWatchScope.All, default);
         Assert.Equal((TsetmcFetchFailure.HttpStatus, 404), (bothDown.Failure, bothDown.StatusCode));
+
+        // Fetches every six minutes from the later route do not put off the first route's return.
+        var first = new Switched("first");
+        var back = new TsetmcFailoverFetchRoute([first, good], time);
+        await back.FetchAsync(MarketWatchScope.Bourse, default);
+        time.Now += TimeSpan.FromMinutes(6);
+        await back.FetchAsync(MarketWatchScope.Bourse, default);
+        (first.Up, time.Now) = (true, time.Now + TimeSpan.FromMinutes(6));
+        Assert.Equal("first", (await back.FetchAsync(MarketWatchScope.Bourse, default)).Route);
+    }
+
+    /// <summary>A route that refuses until it is brought up.</summary>
+    sealed class Switched(string name) : ITsetmcFetchRoute
+    {
+        public bool Up;
+        public string Name => name;
+        public Task<TsetmcFetchResult> FetchAsync(MarketWatchScope scope, CancellationToken cancellationToken) => Task.FromResult(new TsetmcFetchResult
+            { Route = name, ReceivedAtUtc = DateTime.UnixEpoch, Text = Up ? "{}" : null, Failure = Up ? null : TsetmcFetchFailure.HttpStatus });
     }
 
     [Fact]

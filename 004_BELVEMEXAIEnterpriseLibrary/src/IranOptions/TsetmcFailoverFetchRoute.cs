@@ -86,10 +86,13 @@ public sealed class TsetmcFailoverFetchRoute : ITsetmcFetchRoute
             {
                 lock (_gate)
                 {
-                    _preferred = i;
-                    // Any success by a later route restarts the ten-minute countdown; a success by
+                    // A later route that takes over starts the ten-minute countdown; a success by
                     // route 0 clears it.
-                    _retryFirstAt = i == 0 ? DateTime.MaxValue : _time.GetUtcNow().UtcDateTime + RetryFirstAfter;
+                    if (i == 0)
+                        _retryFirstAt = DateTime.MaxValue;
+                    else if (i != _preferred)
+                        _retryFirstAt = _time.GetUtcNow().UtcDateTime + RetryFirstAfter;
+                    _preferred = i;
                 }
                 return result;
             }
