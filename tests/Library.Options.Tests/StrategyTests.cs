@@ -182,5 +182,6 @@ public sealed class StrategyTests(StandInFixture f)
         Assert.Throws<ArgumentOutOfRangeException>(() => OptionProjection.Project(Workspace(), Today, 0m));
         Assert.Throws<ArgumentOutOfRangeException>(() => OptionTimeMatrixBuilder.Build(Workspace(), Today, [3000m], 0m));
         Assert.Throws<ArgumentOutOfRangeException>(() => OptionStrategyCatalog.Get((OptionStrategyKind)999));
+        Assert.False(TsetmcOptionSymbol.TryParse("123-20260218-۲۸۰۰-C", out _)); // Persian digits in the strike
     }
 }

@@ -51,8 +51,8 @@ public sealed record TsetmcOptionSymbol( string UnderlyingInsCode,DateOnly Expir
         var match = Shape.Match( text );
         if (!match.Success) return false;
         if (!DateOnly.TryParseExact( match.Groups["d"].Value,"yyyyMMdd",CultureInfo.InvariantCulture,DateTimeStyles.None,out var expiry )) return false;
-        // The regex already limits the group to digits and one point, so this parse cannot fail.
-        var strike = decimal.Parse( match.Groups["k"].Value,NumberStyles.AllowDecimalPoint,CultureInfo.InvariantCulture );
+        // The regex limits the group to digits and one point, but its digit class also admits non-ASCII digits.
+        if (!decimal.TryParse( match.Groups["k"].Value,NumberStyles.AllowDecimalPoint,CultureInfo.InvariantCulture,out var strike )) return false;
         if (strike <= 0) return false;
         symbol = new( match.Groups["ua"].Value,expiry,strike,match.Groups["t"].Value == "C" );
         return true;
