@@ -10,7 +10,17 @@ namespace BELVEMEX.AI.Enterprise.Library.Models;
 /// rounding before they reach an order.</summary>
 public sealed record OptionInstrumentDto
 {
-    public required string Symbol { get; init; }
+    public required string Symbol
+    {
+        get => _symbol;
+        init
+        {
+            _symbol = value;
+            _cache = new ParseCache();
+        }
+    }
+
+    private readonly string _symbol = "";
 
     /// <summary>Bybit's literal: "Call" or "Put".</summary>
     public string OptionsType { get; init; } = "";
@@ -47,10 +57,10 @@ public sealed record OptionInstrumentDto
             // Caches failures too: a non-option symbol parses once and then keeps returning null
             // without retrying. The flag pair is not synchronised, so concurrent first reads may
             // each parse, with equal results.
-            if (_parseAttempted) return _parsed;
-            _parsed = OptionSymbol.TryParse(Symbol, out var parsed) ? parsed : null;
-            _parseAttempted = true;
-            return _parsed;
+            if (_cache.ParseAttempted) return _cache.Parsed;
+            _cache.Parsed = OptionSymbol.TryParse(Symbol, out var parsed) ? parsed : null;
+            _cache.ParseAttempted = true;
+            return _cache.Parsed;
         }
     }
 
@@ -93,21 +103,30 @@ public sealed record OptionInstrumentDto
     {
         get
         {
-            if (_analysisAttempted) return _analysis;
+            if (_cache.AnalysisAttempted) return _cache.Analysis;
             // Exchange parse wins; the venue-only read is tried only when it yields null.
-            _analysis = Parsed
+            _cache.Analysis = Parsed
                 ?? OptionAnalysisSymbol.ReadVenueOnly(Symbol, BaseCoin);
             // Set after the value is stored, so a throw from either read leaves nothing cached and
             // the next read tries again.
-            _analysisAttempted = true;
-            return _analysis;
+            _cache.AnalysisAttempted = true;
+            return _cache.Analysis;
         }
     }
 
-    private OptionSymbol? _parsed;
-    private bool _parseAttempted;
-    private OptionSymbol? _analysis;
-    private bool _analysisAttempted;
+    private readonly ParseCache _cache = new();
+
+    private sealed class ParseCache
+    {
+        public OptionSymbol? Parsed;
+        public bool ParseAttempted;
+        public OptionSymbol? Analysis;
+        public bool AnalysisAttempted;
+
+        // Cached reads derive from the symbol, so they take no part in record equality.
+        public override bool Equals(object? obj) => obj is ParseCache;
+        public override int GetHashCode() => 0;
+    }
 
     /// <summary>Whether the instrument is currently accepting orders.</summary>
     public bool IsTradable =>
