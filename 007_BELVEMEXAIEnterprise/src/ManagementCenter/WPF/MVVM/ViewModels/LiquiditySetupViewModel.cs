@@ -28,6 +28,8 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
     private LiquidityReversalState? _liquiditySetupLastState;
     private IReadOnlyList<BELVEMEX.AI.Enterprise.Library.Models.CandleDto>? _liquiditySetupLowerCandles;
     private long _liquiditySetupLowerFetchedFor;
+    private KlineInterval? _liquiditySetupLowerInterval;
+    private long _liquiditySetupLowerAlert;
     private bool _liquiditySetupFetching;
     private ICommand? _evaluateLiquiditySetupCommand;
 
@@ -189,12 +191,23 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
 
             var settings = CurrentLiquiditySetupSettings();
             var lower = LowerSetupInterval();
+            var external = CollectSetupExternalLevels(tf);
+            var lowerCandles = lower is not null && lower == _liquiditySetupLowerInterval ? _liquiditySetupLowerCandles : null;
             var result = LiquidityReversalSetupEngine.Evaluate(new LiquidityReversalInputs
             {
                 Candles = candles,
-                ExternalLevels = CollectSetupExternalLevels(tf),
-                LowerTimeframeCandles = lower is not null ? _liquiditySetupLowerCandles : null,
+                ExternalLevels = external,
+                LowerTimeframeCandles = lowerCandles,
             }, settings);
+            if (lowerCandles is not null && result.AlertTime != _liquiditySetupLowerAlert)
+            {
+                result = LiquidityReversalSetupEngine.Evaluate(new LiquidityReversalInputs
+                {
+                    Candles = candles,
+                    ExternalLevels = external,
+                    LowerTimeframeCandles = null,
+                }, settings);
+            }
             PublishLiquiditySetup(result, null);
             // The lower timeframe fetch starts only once the engine reports Alert with an
             // alert time; the fetch runs without being awaited and re-evaluates when it finishes.
@@ -395,6 +408,8 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
                 _liquiditySetupLowerCandles = fetched
                     .Where(c => (c.Time > 9_999_999_999L ? c.Time / 1000L : c.Time) + tf <= now)
                     .ToList();
+                _liquiditySetupLowerInterval = interval;
+                _liquiditySetupLowerAlert = alertTime;
                 // Re-evaluates with the new lower candles; if the state is still Alert
                 // this calls back here, but the busy flag is still set, so no nested fetch starts.
                 EvaluateLiquiditySetup();
