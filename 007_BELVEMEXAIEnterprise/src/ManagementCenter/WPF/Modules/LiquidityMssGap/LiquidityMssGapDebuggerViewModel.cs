@@ -634,6 +634,7 @@ public sealed class LiquidityMssGapDebuggerViewModel
         // The context carries a new generation; IsCurrent ties every later candle and pass to it.
         var context = new LiquidityMssGapFeedContext(exchange, marketType, symbol, Interlocked.Increment(ref _generation), product, environment);
         _feedContext = context;
+        Volatile.Write(ref _consecutiveFailures, 0);
         _currentProjection = null;
         ClearProjectionState();
         LiveContextText = $"{exchange} • {marketType} • {product} • {symbol} • 1H/4H/1D/1W";
