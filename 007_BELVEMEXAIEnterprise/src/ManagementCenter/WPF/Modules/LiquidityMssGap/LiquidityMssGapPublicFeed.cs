@@ -338,8 +338,7 @@ internal sealed class LiquidityMssGapPublicFeed :
                     Log.Warning(
                         "[LMG-FEED] اشتراکِ اولیهٔ {Symbol} روی سیم نرفت — تلاشِ دوباره با عقب\u200Cنشینی.",
                         context.Symbol);
-                    reconnectAttempt++;
-                    continue;
+                    goto Backoff;
                 }
                 Log.Debug(
                     "[LMG-FEED] Subscribed {Symbol} to {Topics}",
@@ -435,6 +434,7 @@ internal sealed class LiquidityMssGapPublicFeed :
                 }
             }
 
+            Backoff:
             if (cancellationToken.IsCancellationRequested)
             {
                 break;
