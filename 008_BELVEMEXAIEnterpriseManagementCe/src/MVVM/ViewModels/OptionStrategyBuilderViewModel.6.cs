@@ -16,7 +16,7 @@ namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.ViewModels;
 /// </summary>
 public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOptionStrikeDragTarget
 {
-    private static readonly DateOnly Today = DateOnly.FromDateTime(DateTime.UtcNow);
+    private static DateOnly Today => DateOnly.FromDateTime(DateTime.UtcNow);
 
     // ── time-evaluation scenario ──────────────────────────────────────────────────────
 
