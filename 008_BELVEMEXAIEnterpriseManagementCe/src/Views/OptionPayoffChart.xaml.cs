@@ -183,8 +183,8 @@ namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Views
                 chip.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                 var width = chip.DesiredSize.Width;
                 // The chip is kept inside the plot width. If the chip is wider than w, the upper
-                // bound is below PadLeft and Math.Clamp throws.
-                var x = Math.Clamp(px - width / 2, PadLeft, PadLeft + w - width);
+                // bound is below PadLeft and the chip is pinned to PadLeft.
+                var x = Math.Max(PadLeft, Math.Min(px - width / 2, PadLeft + w - width));
                 var y = PadTop + 18 + i * (ChipHeight + ChipGap);
                 Canvas.SetLeft(chip, x);
                 Canvas.SetTop(chip, y);
