@@ -99,7 +99,6 @@ public sealed class IctPipeline
 
     public IctStrategyEngine.IctEvaluationResult Run(IctPipelineContext ctx, IctPhaseFlags enabled)
     {
-        var _ = enabled.FillPrefix();
         // Only the gap-free run of steps from step 1 is executed; flags 1, 2 and 4 run only steps
         // 1 and 2.
         var effective = TrimSuffixAfterFirstGap(enabled);
