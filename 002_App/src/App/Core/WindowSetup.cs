@@ -49,7 +49,7 @@ namespace App.Core
                 // The title is prefixed only when it doesn't already start with the Latin-script
                 // entry, so reloading a window never stacks a second prefix.
                 if (!window.Title.StartsWith(StringTable.StringEntry049(), StringComparison.Ordinal)) window.Title = StringTable.StringEntry688() + window.Title;
-                InsertPersianLabel((DependencyObject)window);
+                InsertPersianLabel(window);
                 AddSupportRow(window);
                 // Runs after the label and support row are inserted, so the newly created text
                 // blocks are recoloured in the same pass.
