@@ -11,8 +11,8 @@ namespace App.Core;
 /// grids and the gaps between sibling controls.</summary>
 internal static class SpacingAdjuster {
     /// <summary>
-    /// Gap between sibling controls; AdjustSiblingGaps uses its own 8 and 4 px floors rather than
-    /// this constant.
+    /// Gap between sibling controls: AdjustSiblingGaps keeps it along a horizontal stack or between
+    /// two inline controls, and half of it otherwise.
     /// </summary>
     public const double Item = 8;
     /// <summary>
@@ -232,7 +232,7 @@ internal static class SpacingAdjuster {
 
             // For example, two buttons in a vertical stack need 8 px, and a button next to a text
             // block needs 4 px.
-            double floorValue = horizontal || leftInline && rightInline ? 2 * 4 : 2 * 2;
+            double floorValue = horizontal || leftInline && rightInline ? Item : Item / 2;
             double gap = horizontal
                 ? left.Margin.Right + right.Margin.Left
                 : left.Margin.Bottom + right.Margin.Top;
