@@ -192,7 +192,7 @@ public static class OptionStrategyScanner
     private static IReadOnlyList<LadderStep> BuildLadder(IReadOnlyList<OptionInstrumentDto> slice, IReadOnlyList<OptionTickerDto> tickers)
     {
         // If several tickers share a symbol, compared case-insensitively, the first one wins.
-        var c_by_sym = tickers
+        var tickerBySymbol = tickers
             .GroupBy(t => t.Symbol, StringComparer.OrdinalIgnoreCase)
             .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
 
@@ -200,7 +200,7 @@ public static class OptionStrategyScanner
         foreach (var inst in slice)
         {
             var sym = inst.AnalysisSymbol!;
-            c_by_sym.TryGetValue(inst.Symbol, out var tk);
+            tickerBySymbol.TryGetValue(inst.Symbol, out var tk);
             by_strike.TryGetValue(sym.Strike, out var pair);
 
             // `pair` starts as (null, null) when the strike is new. A second instrument on the
@@ -319,31 +319,31 @@ public static class OptionStrategyScanner
 
             case OptionStrategyKind.IronCondor:
             case OptionStrategyKind.InverseIronCondor:
-                // The short put at `ci` always sits below the short call at `pi`. Both wings use
+                // The short put at `putIdx` always sits below the short call at `callIdx`. Both wings use
                 // the same step count `o`, and the loop stops at the first width that runs off the
                 // ladder.
-                for (var ci = 0; ci < n; ci++)
+                for (var putIdx = 0; putIdx < n; putIdx++)
                 {
-                    if (!Pick(ladder[ci], ladder[ci].PutDelta, criteria, criteria.ShortDeltaMin, criteria.ShortDeltaMax))
+                    if (!Pick(ladder[putIdx], ladder[putIdx].PutDelta, criteria, criteria.ShortDeltaMin, criteria.ShortDeltaMax))
                     {
                         continue;
                     }
 
-                    for (var pi = ci + 1; pi < n; pi++)
+                    for (var callIdx = putIdx + 1; callIdx < n; callIdx++)
                     {
-                        if (!Pick(ladder[pi], ladder[pi].CallDelta, criteria, criteria.ShortDeltaMin, criteria.ShortDeltaMax))
+                        if (!Pick(ladder[callIdx], ladder[callIdx].CallDelta, criteria, criteria.ShortDeltaMin, criteria.ShortDeltaMax))
                         {
                             continue;
                         }
 
                         for (var o = 1; o <= width_cap; o++)
                         {
-                            if (ci - o < 0 || pi + o >= n)
+                            if (putIdx - o < 0 || callIdx + o >= n)
                             {
                                 break;
                             }
 
-                            yield return [ladder[ci - o].Strike, ladder[ci].Strike, ladder[pi].Strike, ladder[pi + o].Strike];
+                            yield return [ladder[putIdx - o].Strike, ladder[putIdx].Strike, ladder[callIdx].Strike, ladder[callIdx + o].Strike];
                         }
                     }
                 }
