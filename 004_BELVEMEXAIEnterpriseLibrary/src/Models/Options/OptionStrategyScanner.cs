@@ -666,7 +666,6 @@ public static class OptionStrategyScanner
         // example, a probability of 0.6 with a profit of 100 and a loss of 200 gives 60 − 80 =
         // −20.
         var expected_value = pop is null ? (decimal?)null : decimal.Round(pop.Value * max_profit - (1 - pop.Value) * max_loss, 2, MidpointRounding.AwayFromZero);
-        var worst_open_interest = worst_oi;
 
         return new OptionScanCandidate
         {
@@ -676,7 +675,7 @@ public static class OptionStrategyScanner
             ProbabilityOfProfit = pop,
             ExpectedValue = expected_value,
             WorstSpreadPercent = decimal.Round(worst_spread, 2, MidpointRounding.AwayFromZero),
-            WorstOpenInterest = worst_open_interest,
+            WorstOpenInterest = worst_oi,
             DaysToExpiry = dte,
             ProfitAtTarget = profit_at_target,
             TargetDistancePercent = distance,
