@@ -205,8 +205,7 @@ public static class OptionStrategyMath
         }
         // Rounding before Distinct merges crossings that differ only past the second decimal, such
         // as an exact knot hit and an interpolated one.
-        var result = crossings.Select(Round2).Distinct().OrderBy(r => r).ToList();
-        return result;
+        return crossings.Select(Round2).Distinct().OrderBy(r => r).ToList();
     }
 
     private static IReadOnlyList<OptionPayoffPoint> BuildCurve(
