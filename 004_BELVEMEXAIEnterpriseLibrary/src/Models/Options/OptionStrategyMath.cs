@@ -220,17 +220,17 @@ public static class OptionStrategyMath
         decimal hi = Math.Max(all[^1], plan.UnderlyingPrice > 0m ? plan.UnderlyingPrice : all[^1]);
         // Window starts 15 % below the lower of the lowest strike and spot; breakevens further out
         // widen it to 7.5 % beyond themselves.
-        decimal pad = lo * 0.85m;     // 15 % below spot/lowest-strike — room for bearish wings
-        decimal pad2 = hi * 1.15m;    // 15 % above to see the floor on breakout
+        decimal windowLow = lo * 0.85m;     // 15 % below spot/lowest-strike — room for bearish wings
+        decimal windowHigh = hi * 1.15m;    // 15 % above to see the floor on breakout
         // break-evens outside the default padding shift the chart window out so they get a screen coordinate.
-        foreach (decimal be in breakEvens) { if (be < pad) pad = be * 0.925m; if (be > pad2) pad2 = be * 1.075m; }
+        foreach (decimal be in breakEvens) { if (be < windowLow) windowLow = be * 0.925m; if (be > windowHigh) windowHigh = be * 1.075m; }
         // A negative breakeven can push the window below zero, and prices below zero are not
         // meaningful for the underlying.
-        if (pad < 0m) pad = 0m;
-        var xs = new SortedSet<decimal> { pad, pad2 };
+        if (windowLow < 0m) windowLow = 0m;
+        var xs = new SortedSet<decimal> { windowLow, windowHigh };
         // Only points strictly inside the window are added, so the two edge points stay unique and
         // the set stays sorted for drawing.
-        foreach (decimal k in knots.Concat(breakEvens)) if (k > pad && k < pad2) xs.Add(k);
+        foreach (decimal k in knots.Concat(breakEvens)) if (k > windowLow && k < windowHigh) xs.Add(k);
         return xs.Select(x => new OptionPayoffPoint(x, Round2(PayoffAt(plan, x)))).ToList();
     }
 
