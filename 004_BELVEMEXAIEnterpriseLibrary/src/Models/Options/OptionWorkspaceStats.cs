@@ -133,8 +133,8 @@ public static class OptionWorkspaceStats
                     // leg sitting exactly on its strike counts as exercised. With that offset,
                     // right and left limits at a strike can differ, which the break-even jump
                     // check relies on.
-                    bool otm = l.Type == OptionType.Call ? sample > l.Strike : sample < l.Strike;
-                    if (otm)
+                    bool exercised = l.Type == OptionType.Call ? sample > l.Strike : sample < l.Strike;
+                    if (exercised)
                     {
                         var frate = DeliveryRateOf(l);
                         // The settlement fee is the smaller of the rate times spot and the cap
