@@ -90,7 +90,7 @@ public static class OptionStrategyPlanBuilder
             var premium = ResolvePremium(pricing, template.Side, bid, ask, mark);
             // The mid premium is always computed, whatever pricing was chosen, so the chosen price
             // can be compared against the mid.
-            var arrow = ResolvePremium(OptionExecutionPricing.Mid, template.Side, bid, ask, mark);
+            var midPremium = ResolvePremium(OptionExecutionPricing.Mid, template.Side, bid, ask, mark);
             // ResolvePremium falls back to mark, so zero here means bid, ask and mark were all
             // missing for the side that was needed.
             if (premium <= 0)
@@ -112,7 +112,7 @@ public static class OptionStrategyPlanBuilder
                 Expiry = expiry,
                 Quantity = qty,
                 Premium = premium,
-                MidPremium = arrow,
+                MidPremium = midPremium,
                 Underlying = instrument.AnalysisSymbol!.Underlying,
                 SettleCoin = instrument.AnalysisSymbol.SettleCoin,
                 Mark = mark,
