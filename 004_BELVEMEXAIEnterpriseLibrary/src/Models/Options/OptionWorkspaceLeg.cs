@@ -233,13 +233,11 @@ public sealed record OptionWorkspaceLeg
         // Only Side changes; CustomEntryPrice, premiums and greeks carry over unchanged, so a
         // flipped leg keeps the same EffectiveEntry and its SignedEntryCost and PayoffAt simply
         // change sign.
-        var flippedSide = this with
+        return this with
         {
             Side = Side is OrderSide.Buy
                 ? OrderSide.Sell
                 : OrderSide.Buy,
         };
-
-        return flippedSide;
     }
 }
