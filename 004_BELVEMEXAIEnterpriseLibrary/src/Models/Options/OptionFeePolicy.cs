@@ -72,14 +72,14 @@ public sealed partial record OptionFeePolicy
     /// Builds a policy from account-sourced rates with the documented caps:
     /// trading cap defaults to 0.07; delivery rate 0.00015, capped at 0.125 of intrinsic value.
     /// </summary>
-    public static OptionFeePolicy FromAccountRates(decimal takerRate, decimal makerRate, decimal? tradingFeeCap = 0.07m)
+    public static OptionFeePolicy FromAccountRates(decimal takerRate, decimal makerRate, decimal? tradingFeeCap = DocumentedTradingFeeCap)
         => FromRates(
             takerRate,
             makerRate,
-            deliveryRate: 0.00015m,
-            takerCap: tradingFeeCap ?? 0.07m,
-            makerCap: tradingFeeCap ?? 0.07m,
-            deliveryCap: 0.125m);
+            deliveryRate: DocumentedDeliveryRate,
+            takerCap: tradingFeeCap ?? DocumentedTradingFeeCap,
+            makerCap: tradingFeeCap ?? DocumentedTradingFeeCap,
+            deliveryCap: DocumentedDeliveryFeeCap);
 
     /// <summary>نرخ تزریق‌شده Style/Type کارمزد؛ در نبود داده فاصله جای هزینه را غیرقابل محاسبه قلمداد می‌کند.</summary>
     public decimal RateFor(OptionFeeStyle style)
