@@ -85,7 +85,7 @@ public static class TsetmcMargin
         var premiumOnly = shorts.Sum(l => l.Premium * contractSize * l.Contracts);
         // The naked total over every written leg, butterfly legs included, reported beside the
         // combined figure for comparison.
-        var thoughtOnly = shorts.Sum(l => naked[l.Key].PerContract * l.Contracts);
+        var ifEveryShortNaked = shorts.Sum(l => naked[l.Key].PerContract * l.Contracts);
 
         var parts = new List<TsetmcMarginPart>();
 
@@ -137,7 +137,7 @@ public static class TsetmcMargin
 
         return new TsetmcStructureMargin(
             complex,
-            thoughtOnly,
+            ifEveryShortNaked,
             premiumOnly,
             complex * rules.MaintenanceRatio,
             merged,
