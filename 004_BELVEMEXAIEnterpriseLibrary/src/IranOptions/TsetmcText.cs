@@ -33,8 +33,8 @@ public static class TsetmcText
             // kaf, so both spellings match in ordinal lookups.
             builder.Append(ch switch
             {
-                'ي' or 'ى' => 'ی',
-                'ك' => 'ک',
+                ArabicYeh or ArabicAlefMaksura => PersianYeh,
+                ArabicKaf => PersianKaf,
                 var x => x,
             });
         }
