@@ -338,11 +338,11 @@ public static class IranOptionBlackScholes
         double rate,
         double dividendYield)
     {
-        var g = vol * Math.Sqrt(years);
-        // d2 = d1 - vol * sqrt(T); returning g lets d2 be formed without recomputing the square
-        // root.
-        var d1 = (Math.Log(spot / strike) + (rate - dividendYield + 0.5 * vol * vol) * years) / g;
-        return (d1, d1 - g);
+        var volSqrtT = vol * Math.Sqrt(years);
+        // d2 = d1 - vol * sqrt(T); returning volSqrtT lets d2 be formed without recomputing the
+        // square root.
+        var d1 = (Math.Log(spot / strike) + (rate - dividendYield + 0.5 * vol * vol) * years) / volSqrtT;
+        return (d1, d1 - volSqrtT);
     }
 
     private static bool AllFinite(params double[] values)
