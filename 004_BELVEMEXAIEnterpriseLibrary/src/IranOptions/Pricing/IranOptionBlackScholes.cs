@@ -122,9 +122,7 @@ public static class IranOptionBlackScholes
             return 0.0;
         }
 
-        // The variable is called forward but holds the dividend-discounted spot, S * e^(-qT),
-        // which is the term used in the pricing formula.
-        var forward = spot * Math.Exp(-dividendYield * years);
+        var discountedSpot = spot * Math.Exp(-dividendYield * years);
         var discountedStrike = strike * Math.Exp(-rate * years);
 
         // At or past expiry the value is plain undiscounted intrinsic value, checked before vol so
@@ -138,13 +136,13 @@ public static class IranOptionBlackScholes
         {
             // At zero volatility the option is worth its discounted intrinsic value, taken on the
             // dividend-adjusted forward.
-            return Math.Max(0.0, isCall ? forward - discountedStrike : discountedStrike - forward);
+            return Math.Max(0.0, isCall ? discountedSpot - discountedStrike : discountedStrike - discountedSpot);
         }
 
         var (d1, d2) = D(spot, strike, years, vol, rate, dividendYield);
         return isCall
-            ? forward * NormalCdf(d1) - discountedStrike * NormalCdf(d2)
-            : discountedStrike * NormalCdf(-d2) - forward * NormalCdf(-d1);
+            ? discountedSpot * NormalCdf(d1) - discountedStrike * NormalCdf(d2)
+            : discountedStrike * NormalCdf(-d2) - discountedSpot * NormalCdf(-d1);
     }
 
     /// <summary>
@@ -161,13 +159,13 @@ public static class IranOptionBlackScholes
         double rate,
         double dividendYield)
     {
-        var forward = spot * Math.Exp(-dividendYield * years);
+        var discountedSpot = spot * Math.Exp(-dividendYield * years);
         var discountedStrike = strike * Math.Exp(-rate * years);
         // Both bounds use the same discounting as Price, so any price strictly between them lies
         // within the model's range.
         return isCall
-            ? (Math.Max(0.0, forward - discountedStrike), forward)
-            : (Math.Max(0.0, discountedStrike - forward), discountedStrike);
+            ? (Math.Max(0.0, discountedSpot - discountedStrike), discountedSpot)
+            : (Math.Max(0.0, discountedStrike - discountedSpot), discountedStrike);
     }
 
     /// <summary>
