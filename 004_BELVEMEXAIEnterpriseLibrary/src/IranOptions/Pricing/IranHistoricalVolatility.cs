@@ -32,7 +32,7 @@ public static class IranHistoricalVolatility
     /// times that value.
     /// </summary>
     public static int ReturnsIn(IranHvWindow window) =>
-        20 * (int)window;
+        TradingDaysPerMonth * (int)window;
 
     public static string Label(IranHvWindow window) => window switch
     {
