@@ -69,21 +69,21 @@ public static class IranHistoricalVolatility
         var wanted = ReturnsIn(window);
         // Takes the newest wanted + 1 closes, because n returns need n + 1 prices. For ThreeMonths
         // with a window value of 3, that is 61 closes giving 60 returns.
-        var window_ = byDate
+        var recentCloses = byDate
             .Skip(Math.Max(0, byDate.Count - (wanted + 1)))
             .ToList();
 
         // With fewer than 21 usable closes the window yields under 20 returns and no value is
         // produced; an empty input ends here too.
-        if (window_.Count - 1 < MinReturns)
+        if (recentCloses.Count - 1 < MinReturns)
         {
             return null;
         }
 
-        var logs = new double[window_.Count - 1];
-        for (var i = 1; i < window_.Count; i++)
+        var logs = new double[recentCloses.Count - 1];
+        for (var i = 1; i < recentCloses.Count; i++)
         {
-            logs[i - 1] = Math.Log((double)window_[i].Value / (double)window_[i - 1].Value);
+            logs[i - 1] = Math.Log((double)recentCloses[i].Value / (double)recentCloses[i - 1].Value);
         }
 
         // Sample standard deviation: divisor n - 1.
@@ -100,8 +100,8 @@ public static class IranHistoricalVolatility
             ? new IranHistoricalVolatilityResult(
                 volatility,
                 logs.Length,
-                window_[0].Key,
-                window_[^1].Key)
+                recentCloses[0].Key,
+                recentCloses[^1].Key)
             : null;
     }
 }
