@@ -21,7 +21,7 @@ public static class IranOptionLabFigures
     /// then returns null. Example: 73 days to expiry gives 0.2 years.
     /// </summary>
     public static double YearsToExpiry(DateTime expiryUtc, DateTime nowUtc) =>
-        Math.Max(0, (expiryUtc - nowUtc).TotalDays / 365.0);
+        Math.Max(0, (expiryUtc - nowUtc).TotalDays / IranOptionBlackScholes.DaysPerYear);
 
     /// <summary>
     /// Black–Scholes theoretical premium and Greeks for the contract's own right. Returns null when
