@@ -6,8 +6,8 @@ using BELVEMEX.AI.Enterprise.Library.Interfaces;
 namespace BELVEMEX.AI.Enterprise.Library.IranOptions;
 
 /// <summary>
-/// Read-side contract for this module's locally-computed TSETMC IV rank/z-score (US-170 phase
-/// 3). Route-backed like <see cref="TsetmcMarketData"/> / <see cref="IOptionMarketDataService"/>
+/// Read-side contract for this module's locally-computed TSETMC IV rank/z-score.
+/// Route-backed like <see cref="TsetmcMarketData"/> / <see cref="IOptionMarketDataService"/>
 /// — every read still goes through an injected <see cref="ITsetmcFetchRoute"/>, so nothing here
 /// reaches any other market-data module or the network directly.
 /// </summary>
