@@ -21,7 +21,7 @@ public enum OptionExecutionPricing
 
     /// <summary>Last-mark/index fallback (<c>OptionLegQuote(QuoteMark:…)</c>'s mark). No params
     /// fabricated anywhere to take this path at pricing time; returns non-viable (never
-    /// substituted) when the chain has no usable mark for that leg either — matching the
-    /// pre-US-182 scanner's <c>MarkPrice</c> hard-requirement behaviour.</summary>
+    /// substituted) when the chain has no usable mark for that leg either — matching
+    /// the earlier scanner's <c>MarkPrice</c> hard-requirement behaviour.</summary>
     Mark
 }
