@@ -5,7 +5,7 @@ namespace BELVEMEX.AI.Enterprise.Library.Models.Options;
 /// (crossable/mark entry, or any order that does not wait for a fill); Maker = resting limit
 /// orders that wait for a counterparty (used when a combo entry chooses
 /// <see cref="OptionExecutionPricing.Mid"/> and its legs fill individually — the scanner's
-/// auto/leg mode, US-182 phase 2).
+/// auto/leg mode).
 /// </summary>
 public enum OptionFeeStyle
 {
