@@ -23,12 +23,12 @@ public static class OptionScanRejection
     public const string UnsupportedFamily = "خانوادهٔ پشتیبانی\u200Cنشده";
 
     /// <summary>The structure's single nearest expiry fell outside <c>MinDte</c>/<c>MaxDte</c>
-    /// (US-182; see <c>OptionStrategyUnit.Nearest</c>) — qualification is "a good calendar
+    /// (see <c>OptionStrategyUnit.Nearest</c>) — qualification is "a good calendar
     /// exists inside the window", not two legs each separately needing to pass it.</summary>
     public const string DteOutOfRange = "سررسید بیرون بازه";
 
     /// <summary>"No real profit between the two breakevens today" — an entry at a specific
     /// target can be fine (<c>EntryViable</c>) while contributing nothing at every
-    /// single other price (<c>RangeViability</c>) (US-185 phase 2).</summary>
+    /// single other price (<c>RangeViability</c>).</summary>
     public const string RangeNoProfit = "در بازهٔ قیمت شما سود نمی\u200Cدهد";
 }
