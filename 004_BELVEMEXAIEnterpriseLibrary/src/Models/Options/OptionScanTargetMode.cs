@@ -1,8 +1,8 @@
 namespace BELVEMEX.AI.Enterprise.Library.Models.Options;
 
 /// <summary>
-/// US-186: how a directional target is acquired:
-/// <c>Off</c> computes ZERO directional prices/geometry (the pre-US-186 scan and Radar path,
+/// How a directional target is acquired:
+/// <c>Off</c> computes ZERO directional prices/geometry (the earlier scan and Radar path,
 /// exactly); <c>Custom</c> uses only the typed price; a fixed mode uses only its own baked-in
 /// move; <c>Directional</c> has no own price and dispatches on the consultant's goal/trend —
 /// a Radar-structure context only (see <c>OptionScanOptions</c> validation).
