@@ -2,7 +2,7 @@ namespace BELVEMEX.AI.Enterprise.Library.Models.Options;
 
 public enum OptionStrategyFamily
 {
-    /// <summary>Custom (US-158): one free-standing, independently-searchable call/put per
+    /// <summary>Custom: one free-standing, independently-searchable call/put per
     /// query, in any combination of long/short per model — unlike
     /// <see cref="OptionStrategyFamily.Vertical"/>/<see cref="OptionStrategyFamily.Volatility"/>,
     /// which always build a pair/straddle as one indivisible unit even when each leg could
