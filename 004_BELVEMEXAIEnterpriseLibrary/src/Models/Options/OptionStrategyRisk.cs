@@ -3,7 +3,7 @@ using System.Globalization;
 namespace BELVEMEX.AI.Enterprise.Library.Models.Options;
 
 /// <summary>
-/// ریسک قطعی هر پای یک استراتژی (GOD٦).
+/// ریسک قطعی هر پای یک استراتژی.
 /// «MaxLossUsd» کرانِ سقف-زیانِ همان پاست.
 /// «null» یعنی برای این پا کرانی وجود ندارد. «null» هرگز
 /// «صفر» نیست: صفر یعنی «کرانی هست و کاملاً محدود».
