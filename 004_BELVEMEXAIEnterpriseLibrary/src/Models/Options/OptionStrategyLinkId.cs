@@ -4,7 +4,7 @@ using System.Globalization;
 namespace BELVEMEX.AI.Enterprise.Library.Models.Options;
 
 /// <summary>
-/// نشانگرِ پیوند پاهای یک استراتژی (GOD٦). شناسهٔ استراتژی یک‌بار
+/// نشانگرِ پیوند پاهای یک استراتژی. شناسهٔ استراتژی یک‌بار
 /// جنریت می‌شود و هر پا با ضمیمهٔ اندیسِ خودش بازشناسی می‌گردد:
 /// «BLZS-1a2b3c4d5e6f7a8b-2».
 /// </summary>
