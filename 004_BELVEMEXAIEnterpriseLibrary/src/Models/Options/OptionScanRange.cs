@@ -1,7 +1,7 @@
 namespace BELVEMEX.AI.Enterprise.Library.Models.Options;
 
 /// <summary>
-/// محدودهٔ صریحِ جستجوی استراتژی (GOD٥): کف، سقف،
+/// محدودهٔ صریحِ جستجوی استراتژی: کف، سقف،
 /// تعداد روز تا پایان، و نوع فرضیهٔ قیمت.
 /// </summary>
 public sealed record OptionScanRange(decimal Floor,
