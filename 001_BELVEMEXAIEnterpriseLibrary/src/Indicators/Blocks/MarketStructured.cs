@@ -39,20 +39,19 @@ public class MarketStructureIndicatorBlock : IIndicatorBlock
         string trend = "Ranging";
         if (highs.Count >= 2 && lows.Count >= 2)
         {
-            int higherHighs = 0, lowerLows = 0;
-            // Both counters count rises. lowerLows counts lows that are higher than the one
-            // before, so it tallies higher lows.
+            int higherHighs = 0, higherLows = 0;
+            // Both counters count rises.
             for (int i = 1; i < highs.Count; i++)
                 if (highs[i].Price > highs[i - 1].Price) higherHighs++;
             for (int i = 1; i < lows.Count; i++)
-                if (lows[i].Price > lows[i - 1].Price) lowerLows++;
+                if (lows[i].Price > lows[i - 1].Price) higherLows++;
 
             // A strict majority of the comparisons is needed. Example: with 5 highs there are 4
             // comparisons, so 3 or more rises count as bullish. Any result between the two thresholds
             // stays "Ranging".
-            if (higherHighs * 2 > highs.Count - 1 && lowerLows * 2 > lows.Count - 1)
+            if (higherHighs * 2 > highs.Count - 1 && higherLows * 2 > lows.Count - 1)
                 trend = "Bullish";
-            else if (higherHighs * 2 < highs.Count - 1 && lowerLows * 2 < lows.Count - 1)
+            else if (higherHighs * 2 < highs.Count - 1 && higherLows * 2 < lows.Count - 1)
                 trend = "Bearish";
         }
 
