@@ -254,7 +254,7 @@ public static partial class TechnicalIndicators
     /// 
     /// این روش برای شناسایی گپ‌های ناشی از حرکت قوی بازار مناسب است.
     /// </remarks>
-    public static List<GapDto> FindFairValueGapsWithBodyFilter(IEnumerable<CandleDto> candles, decimal bodyMultiplier = 1.0m, int averagePeriod = 10, bool useColorCoding = true)
+    public static List<GapDto> FindFairValueGapsWithBodyFilter(IEnumerable<CandleDto> candles, decimal bodyMultiplier = 1.0m, int averagePeriod = DefaultBodyAveragePeriod, bool useColorCoding = true)
     {
         ArgumentNullException.ThrowIfNull(candles);
 
