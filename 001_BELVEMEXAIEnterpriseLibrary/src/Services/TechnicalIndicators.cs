@@ -2456,7 +2456,7 @@ public static partial class TechnicalIndicators
         var fvgMidIndices = new HashSet<int>();
         foreach (var gap in gaps)
         {
-            if (candleIndexByTime.TryGetValue(gap.StartTime, out int g)) fvgMidIndices.Add(g);
+            if (candleIndexByTime.TryGetValue(gap.StartTime, out int middleIdx)) fvgMidIndices.Add(middleIdx);
         }
 
         if (fvgMidIndices.Contains(candleIndex))
