@@ -414,15 +414,15 @@ public static class LiquidityReversalSetupEngine
             if (!group.All(c => isShort ? c.Close < c.Open : c.Close > c.Open)) continue;
 
             var end = group[^1].Close;
-            var img = group[0].Open;
+            var open = group[0].Open;
             var hi = group.Max(c => c.High);
             var lo = group.Min(c => c.Low);
 
             // displacement کافی (اگر کفایت نکرد، شاید طولانی‌تر شود)
-            var range = Math.Abs(end - img);
+            var range = Math.Abs(end - open);
             if (range <= 0) continue;
-            var upperWick = hi - Math.Max(img, end);
-            var lowerWick = Math.Min(img, end) - lo;
+            var upperWick = hi - Math.Max(open, end);
+            var lowerWick = Math.Min(open, end) - lo;
             // Rejects a move where either wick beyond the body span is as large as the span
             // itself. For example, open 100, close 95 and high 101 give a wick of 1 against a span
             // of 5, which passes.
