@@ -35,13 +35,13 @@ public static class IctPhaseFlagsExt
 
     public static int HighestEnabled(this IctPhaseFlags flags)
     {
-        int h = 0;
+        int highest = 0;
         for (int i = 1; i <= 7; i++)
         {
             var p = (IctPhase)i;
-            if (flags.IsEnabled(p)) h = i;
+            if (flags.IsEnabled(p)) highest = i;
         }
-        return h;
+        return highest;
     }
 
     /// <summary>
