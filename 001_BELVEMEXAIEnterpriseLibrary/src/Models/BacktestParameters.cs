@@ -307,7 +307,6 @@ public sealed class BacktestParameters
     /// the trade direction (Theory B), so the trade doesn't target a level past an
     /// already-visible swing. Setting false reverts to the manifest-faithful Dynamic Max TP
     /// path — fine for backtest comparison, not recommended for live ICT trading.
-    /// See 48-CONTRADICTIONS.md § Theory A/B and 59-TARGET-CEILING-CONTRADICTION.
     /// </summary>
     public bool CapTpAtPreviousSwing { get; init; } = true;
 
@@ -385,16 +384,14 @@ public sealed class BacktestParameters
     /// <summary>
     /// Minimum expected TP1 profit as a multiple of round-trip cost (entry + exit fees).
     /// Setups with TP1 profit below <c>cost × MinProfitabilityCostMultiple</c> are skipped.
-    /// Set to 0 to disable the filter. See
-    /// 52-PROFITABILITY-FILTER-BUG.md § 3 Fix B + 2026-06-14 manifest fix.
+    /// Set to 0 to disable the filter.
     /// </summary>
     public decimal MinProfitabilityCostMultiple { get; init; }
 
     /// <summary>
     /// Skip signals that fire during the 20:30-22:30 UTC window (degenerate liquidity /
     /// post-close-spread bars). Backtest engine filters detected signals before execution.
-    /// Live uses real candles so no virtual-candle issue exists. See
-    /// 69-VIRTUAL-CANDLES-20-36-22-50.md.
+    /// Live uses real candles so no virtual-candle issue exists.
     /// </summary>
     public int? DeadHoursUtcStart { get; init; }
     /// <summary>
@@ -441,8 +438,7 @@ public sealed class BacktestParameters
     /// path with `Nominal = MSS + min(IcmStep, ATR14 × AtrMinRiskFactor) × 0.2`,
     /// preventing the runaway-leverage edge case. Default <c>true</c> matches pre-existing
     /// behavior byte-for-byte so walk-forward fingerprints are reproducible.
-    /// Set to <c>false</c> to follow the manifest's literal formula — see
-    /// 59-ATR-FALLBACK-DEVIATION.md and 87-POS-SIZE-SPLIT-FIX.md for details.
+    /// Set to <c>false</c> to follow the manifest's literal formula.
     /// </summary>
     public bool UseDynamicMinRisk { get; init; } = true;
 
@@ -454,7 +450,7 @@ public sealed class BacktestParameters
 
     /// <summary>
     /// Enables the stale-signal filter for promoted LIMIT entries.
-    /// See <c>StaleSignalFilter</c> and <c>Final_Application_Blueprint_v2.md</c>.
+    /// See <c>StaleSignalFilter</c>.
     /// </summary>
     public bool EnableStaleSignalFilter { get; init; } = true;
 
@@ -465,7 +461,7 @@ public sealed class BacktestParameters
     public decimal StaleSignalBuffer { get; init; } = 0.0005m;
 
     /// <summary>
-    /// P3.F — when <c>true</c>, per-trade margin is computed against the live
+    /// When <c>true</c>, per-trade margin is computed against the live
     /// cash balance (running capital + Σ realized NetPnl of closed trades) instead
     /// of <see cref="InitialCapital"/>. Mirrors a production engine calling
     /// <c>acc.EquityData.Balance</c> at signal time — losses compress margin on
