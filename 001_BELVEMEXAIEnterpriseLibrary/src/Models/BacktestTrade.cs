@@ -31,10 +31,10 @@ public sealed class BacktestTrade
     public decimal? EquityAtEntry { get; init; }
     /// <summary>Open bar timestamp of the entry candle (ms). Used to recompute prevAtr deterministically.</summary>
     public long? EntryCandleTimeUnix { get; init; }
-    /// <summary>ATR(14) / Nominal entry pct at the entry candle — AIE Step 6.7 dynamic-threshold input.</summary>
+    /// <summary>ATR(14) / Nominal entry pct at the entry candle.</summary>
     public decimal? Atr14PctAtEntry { get; init; }
     /// <summary>
-    /// Phase 6 – Lie 9: true ONLY when the limit order at CE actually filled before the
+    /// True ONLY when the limit order at CE actually filled before the
     /// 3-candle timeout. false is the maker-timeout miss case where the trade fell back
     /// to the MSS-gap stop as a market entry.
     /// </summary>
@@ -398,8 +398,7 @@ public sealed class BacktestTrade
     public int SignalStrength { get; init; }
 
     /// <summary>
-    /// Trading plan §4.1 (2026-06-15) — continuous composite quality score 0-100
-    /// computed on every Roadmap stage. See <see cref="Services.CompositeSignalScorer"/>
+    /// Continuous composite quality score 0-100. See <see cref="Services.CompositeSignalScorer"/>
     /// for the 4-axis algorithm. Live executor reads this for execution decisions
     /// (≥ 80 HighConviction / 65-79 Standard / 50-64 LimitOnly / &lt; 50 skip).
     /// </summary>
