@@ -81,10 +81,10 @@ internal sealed class LabCandles : FrameworkElement
             // with partial data still gets a body.
             decimal open = b.Open > 0m ? b.Open : b.Close;
             decimal close = b.Close > 0m ? b.Close : b.Last;
-            SolidColorBrush body_ = close >= open ? up : down;
-            d.DrawLine(new Pen(body_, 1), new Point(x, Y(b.High)), new Point(x, Y(b.Low)));
+            SolidColorBrush candleBrush = close >= open ? up : down;
+            d.DrawLine(new Pen(candleBrush, 1), new Point(x, Y(b.High)), new Point(x, Y(b.Low)));
             double top = Y(Math.Max(open, close)), bottom = Y(Math.Min(open, close));
-            d.DrawRectangle(body_, null,
+            d.DrawRectangle(candleBrush, null,
                 new Rect(x - (body / 2), top, body, Math.Max(1, bottom - top)));
         }
         Label(d, FormatPrice(max), new Point(4, 6), muted, pxPerDip);
