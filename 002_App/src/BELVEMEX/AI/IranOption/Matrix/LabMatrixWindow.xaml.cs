@@ -177,7 +177,7 @@ internal partial class LabMatrixWindow : Window
         double w,
         double h,
         string text,
-        string? unit,
+        string? subText,
         Color fill,
         Color fore,
         string? tooltip,
@@ -187,7 +187,7 @@ internal partial class LabMatrixWindow : Window
         StackPanel stack = new() { VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center };
         // Only the price column shows value and marker on one line. Other cells stack the
         // secondary text underneath.
-        if (inline && !string.IsNullOrEmpty(unit))
+        if (inline && !string.IsNullOrEmpty(subText))
         {
             // Price column: value and marker share one line, the marker muted.
             stack.Orientation = Orientation.Horizontal;
@@ -203,12 +203,12 @@ internal partial class LabMatrixWindow : Window
             HorizontalAlignment = HorizontalAlignment.Center,
             FlowDirection = FlowDirection.LeftToRight,
         });
-        if (!string.IsNullOrEmpty(unit))
+        if (!string.IsNullOrEmpty(subText))
         {
             // The secondary line, coloured for readability on the cell's fill.
             stack.Children.Add(new TextBlock
             {
-                Text = unit,
+                Text = subText,
                 Foreground = FrozenBrush(PayoffCalculator.GetReadableTextColor(fill)),
                 FontSize = 11.5,
                 HorizontalAlignment = HorizontalAlignment.Center,
