@@ -289,10 +289,10 @@ internal partial class MainWindow : Window
 
     private void AttachHovers()
     {
-        foreach (OptionPayoffChart item in WatermarkOverlay.FindPayoffCharts(StrategyView))
+        foreach (OptionPayoffChart strategyChart in WatermarkOverlay.FindPayoffCharts(StrategyView))
         {
-            Hovers.AddRange(PayoffHover.Attach(item, () => Desk.Strategy.Workspace, Desk.Returns, GetAnalysisMoneyUnit));
-            OptionPayoffRail rail = OptionPayoffRail.Attach(item);
+            Hovers.AddRange(PayoffHover.Attach(strategyChart, () => Desk.Strategy.Workspace, Desk.Returns, GetAnalysisMoneyUnit));
+            OptionPayoffRail rail = OptionPayoffRail.Attach(strategyChart);
             // Several charts may share one rail; the Contains check keeps each rail in the list
             // once.
             if (rail != null && !Rails.Contains(rail))
@@ -301,9 +301,9 @@ internal partial class MainWindow : Window
             }
         }
 
-        foreach (OptionPayoffChart r in WatermarkOverlay.FindPayoffCharts(RadarView))
+        foreach (OptionPayoffChart radarChart in WatermarkOverlay.FindPayoffCharts(RadarView))
         {
-            Hovers.AddRange(PayoffHover.Attach(r, () => Desk.Radar.SelectedWorkspace, Desk.Returns, GetAnalysisMoneyUnit));
+            Hovers.AddRange(PayoffHover.Attach(radarChart, () => Desk.Radar.SelectedWorkspace, Desk.Returns, GetAnalysisMoneyUnit));
         }
     }
 
