@@ -59,7 +59,7 @@ internal static class PayoffCalculator
         var range = spot * (decimal)rangePercent / 100m;
         // The step aims for about StepsEachSide rungs per side, then snaps to a 1-2-5 value.
         // Example: spot 10,000 and 15% give range 1,500, 1,500/7 ≈ 214.3, and a step of 200.
-        var step = RoundToNiceStep((spot * (decimal)rangePercent / 100m) / 7m);
+        var step = RoundToNiceStep((spot * (decimal)rangePercent / 100m) / StepsEachSide);
         var ladder = new SortedSet<decimal> { spot };
         for (var i = 1; i <= StepsEachSide && step > 0m; i++)
         {
@@ -286,7 +286,7 @@ internal static class PayoffCalculator
     }
 
     /// <summary>نوشتهٔ ثانویِ پاک‌خوان روی پسزمینهٔ ثبت‌شدهٔ پانل.</summary>
-    public static Color GetReadableTextColor(Color background) => GetContrastRatio(ThemePalette.TextSoft, background) >= 4.5
+    public static Color GetReadableTextColor(Color background) => GetContrastRatio(ThemePalette.TextSoft, background) >= ContrastEnforcer.MinContrast
         ? ThemePalette.TextSoft
         : ThemePalette.Text;
 
