@@ -32,7 +32,7 @@ internal sealed class StrategyTableViewModel : ViewModelBase
     /// Starting range and IV match the middle of their setters' clamped bands, so the first table
     /// needs no clamping.
     /// </summary>
-    private double _rangePercent = 15;
+    private double _rangePercent = PayoffCalculator.DefaultRangePercent;
     private double _ivPercent = 100;
     /// <summary>
     /// The placeholder table is replaced by the Rebuild call in the constructor before any view can
