@@ -158,11 +158,11 @@ namespace App.Core
             Recompute();
         }
 
-        private static string Rl(decimal v) =>
+        private static string WholeNumber(decimal v) =>
             Math.Round(v, 0, MidpointRounding.AwayFromZero)
                 .ToString(global::Localization.StringTable.StringEntry328(), CultureInfo.InvariantCulture);
 
-        private static string Div(decimal v) =>
+        private static string DecimalNumber(decimal v) =>
             v.ToString(global::Localization.StringTable.StringEntry330(), CultureInfo.InvariantCulture);
 
         private string Name(BELVEMEX.AI.Enterprise.Library.Models.Options.OptionWorkspaceLeg leg)
@@ -226,8 +226,8 @@ namespace App.Core
             foreach (LegRowViewModel row in All)
             {
                 decimal? margin = _returns.MarginPerContract(workspace, row.Symbol);
-                row.Placeholder = margin is { } m ? Rl(m) : string.Empty;
-                row.Detail = margin is { } r && f > 0 ? Div(Math.Round(r / f, 0)) : string.Empty;
+                row.Placeholder = margin is { } m ? WholeNumber(m) : string.Empty;
+                row.Detail = margin is { } r && f > 0 ? DecimalNumber(Math.Round(r / f, 0)) : string.Empty;
             }
         }
 
