@@ -44,12 +44,12 @@ namespace App.Core
                 // book nor raises its change notice.
                 if (!SetProperty(ref _text, value ?? string.Empty, global::Localization.StringTable.StringEntry242())) return;
                 decimal? rial = ParseAmount(_text);
-                decimal f = _factor();
+                decimal factor = _factor();
                 // The box holds display units, the book holds rials: dividing by the factor
                 // converts back, e.g. 250 typed with a factor of 0.1 stores 2500. A factor of zero
                 // or below, or text that does not parse, clears the stored amount instead of
                 // dividing.
-                _book.SetRial(Symbol, rial.HasValue && f > 0 ? rial.Value / f : (decimal?)null);
+                _book.SetRial(Symbol, rial.HasValue && factor > 0 ? rial.Value / factor : (decimal?)null);
             }
         }
 

@@ -222,12 +222,12 @@ namespace App.Core
         private void Recompute()
         {
             BELVEMEX.AI.Enterprise.Library.Models.Options.OptionStrategyWorkspace workspace = _builder.Workspace;
-            decimal f = Factor();
+            decimal factor = Factor();
             foreach (LegRowViewModel row in All)
             {
                 decimal? margin = _returns.MarginPerContract(workspace, row.Symbol);
                 row.Placeholder = margin is { } m ? WholeNumber(m) : string.Empty;
-                row.Detail = margin is { } r && f > 0 ? DecimalNumber(Math.Round(r / f, 0)) : string.Empty;
+                row.Detail = margin is { } r && factor > 0 ? DecimalNumber(Math.Round(r / factor, 0)) : string.Empty;
             }
         }
 
