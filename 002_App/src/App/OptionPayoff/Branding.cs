@@ -86,18 +86,18 @@ internal sealed class WatermarkOverlay : FrameworkElement
         {
             // Charts whose content is not a Grid, or that already carry an overlay, are skipped,
             // so repeated calls never stack watermarks.
-            if (chart.Content is not Grid g || g.Children.OfType<WatermarkOverlay>().Any())
+            if (chart.Content is not Grid grid || grid.Children.OfType<WatermarkOverlay>().Any())
                 continue;
-            var w = new WatermarkOverlay(text, id ?? string.Empty, showsLogo: true);
+            var overlay = new WatermarkOverlay(text, id ?? string.Empty, showsLogo: true);
             // Placed in the loss band's row and margin when the chart has one.
             if (chart.FindName("lossStretchBand") is FrameworkElement loss)
             {
-                Grid.SetRow(w, Grid.GetRow(loss));
-                w.Margin = loss.Margin;
+                Grid.SetRow(overlay, Grid.GetRow(loss));
+                overlay.Margin = loss.Margin;
             }
             // This keeps the overlay above the chart's own children in the same grid.
-            Panel.SetZIndex(w, 100);
-            g.Children.Add(w);
+            Panel.SetZIndex(overlay, 100);
+            grid.Children.Add(overlay);
             added++;
         }
         return added;
