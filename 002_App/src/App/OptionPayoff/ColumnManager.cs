@@ -594,11 +594,11 @@ namespace App.OptionPayoff
 
         // Columns the XAML already provides need only their binding; the header, resize
         // bounds, style and context menu are the designer's, untouched.
-        private DataGridColumn BindFigure(DataGridColumn column, bool put, Func<OptionQuote, string> text)
+        private DataGridColumn BindFigure(DataGridColumn column, bool isCall, Func<OptionQuote, string> text)
         {
             // A column that is not bound keeps its own content but is still sorted by the desk.
             if (column is DataGridBoundColumn bound)
-                bound.Binding = FigureBinding(put, text);
+                bound.Binding = FigureBinding(isCall, text);
             // With no sort path the grid has nothing to sort by itself; registering in _byFigure
             // hands the sort to ApplySort.
             column.SortMemberPath = string.Empty;
@@ -606,10 +606,10 @@ namespace App.OptionPayoff
             return column;
         }
 
-        private DataGridColumn BindTheoretical(DataGridColumn column, bool put)
+        private DataGridColumn BindTheoretical(DataGridColumn column, bool isCall)
         {
             column.Header = StringTable.StringEntry125();
-            return BindFigure(column, put, r => r.Theoretical);
+            return BindFigure(column, isCall, r => r.Theoretical);
         }
 
         private static DataGridColumn ConfigureStrike(DataGridColumn column, OptionChainFiguresModel model)
@@ -627,7 +627,7 @@ namespace App.OptionPayoff
 
         public static Color DownColor => ThemePalette.Coral;
 
-        private DataGridColumn AddChangeTriggers(DataGridColumn column, bool put)
+        private DataGridColumn AddChangeTriggers(DataGridColumn column, bool isCall)
         {
             // The column object is unchanged; only the element style gains the two direction
             // triggers, added to whatever style the column already has.
@@ -635,7 +635,7 @@ namespace App.OptionPayoff
             // The new style is based on the existing one, so earlier setters stay unless a trigger
             // overrides them.
             var style = new Style(typeof(TextBlock), text.ElementStyle);
-            var direction = new Binding(StringTable.FQ()) { Converter = new ChangeConverter(_model, put) };
+            var direction = new Binding(StringTable.FQ()) { Converter = new ChangeConverter(_model, isCall) };
             foreach (var (value, foreground) in new (string, Color)[]
                      { (StringTable.IX(), UpColor), (StringTable.Ix(), DownColor) })
             {
@@ -666,7 +666,7 @@ namespace App.OptionPayoff
             return column;
         }
 
-        private DataGridColumn CreateFigureColumn(DataGridColumn column, string heading, bool put,
+        private DataGridColumn CreateFigureColumn(DataGridColumn column, string heading, bool isCall,
             Func<OptionQuote, string> text, OptionChainIntent intent)
         {
             // The cast throws unless the template is a text column. The template itself stays in
@@ -674,7 +674,7 @@ namespace App.OptionPayoff
             var bound = (DataGridTextColumn)column;
             var added = new DataGridTextColumn();
             added.Header = heading;
-            added.Binding = FigureBinding(put, text);
+            added.Binding = FigureBinding(isCall, text);
             added.Width = bound.Width;
             // Example: a template minimum of 40 with a heading mapped to 86 gives 86; an unmapped
             // heading keeps 40.
@@ -692,7 +692,7 @@ namespace App.OptionPayoff
         }
 
         // The status cell is drawn as a badge whose background follows whether the side is in the money.
-        private DataGridColumn AddMoneynessBadge(DataGridColumn column, bool put)
+        private DataGridColumn AddMoneynessBadge(DataGridColumn column, bool isCall)
         {
             var text = (DataGridTextColumn)column;
             var style = new Style(typeof(TextBlock), text.ElementStyle);
@@ -705,15 +705,15 @@ namespace App.OptionPayoff
             style.Setters.Add(new Setter(TextBlock.BackgroundProperty,
                 new Binding(StringTable.FQ())
                 {
-                    Converter = new FigureConverter(_model, put,
+                    Converter = new FigureConverter(_model, isCall,
                         r => r.InTheMoney ? StringTable.mx() : StringTable.mX())
                 }));
             text.ElementStyle = style;
             return column;
         }
 
-        private Binding FigureBinding(bool put, Func<OptionQuote, string> text) =>
-            new Binding(StringTable.FQ()) { Mode = BindingMode.OneWay, Converter = new FigureConverter(_model, put, text) };
+        private Binding FigureBinding(bool isCall, Func<OptionQuote, string> text) =>
+            new Binding(StringTable.FQ()) { Mode = BindingMode.OneWay, Converter = new FigureConverter(_model, isCall, text) };
 
         /// <summary>
         /// Every base key is listed under both side prefixes, so eleven names give twenty-two
@@ -845,19 +845,19 @@ namespace App.OptionPayoff
         private sealed class ChangeConverter : System.Windows.Data.IValueConverter
         {
             private readonly OptionChainFiguresModel _model;
-            private readonly bool _put;
+            private readonly bool _isCall;
 
-            public ChangeConverter(OptionChainFiguresModel model, bool put)
+            public ChangeConverter(OptionChainFiguresModel model, bool isCall)
             {
                 _model = model;
-                _put = put;
+                _isCall = isCall;
             }
 
             /// <summary>
             /// A value that is not a row gives the empty label, so neither colour trigger fires.
             /// </summary>
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
-                value is not OptionStrikeRow row ? string.Empty : ChangeDirectionLabel(_model.BuildOptionRow(row, _put).ChangeValue);
+                value is not OptionStrikeRow row ? string.Empty : ChangeDirectionLabel(_model.BuildOptionRow(row, _isCall).ChangeValue);
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
                 Binding.DoNothing;
@@ -867,18 +867,18 @@ namespace App.OptionPayoff
         private sealed class FigureConverter : System.Windows.Data.IValueConverter
         {
             private readonly OptionChainFiguresModel _model;
-            private readonly bool _put;
+            private readonly bool _isCall;
             private readonly Func<OptionQuote, string> _text;
 
-            public FigureConverter(OptionChainFiguresModel model, bool put, Func<OptionQuote, string> text)
+            public FigureConverter(OptionChainFiguresModel model, bool isCall, Func<OptionQuote, string> text)
             {
                 _model = model;
-                _put = put;
+                _isCall = isCall;
                 _text = text;
             }
 
             public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
-                value is not OptionStrikeRow row ? StringTable.StringEntry329() : _text(_model.BuildOptionRow(row, _put));
+                value is not OptionStrikeRow row ? StringTable.StringEntry329() : _text(_model.BuildOptionRow(row, _isCall));
 
             public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
                 Binding.DoNothing;
