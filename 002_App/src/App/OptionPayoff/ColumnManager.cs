@@ -685,10 +685,9 @@ namespace App.OptionPayoff
             // The empty sort path and the _byFigure entry together route sorting to
             // FigureComparer.
             added.SortMemberPath = string.Empty;
-            var result = added;
-            OptionChainColumn.SetIntent(result, intent);
-            _byFigure.Add(result);
-            return result;
+            OptionChainColumn.SetIntent(added, intent);
+            _byFigure.Add(added);
+            return added;
         }
 
         // The status cell is drawn as a badge whose background follows whether the side is in the money.
