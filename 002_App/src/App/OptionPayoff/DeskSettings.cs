@@ -132,7 +132,7 @@ internal sealed class DeskSettings
         settings.Underlying = stored.Underlying;
         // Files before version 2 had no chosen unit, so their stored false is ignored and Rial is
         // shown.
-        settings.ShowRial = stored.Version >= 2 ? stored.ShowRial : true;
+        settings.ShowRial = stored.Version >= ChosenUnitVersion ? stored.ShowRial : true;
         // A rate is taken only if finite and within 0 to 300 percent; otherwise the default of 40
         // stays.
         if (stored.RatePercent is { } rate && double.IsFinite(rate) && rate is >= 0 and <= 300)
