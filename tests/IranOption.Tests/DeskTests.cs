@@ -100,7 +100,7 @@ public sealed class DeskTests(StandIn f) : IClassFixture<StandIn>
 
         // Contract figures are asked by instrument code. The 2800 call's five-day average traded value (closingprice.csv):
         // (561,600 + 827,500 + 386,400 + 287,100 + 652,000) / 5.
-        await desk.LabChain.B(CancellationToken.None);
+        await desk.LabChain.LoadAverageValuesAsync(CancellationToken.None);
         Assert.Equal(542_920m, desk.LabChain.BuildOptionRow(desk.Chain.Strikes[0], isCall: true).Numbers["Average5"]);
         // The contract page reads its book (bestlimits.csv), then the underlying's candles.
         await desk.ContractPage.A(desk.Chain.Strikes[0], isCall: true, CancellationToken.None);
@@ -115,7 +115,7 @@ public sealed class LabTests(StandIn f) : IClassFixture<StandIn>
     public async Task Chain_figures_give_a_rows_theoretical_price_iv_and_the_max_pain_row()
     {
         var desk = await f.DeskAsync();
-        await desk.LabChain.A(CancellationToken.None);
+        await desk.LabChain.LoadVolatilityAsync(CancellationToken.None);
         Assert.NotNull(desk.LabChain.Volatility);
 
         var atm = desk.Chain.Strikes[1];

@@ -50,7 +50,7 @@ internal sealed class OptionChainFiguresModel
     public double? Volatility { get; private set; }
 
     /// <summary>Loads the underlying's closes and works out its historical volatility.</summary>
-    public async Task A(CancellationToken cancellationToken)
+    public async Task LoadVolatilityAsync(CancellationToken cancellationToken)
     {
         string? code = await LoadUnderlyingCodeAsync(cancellationToken);
         var closes = code is null ? [] : await _history.GetClosePricesAsync(code, cancellationToken);
@@ -59,7 +59,7 @@ internal sealed class OptionChainFiguresModel
     }
 
     /// <summary>Loads each ladder contract's five-day average traded value, where the history has daily bars.</summary>
-    public async Task B(CancellationToken cancellationToken)
+    public async Task LoadAverageValuesAsync(CancellationToken cancellationToken)
     {
         if (_history is not IDailyBarProvider bars) return;
         foreach (var (row, isCall) in _chain.Strikes.SelectMany(r => new[] { (r, true), (r, false) }).ToList())

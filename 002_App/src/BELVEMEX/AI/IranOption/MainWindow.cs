@@ -117,7 +117,7 @@ internal partial class MainWindow : Window
 
         try
         {
-            await Desk.LabChain.B(_cts.Token);
+            await Desk.LabChain.LoadAverageValuesAsync(_cts.Token);
         }
         catch (OperationCanceledException)
         {

@@ -206,7 +206,7 @@ internal partial class MainWindow : Window
         try
         {
             // The lab chain loads first, then any visible edit columns are refreshed against it.
-            await Desk.LabChain.A(_cts.Token);
+            await Desk.LabChain.LoadVolatilityAsync(_cts.Token);
             await RefreshChainEditsAsync();
         }
         catch (OperationCanceledException)
