@@ -103,7 +103,7 @@ public sealed class DeskTests(StandIn f) : IClassFixture<StandIn>
         await desk.LabChain.LoadAverageValuesAsync(CancellationToken.None);
         Assert.Equal(542_920m, desk.LabChain.BuildOptionRow(desk.Chain.Strikes[0], isCall: true).Numbers["Average5"]);
         // The contract page reads its book (bestlimits.csv), then the underlying's candles.
-        await desk.ContractPage.A(desk.Chain.Strikes[0], isCall: true, CancellationToken.None);
+        await desk.ContractPage.OpenAsync(desk.Chain.Strikes[0], isCall: true, CancellationToken.None);
         Assert.Equal(("17914401175772326", 316m, 328m), (desk.ContractPage.Book!.InsCode, desk.ContractPage.Book.BestBid, desk.ContractPage.Book.BestAsk));
         Assert.Equal(30, desk.ContractPage.Bars.Count);
     }

@@ -44,7 +44,7 @@ internal sealed class OptionContractViewModel : ViewModelBase
     public string MarginText { get => _marginText; private set => SetProperty(ref _marginText, value); }
 
     /// <summary>Opens the page on one side of a ladder row and loads it with its candles.</summary>
-    public async Task A(OptionStrikeRow row, bool isCall, CancellationToken cancellationToken)
+    public async Task OpenAsync(OptionStrikeRow row, bool isCall, CancellationToken cancellationToken)
     {
         _strike = row.Strike;
         _isCall = isCall;

@@ -99,7 +99,7 @@ internal partial class MainWindow : Window
         {
             // Cancellation when the window's token fires is swallowed because this is an async
             // void handler.
-            await Desk.ContractPage.A(hit.Item1, hit.Item2, _cts.Token);
+            await Desk.ContractPage.OpenAsync(hit.Item1, hit.Item2, _cts.Token);
         }
         catch (OperationCanceledException)
         {
