@@ -200,8 +200,7 @@ internal sealed class OptionPayoffRail : Canvas
 
     private int? LegToPin()
     {
-        var d = _chart.Data;
-        return d?.Legs.OrderBy(l => l.Strike).FirstOrDefault(Movable)?.Index;
+        return _chart.Data?.Legs.OrderBy(l => l.Strike).FirstOrDefault(Movable)?.Index;
     }
 
     internal bool TryMoveLeg(int leg, int step)
