@@ -163,33 +163,33 @@ internal sealed class OptionPayoffRail : Canvas
         var grid = chart.Content as Grid;
         if (grid == null) return null;
 
-        var hit = grid.Children.OfType<OptionPayoffRail>().FirstOrDefault();
-        if (hit != null) return hit;
+        var existing = grid.Children.OfType<OptionPayoffRail>().FirstOrDefault();
+        if (existing != null) return existing;
 
-        if (chart.FindName(StringTable.StringEntry096()) is not FrameworkElement graph) return null;
+        if (chart.FindName(StringTable.StringEntry096()) is not FrameworkElement plot) return null;
 
         // Leg labels move out of the plot and onto this rail.
         chart.LegLabelsInPlot = false;
 
-        var r = new OptionPayoffRail(chart, graph);
+        var rail = new OptionPayoffRail(chart, plot);
 
         // The rail goes in the row just below the plot. Every element at or below that row is
         // pushed down one. Math.Min keeps the insert index valid when the plot sits past the last
         // defined row.
-        var row = Grid.GetRow(graph) + 1;
+        var row = Grid.GetRow(plot) + 1;
         foreach (UIElement e in grid.Children)
             if (Grid.GetRow(e) >= row) Grid.SetRow(e, Grid.GetRow(e) + 1);
         grid.RowDefinitions.Insert(Math.Min(row, grid.RowDefinitions.Count), new RowDefinition { Height = GridLength.Auto });
 
-        Grid.SetRow(r, row);
+        Grid.SetRow(rail, row);
 
-        r.Margin = new Thickness(graph.Margin.Left, 4, graph.Margin.Right, 0); // همان ستون
-        grid.Children.Add(r);
+        rail.Margin = new Thickness(plot.Margin.Left, 4, plot.Margin.Right, 0); // همان ستون
+        grid.Children.Add(rail);
         // Rebuilds the rail after every chart redraw so the ticks and pins follow the current
         // range.
-        chart.Redrawn += delegate { r.Redraw(); };
-        r.Redraw();
-        return r;
+        chart.Redrawn += delegate { rail.Redraw(); };
+        rail.Redraw();
+        return rail;
     }
 
     private IReadOnlyList<decimal> StrikesOf(int leg)
@@ -238,9 +238,9 @@ internal sealed class OptionPayoffRail : Canvas
         return true;
     }
 
-    internal void DragTo(decimal apply)
+    internal void DragTo(decimal strike)
     {
-        if (_drag is { } leg && _chart.DragTarget is { } target) target.MoveLeg(leg, apply);
+        if (_drag is { } leg && _chart.DragTarget is { } target) target.MoveLeg(leg, strike);
     }
 
     /// <summary>
@@ -416,9 +416,9 @@ internal sealed class OptionPayoffRail : Canvas
     {
         if (_drag is null)
         {
-            var strike = Hit(e.GetPosition(this));
+            var hoveredLeg = Hit(e.GetPosition(this));
             // The resize cursor only appears over legs the target lets you drag.
-            Cursor = strike is { } l && _chart.DragTarget?.CanDragLeg(l) == true ? Cursors.SizeWE : null;
+            Cursor = hoveredLeg is { } l && _chart.DragTarget?.CanDragLeg(l) == true ? Cursors.SizeWE : null;
             return;
         }
         if (Unproject(e.GetPosition(this).X) is { } v) DragTo(v);
