@@ -463,7 +463,7 @@ internal sealed class OptionPayoffRail : Canvas
     /// For example, three legs at one strike with pinW = 30 get offsets -32, 0 and +32. A leg alone
     /// at its strike gets 0.
     /// </summary>
-    public static IReadOnlyDictionary<int, double> LegOffsets(IReadOnlyList<OptionChartLeg> pins, double pinW = 30)
+    public static IReadOnlyDictionary<int, double> LegOffsets(IReadOnlyList<OptionChartLeg> pins, double pinW = PinWidth)
     {
         var off = new Dictionary<int, double>();
 
