@@ -326,7 +326,7 @@ internal sealed class FullScreenChartWindow : Window
         Closed += OnClosed;
     }
 
-    internal static bool IsEnterKey(Key key) => key == Key.Escape;
+    internal static bool IsEscapeKey(Key key) => key == Key.Escape;
 
     public OptionPayoffChart Chart { get; }
 
@@ -337,7 +337,7 @@ internal sealed class FullScreenChartWindow : Window
 
     private void OnPreviewKeyDown(object sender, KeyEventArgs e)
     {
-        if (!IsEnterKey(e.Key)) return;
+        if (!IsEscapeKey(e.Key)) return;
         e.Handled = true;
         Close();
     }
