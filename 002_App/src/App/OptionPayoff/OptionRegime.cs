@@ -240,7 +240,7 @@ internal sealed class FullScreenChartWindow : Window
     public const string CloseId = "LabFullScreenClose";
     public const string CloseTip = "بستن نمایش تمام‌صفحه (Esc)";
 
-    public FullScreenChartWindow(OptionPayoffChart source, string title, BindingBase statusBinding, Func<OptionStrategyWorkspace?> workspace, ReturnsModel returns, Func<string?> capitalText, string watermarkTitle, string watermarkDetail)
+    public FullScreenChartWindow(OptionPayoffChart source, string title, BindingBase statusBinding, Func<OptionStrategyWorkspace?> workspace, ReturnsModel returns, Func<string?> moneyUnit, string watermarkTitle, string watermarkDetail)
     {
         Title = title;
         WindowStyle = WindowStyle.None;
@@ -267,7 +267,7 @@ internal sealed class FullScreenChartWindow : Window
         BindingOperations.SetBinding(Chart, OptionPayoffChart.DragTargetProperty,
             new Binding(StringTable.StringEntry734()) { Source = source, Mode = BindingMode.OneWay });
         WatermarkOverlay.AttachWatermarks(Chart, watermarkTitle, watermarkDetail);
-        Hover = PayoffHover.Attach(Chart, workspace, returns, capitalText).FirstOrDefault();
+        Hover = PayoffHover.Attach(Chart, workspace, returns, moneyUnit).FirstOrDefault();
         Rail = OptionPayoffRail.Attach(Chart);
         ChartLayout.WireHoverTooltip(Chart);
 
