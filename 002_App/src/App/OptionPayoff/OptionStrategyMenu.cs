@@ -141,7 +141,7 @@ internal sealed partial class OptionStrategyMenu
         // A strategy chosen elsewhere is highlighted in the open list too.
         builder.PropertyChanged += (_, e) =>
         {
-            if (e.PropertyName == nameof(OptionStrategyBuilderViewModel.SelectedStrategy)) Tabs();
+            if (e.PropertyName == nameof(OptionStrategyBuilderViewModel.SelectedStrategy)) HighlightSelectedStrategy();
         };
         Refresh();
     }
@@ -187,7 +187,7 @@ internal sealed partial class OptionStrategyMenu
             : key == StringTable.StringEntry1238()
                 ? HelpBuilder.Rows.Where((HelpSection row) => OptionSearchHelper.ContainsAllTermsInFields(row, OptionStrategyViewHelpers.Query))
                 : HelpBuilder.Of(key);
-        return rows.Where(Direct).ToList();
+        return rows.Where(MatchesDirectionFilter).ToList();
     }
 
     /// <summary>
@@ -202,7 +202,7 @@ internal sealed partial class OptionStrategyMenu
         // Size is fixed at open time only; later workspace resizes take effect on the next Open.
         SizeToWorkspace();
         Render();
-        Chips();
+        HighlightOpenCategory();
     }
 
     public void Toggle(string key)
@@ -224,7 +224,7 @@ internal sealed partial class OptionStrategyMenu
         VisibleRows = Array.Empty<HelpSection>();
         Panel.Visibility = Visibility.Collapsed;
         _rows.Children.Clear();
-        Chips();
+        HighlightOpenCategory();
     }
 
     public void SelectRow(HelpSection row)
@@ -287,7 +287,7 @@ internal sealed partial class OptionStrategyMenu
         }
     }
 
-    private bool Direct(HelpSection row)
+    private bool MatchesDirectionFilter(HelpSection row)
     {
         var direction = OptionStrategyViewHelpers.Direction;
         // A null direction means no filter, so every row passes.
@@ -343,10 +343,10 @@ internal sealed partial class OptionStrategyMenu
         _body.ScrollToTop();
         // Highlighting runs after the buttons exist, since it scans the freshly added row buttons
         // by their Tag.
-        Tabs();
+        HighlightSelectedStrategy();
     }
 
-    private void Chips()
+    private void HighlightOpenCategory()
     {
         foreach (var (key, item) in _items)
         {
@@ -361,7 +361,7 @@ internal sealed partial class OptionStrategyMenu
         }
     }
 
-    private void Tabs()
+    private void HighlightSelectedStrategy()
     {
         var selected = _builder.SelectedStrategy?.Kind;
         foreach (var button in _rows.Children.OfType<Button>())
