@@ -187,12 +187,12 @@ internal sealed class PayoffHover : Canvas
         // curve gives no value.
         decimal? payoff = OptionCapitalReturns.Interpolate(data.Curve, spot) ?? ret.ExpiryPnl;
         // A flat profit range would divide by zero, so the dot is hidden then.
-        if (payoff is { } expiry && geometry.MaxProfit > geometry.MinProfit)
+        if (payoff is { } pnl && geometry.MaxProfit > geometry.MinProfit)
         {
             // Screen y grows downward, so profit is measured up from the plot's bottom edge; the
             // clamp keeps the dot inside the plot when the value lies beyond the range.
             double dy = OptionPayoffChart.PlotPadding.Top + (_plot.ActualHeight - OptionPayoffChart.PlotPadding.Top - OptionPayoffChart.PlotPadding.Bottom)
-                - (double)((expiry - geometry.MinProfit) / (geometry.MaxProfit - geometry.MinProfit)) * (_plot.ActualHeight - OptionPayoffChart.PlotPadding.Top - OptionPayoffChart.PlotPadding.Bottom);
+                - (double)((pnl - geometry.MinProfit) / (geometry.MaxProfit - geometry.MinProfit)) * (_plot.ActualHeight - OptionPayoffChart.PlotPadding.Top - OptionPayoffChart.PlotPadding.Bottom);
             Canvas.SetLeft(_dot, point.X - _dot.Width / 2);
             Canvas.SetTop(_dot, Math.Clamp(dy, OptionPayoffChart.PlotPadding.Top, OptionPayoffChart.PlotPadding.Top + (_plot.ActualHeight - OptionPayoffChart.PlotPadding.Top - OptionPayoffChart.PlotPadding.Bottom)) - _dot.Height / 2);
             _dot.Visibility = Visibility.Visible;
