@@ -142,8 +142,8 @@ internal static class StrategyClassifier
         const double eps = 1.25;
         // The half-width is at least 10, so one-strike strategies still get a 40-point window each
         // side; strikes at 90 and 110 give edge 40, sampling 60 to 140.
-        double c = Math.Max(10d, strikes.Max(static k => Math.Abs(k - Center)));
-        double edge = 4d * c;
+        double halfWidth = Math.Max(10d, strikes.Max(static k => Math.Abs(k - Center)));
+        double edge = 4d * halfWidth;
         // All P/L is taken relative to the value at Center, so net premium offsets cancel out.
         double f0 = ComputePayoff(definition, strikes, Center);
         double Deviation(double s) => ComputePayoff(definition, strikes, s) - f0;
