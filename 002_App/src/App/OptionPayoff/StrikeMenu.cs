@@ -29,18 +29,18 @@ internal sealed class StrikeMenu {
     /// Wires one list of strike rows, once per control.
     /// </summary>
     public static void Install(ItemsControl strikeRows, OptionStrategyBuilderViewModel viewModel, OptionChainFiguresModel lens) {
-        var grid = new StrikeMenu(viewModel, lens);
+        var menu = new StrikeMenu(viewModel, lens);
         // A control already wired keeps its first menu. A repeated call adds no handlers and
         // leaves the template alone.
         if (Installed.TryGetValue(strikeRows, out _)) {
             return;
         }
-        Installed.Add(strikeRows, grid);
+        Installed.Add(strikeRows, menu);
         // The sources may raise off the UI thread. BeginInvoke moves Changed onto the rows'
         // dispatcher, because its listeners rebuild UI elements.
-        viewModel.PayoffChanged += () => strikeRows.Dispatcher.BeginInvoke(new Action(grid.RaiseChanged));
-        lens.FiguresChanged += () => strikeRows.Dispatcher.BeginInvoke(new Action(grid.RaiseChanged));
-        strikeRows.ItemTemplate = grid.CreateItemTemplate();
+        viewModel.PayoffChanged += () => strikeRows.Dispatcher.BeginInvoke(new Action(menu.RaiseChanged));
+        lens.FiguresChanged += () => strikeRows.Dispatcher.BeginInvoke(new Action(menu.RaiseChanged));
+        strikeRows.ItemTemplate = menu.CreateItemTemplate();
     }
 
     private StrikeMenu(OptionStrategyBuilderViewModel viewModel, OptionChainFiguresModel lens) {
