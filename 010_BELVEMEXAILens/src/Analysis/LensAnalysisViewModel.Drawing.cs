@@ -186,7 +186,7 @@ internal sealed partial class LensAnalysisViewModel
             {
                 // A fair value gap is defined over three candles, so fewer than three cannot
                 // produce one.
-                if (!ShowGaps || candles.Count < 3) return [IctChartScripts.ClearGaps()];
+                if (!ShowGaps || candles.Count < IctOverlayRecipes.MinimumCandlesForGaps) return [IctChartScripts.ClearGaps()];
                 var gaps = IctOverlayRecipes.FairValueGaps(candles);
                 return gaps.Count == 0
                     ? [IctChartScripts.ClearGaps()]
@@ -328,7 +328,7 @@ internal sealed partial class LensAnalysisViewModel
         // A failed fetch, already reported through Problem, is treated as an empty series and
         // clears the overlay.
         _mssCandles = candles ?? [];
-        _mssZones = _mssCandles.Count >= 2
+        _mssZones = _mssCandles.Count >= IctOverlayRecipes.MinimumCandlesForShifts
             ? IctOverlayRecipes.MarketStructureShifts(_mssCandles, interval, MssSettings)
             : [];
         MssCount = _mssZones.Count;
@@ -362,7 +362,7 @@ internal sealed partial class LensAnalysisViewModel
     }
 
     private IReadOnlyList<string> PremiumDiscountScripts() =>
-        PremiumDiscountSettings.IsEnabled && _premiumCandles.Count >= 11
+        PremiumDiscountSettings.IsEnabled && _premiumCandles.Count >= IctOverlayRecipes.MinimumCandlesForPremiumDiscount
         && IctOverlayRecipes.PremiumDiscount(_premiumCandles, SwingStrengthService.Current,
             SwingStrengthService.DeviationPercent) is { } result
             ? [IctChartScripts.DrawPremiumDiscount(IctOverlayJson.SerializePremiumDiscountToJson(result, PremiumDiscountSettings))]
