@@ -60,9 +60,9 @@ internal sealed partial class LensAnalysisViewModel
 
         foreach (var configuration in MtfOrderBlockSettings.GetEnabledTimeFrames())
         {
-            // Timeframes with fewer than MaxLookback (20) candles are skipped, as are timeframes
-            // whose fetch failed.
-            if (!_mtfCandles.TryGetValue(configuration.Interval, out var candles) || candles.Count < LensAnalysisViewModel.MaxLookback) continue;
+            // Timeframes with fewer than MinimumCandlesForTimeframeOrderBlocks (20) candles are skipped,
+            // as are timeframes whose fetch failed.
+            if (!_mtfCandles.TryGetValue(configuration.Interval, out var candles) || candles.Count < IctOverlayRecipes.MinimumCandlesForTimeframeOrderBlocks) continue;
             _mtfBlocks[configuration.Interval] = IctOverlayRecipes.TimeframeOrderBlocks(candles, SwingStrengthService.Current,
                 OrderBlockSettings.ConsumptionType, MtfOrderBlockSettings.ShowOnlyUnmitigated,
                 SwingStrengthService.DeviationPercent);
