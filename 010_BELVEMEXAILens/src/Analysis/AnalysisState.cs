@@ -12,8 +12,8 @@ internal sealed class AnalysisState
     /// The same options are used for reading and writing so saved files round-trip.
     /// </summary>
     private static readonly JsonSerializerOptions Options = new() { WriteIndented = true };
-    public int SwingStrength { get; set; } = 5;
-    public int RecentTrendLookbackCount { get; set; } = 4;
+    public int SwingStrength { get; set; } = SwingStrengthService.FirstRunDefault;
+    public int RecentTrendLookbackCount { get; set; } = LensAnalysisViewModel.DefaultLookback;
     public bool ShowGaps { get; set; }
     public bool HideMitigatedGaps { get; set; }
     public bool ShowMarketStructure { get; set; }
@@ -71,7 +71,7 @@ internal sealed class AnalysisState
         SwingStrength = SwingStrengthService.Clamp(SwingStrength);
         ZigZagDeviationPercent = SwingStrengthService.ClampDeviation(ZigZagDeviationPercent);
         // A lookback of 0 becomes 2 and 50 becomes 20.
-        RecentTrendLookbackCount = Math.Clamp(RecentTrendLookbackCount, 2, 20);
+        RecentTrendLookbackCount = Math.Clamp(RecentTrendLookbackCount, LensAnalysisViewModel.MinLookback, LensAnalysisViewModel.MaxLookback);
         // A file containing "Fvg": null deserializes to null, overriding the initializer; these
         // restore defaults.
         Fvg ??= new FvgVisualSettings();

@@ -169,7 +169,7 @@ public LensAnalysisViewModel(
     {
         // These go through the property setters, so the service is updated and a swing-dependent
         // redraw runs only if a value actually changes.
-        SwingStrength = 5;
+        SwingStrength = SwingStrengthService.FirstRunDefault;
         ZigZagDeviationPercent = 0m;
         RecentTrendLookbackCount = DefaultLookback;
     });
