@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using System.Collections.Specialized;
-using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Base;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.Models;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Resources;
 using BELVEMEX.AI.Enterprise.ManagementCenter.WPF.Services;
@@ -48,18 +47,14 @@ internal sealed partial class LensAnalysisViewModel
         }
     }
 
-    /// <summary>
-    /// Rows are cast to ViewModelBase, so every MtfTimeFrameConfig has to derive from it.
-    /// </summary>
     private void WatchTimeframeRows(IEnumerable<MtfTimeFrameConfig> rows)
     {
         foreach (var row in rows)
         {
             // Detach before attaching so repeated calls (settings load + VM bind) cannot
             // double-subscribe and double-refresh every row.
-            var viewModel = (ViewModelBase)row;
-            viewModel.PropertyChanged -= OnTimeframeRowChanged;
-            viewModel.PropertyChanged += OnTimeframeRowChanged;
+            row.PropertyChanged -= OnTimeframeRowChanged;
+            row.PropertyChanged += OnTimeframeRowChanged;
         }
         if (rows is INotifyCollectionChanged changed)
         {
