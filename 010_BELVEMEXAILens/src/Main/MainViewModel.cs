@@ -309,8 +309,7 @@ internal sealed class MainViewModel : ViewModelBase
         try
         {
             var outcome = await _chart.TickAsync(CancellationToken.None);
-            var latest = outcome.Latest;
-            if (latest is { } candle)
+            if (outcome.Latest is { } candle)
             {
                 LastPrice = Price(candle.Close);
                 // The reconnect notice appears only after a live failure and not while a load owns
