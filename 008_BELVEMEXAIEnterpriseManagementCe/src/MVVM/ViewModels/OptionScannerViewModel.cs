@@ -45,14 +45,12 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
     /// </summary>
     private OptionScanRow NewRow(OptionScanCandidate candidate, int rank)
     {
-        var scanCandidate = candidate;
-        var scanRank = rank;
         var freeBalance = FreeBalance?.Invoke();
         var freeStatus = FreeBalanceStatus?.Invoke();
         var venueNeed = VenueNeed?.Invoke(candidate.Plan);
 
         // The contract size is passed only in view-only mode, and null otherwise.
-        return new OptionScanRow(scanCandidate, scanRank, freeBalance, freeStatus, venueNeed, _builder.IsViewOnly ? _builder.ContractSize : null, _chain.AnalysisMoneyUnit);
+        return new OptionScanRow(candidate, rank, freeBalance, freeStatus, venueNeed, _builder.IsViewOnly ? _builder.ContractSize : null, _chain.AnalysisMoneyUnit);
     }
 
     public OptionScanRow MoneyRowFor(OptionStrategyPlan plan, OptionStrategyMetrics metrics)
@@ -409,7 +407,7 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
             // filters, and it scans every listed family. The days field sets the expiry window, so
             // with Days = 7 the scan covers expiries from 1 to 7 days out. Sorting is forced to
             // RangeResult, and the evaluation cap is fixed at 60,000.
-            var rangeCriteria = new OptionScanCriteria
+            return new OptionScanCriteria
             {
                 Families = Families.Select(f => f.Definition.Kind).ToList(),
                 MinDaysToExpiry = 1,
@@ -428,9 +426,8 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
                 MaxEvaluations = 60_000,
                 FeePolicy = _builder.FeePolicy,
             };
-            return rangeCriteria;
         }
-        var criteria = new OptionScanCriteria
+        return new OptionScanCriteria
         {
             Families = Families.Where(f => f.IsSelected).Select(f => f.Definition.Kind).ToList(),
             MinDaysToExpiry = Int(MinDte, defaults.MinDaysToExpiry),
@@ -455,7 +452,6 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
             MaxBudgetUsd = StrictOptionalDec(MaxBudgetText, "حداکثر بودجه"),
             FeePolicy = _builder.FeePolicy,
         };
-        return criteria;
     }
 
     /// <summary>
