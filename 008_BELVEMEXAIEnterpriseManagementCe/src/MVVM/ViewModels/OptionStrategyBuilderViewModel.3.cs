@@ -22,11 +22,10 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
 {
     public void AutoSuggestStrikes()
     {
-        var kind = _selectedStrategy;
-        if (kind == null || StrikeSlots.Count == 0) return;
+        var definition = _selectedStrategy;
+        if (definition == null || StrikeSlots.Count == 0) return;
 
-        var core = _chain;
-        var u = core.AnalysisUnderlyingPrice;
+        var center = _chain.AnalysisUnderlyingPrice;
         var expiry = ExpirySlots.FirstOrDefault()?.Value;
         var available = StrikesFor(expiry);
         // With no listed strikes, the plan is still rebuilt, so it reflects the empty chain.
@@ -38,9 +37,9 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
 
         // With no usable underlying price, the middle listed strike serves as the centre. For five
         // strikes, that is index 2.
-        if (u <= 0m) u = available[available.Count / 2];
+        if (center <= 0m) center = available[available.Count / 2];
 
-        var suggested = OptionStrategyPlanBuilder.SuggestStrikes(kind, available, u, WidthSteps, KeepSuggestedStrikesApart);
+        var suggested = OptionStrategyPlanBuilder.SuggestStrikes(definition, available, center, WidthSteps, KeepSuggestedStrikesApart);
 
         // Rebuilds are suppressed so that each SelectNearest does not trigger its own RebuildPlan.
         // A single rebuild follows after the loop.
