@@ -32,10 +32,10 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
             // legs.
             if (_plan is { Legs.Count: > 0 } plan)
             {
-                var dowStocks = _plan.Stock is null ? "" : " + سهم";
-                var d = plan.DaysToNearestExpiry(Today);
+                var stockSuffix = _plan.Stock is null ? "" : " + سهم";
+                var days = plan.DaysToNearestExpiry(Today);
                 var when = string.Join(" → ", plan.Expiries.Select(OptionSymbol.ToExpDate));
-                return $"{plan.Legs.Count} پا{dowStocks} · {plan.Underlying} · {when} · {d} روز تا سررسید · تسویه {plan.SettleCoin}";
+                return $"{plan.Legs.Count} پا{stockSuffix} · {plan.Underlying} · {when} · {days} روز تا سررسید · تسویه {plan.SettleCoin}";
             }
             if (_workspace.ActiveLegs.Count > 0)
             {
@@ -127,9 +127,8 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
 
         // The legging cost follows the same source order as CaveatText, with the display metrics
         // taking precedence over the computed metrics.
-        var legging = DisplayMetrics ?? _metrics;
-        decimal? leggingCost = legging?.LeggingCostUsd;
-        return ExpiryCostClause(hasItmLegs, deliveryTotal, leggingCost, coin);
+        var metrics = DisplayMetrics ?? _metrics;
+        return ExpiryCostClause(hasItmLegs, deliveryTotal, metrics?.LeggingCostUsd, coin);
     }
 
     /// <summary>
