@@ -160,9 +160,8 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
 
     private void SetMatrixView(object? param)
     {
-        var view = param as string;
         // Any parameter other than the exact string "table", including null, hides the matrix.
-        IsMatrixVisible = string.Equals(view, "table", StringComparison.Ordinal);
+        IsMatrixVisible = string.Equals(param as string, "table", StringComparison.Ordinal);
     }
 
     // ── live execution ────────────────────────────────────────────────────────────────
@@ -325,15 +324,14 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
             foreach (var leg in result.Legs) { LastExecution.Add(leg); }
             OnPropertyChanged(nameof(HasExecutionResult));
 
-            var statusText = result.Summary;
-            var statusBrush = result.Outcome switch
+            var statusColor = result.Outcome switch
             {
                 OptionStrategyExecutionOutcome.Complete => "#FF2E7D32",
                 OptionStrategyExecutionOutcome.Aborted => "#FF546E7A",
                 OptionStrategyExecutionOutcome.PartialSafe => "#FFE65100",
                 _ => "#FFC62828",
             };
-            SetStatus(statusText, statusBrush);
+            SetStatus(result.Summary, statusColor);
 
             // Orders were sent — listeners can reconcile their state with the venue.
             if (result.AnythingSent) { StrategyExecuted?.Invoke(); }
