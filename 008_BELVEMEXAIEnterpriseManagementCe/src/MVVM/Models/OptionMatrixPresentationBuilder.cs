@@ -127,14 +127,14 @@ public static class OptionMatrixPresentationBuilder
         var magnitude = maxAbs <= 0m ? 0m : Math.Min(1m, Math.Abs(value) / maxAbs);
         // Maps magnitude 0..1 onto 26..204. For example 50 against a maxAbs of 100 gives 26 + 0.5
         // × 178 = 115, which is hex 73 and below the opaque cutoff.
-        var green = (int)Math.Round(26m + magnitude * (204m - 26m));
-        var gHex = green.ToString("X2", CultureInfo.InvariantCulture);
+        var alpha = (int)Math.Round(26m + magnitude * (204m - 26m));
+        var alphaHex = alpha.ToString("X2", CultureInfo.InvariantCulture);
         var baseHex = value > 0m ? GreenBase : value < 0m ? RedBase : GrayBase;
-        // Heavy cells (green channel from 130 up) go fully opaque and switch to white text.
+        // Heavy cells (alpha from 130 up) go fully opaque and switch to white text.
         // Lighter cells keep their computed first byte in front of the base color, which WPF reads
         // as alpha, so small values stay faint with dark text.
-        var background = green >= 130 ? "#FF" + baseHex : "#" + gHex + baseHex;
-        var foreground = green >= 130 ? "#FFFFFFFF" : "#FF263238";
+        var background = alpha >= 130 ? "#FF" + baseHex : "#" + alphaHex + baseHex;
+        var foreground = alpha >= 130 ? "#FFFFFFFF" : "#FF263238";
         return (background, foreground);
     }
 
