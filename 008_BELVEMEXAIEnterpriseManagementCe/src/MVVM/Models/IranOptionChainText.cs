@@ -30,13 +30,12 @@ public static class IranOptionChainText
             return tickers;
         // Vega and theta are priced in currency, so they shrink tenfold in Toman. Gamma is per
         // unit of price, so it grows tenfold. For example, vega 500 Rial becomes 50 Toman.
-        var converted = tickers.Select(t => t with
+        return tickers.Select(t => t with
         {
             Vega = t.Vega / 10m,
             Theta = t.Theta / 10m,
             Gamma = t.Gamma * 10m,
         }).ToList();
-        return converted;
     }
 
     public static string IvRankText(TsetmcIvRankInfo rank)
