@@ -28,19 +28,19 @@ public static class OptionChainBuilder
         if (chain is null) return [];
         // Tickers are matched to instruments by symbol ignoring case; when several tickers share a
         // symbol, only the first one seen is kept.
-        Dictionary<string, OptionTickerDto> tk = (tickers ?? Enumerable.Empty<OptionTickerDto>()).GroupBy(t => t.Symbol, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
+        Dictionary<string, OptionTickerDto> tickersBySymbol = (tickers ?? Enumerable.Empty<OptionTickerDto>()).GroupBy(t => t.Symbol, StringComparer.OrdinalIgnoreCase).ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
         SortedDictionary<decimal, (OptionInstrumentDto? call, OptionInstrumentDto? put)> strikes = [];
         foreach (OptionInstrumentDto c in chain)
         {
-            OptionSymbol? p = parse is null ? c.Parsed : parse(c);
-            if (p is null || p.ExpiryDate != expiryDate) continue;
+            OptionSymbol? symbol = parse is null ? c.Parsed : parse(c);
+            if (symbol is null || symbol.ExpiryDate != expiryDate) continue;
             // On a missing strike TryGetValue leaves the pair at its default (both null), so the
             // first instrument seen at a new strike still lands in the right slot.
-            strikes.TryGetValue(p.Strike, out (OptionInstrumentDto? call, OptionInstrumentDto? put) pair);
+            strikes.TryGetValue(symbol.Strike, out (OptionInstrumentDto? call, OptionInstrumentDto? put) pair);
             // A later call or put at the same strike and expiry replaces an earlier one; the last
             // one listed wins.
-            if (p.IsCall) pair.call = c; else pair.put = c;
-            strikes[p.Strike] = pair;
+            if (symbol.IsCall) pair.call = c; else pair.put = c;
+            strikes[symbol.Strike] = pair;
         }
         // With no positive underlying price, atm stays 0 and every ITM/ATM flag comes out false,
         // since each flag also checks the price.
@@ -56,8 +56,8 @@ public static class OptionChainBuilder
             {
                 Strike = kv.Key,
                 StrikeFormat = strikeFormat,
-                Call = MakeQuote(kv.Value.call, tk, priceFormat),
-                Put = MakeQuote(kv.Value.put, tk, priceFormat),
+                Call = MakeQuote(kv.Value.call, tickersBySymbol, priceFormat),
+                Put = MakeQuote(kv.Value.put, tickersBySymbol, priceFormat),
                 IsCallItm = underlyingPrice > decimal.Zero && kv.Key < underlyingPrice,
                 IsPutItm = underlyingPrice > decimal.Zero && kv.Key > underlyingPrice,
                 IsAtm = underlyingPrice > decimal.Zero && kv.Key == atm,
@@ -69,19 +69,19 @@ public static class OptionChainBuilder
     /// A missing side returns OptionQuote.Empty. A listed instrument without a ticker still has
     /// Exists set, with zero prices and all of the Unknown flags set.
     /// </summary>
-    private static OptionQuote MakeQuote(OptionInstrumentDto? inst, IReadOnlyDictionary<string, OptionTickerDto> tk, Func<decimal, string>? priceFormat)
+    private static OptionQuote MakeQuote(OptionInstrumentDto? inst, IReadOnlyDictionary<string, OptionTickerDto> tickersBySymbol, Func<decimal, string>? priceFormat)
     {
         if (inst is null) return OptionQuote.Empty;
-        tk.TryGetValue(inst.Symbol, out OptionTickerDto? t);
+        tickersBySymbol.TryGetValue(inst.Symbol, out OptionTickerDto? ticker);
         return new OptionQuote
         {
             Symbol = inst.Symbol, Exists = true, PriceFormat = priceFormat,
-            Mark = t?.MarkPrice ?? 0m, MarkIv = t?.MarkIv ?? 0m,
-            Delta = t?.Delta ?? 0m, Gamma = t?.Gamma ?? 0m, Vega = t?.Vega ?? 0m, Theta = t?.Theta ?? 0m,
-            Bid = t?.Bid1Price ?? 0m, Ask = t?.Ask1Price ?? 0m,
-            OpenInterest = t?.OpenInterest ?? 0m, Volume24h = t?.Volume24h ?? 0m,
-            GreeksUnknown = t is null || t.GreeksMissing, OpenInterestUnknown = t is null || t.OpenInterestMissing, VolumeUnknown = t is null || t.VolumeMissing,
-            SourceTimeUtc = t?.ObservedAtUtc,
+            Mark = ticker?.MarkPrice ?? 0m, MarkIv = ticker?.MarkIv ?? 0m,
+            Delta = ticker?.Delta ?? 0m, Gamma = ticker?.Gamma ?? 0m, Vega = ticker?.Vega ?? 0m, Theta = ticker?.Theta ?? 0m,
+            Bid = ticker?.Bid1Price ?? 0m, Ask = ticker?.Ask1Price ?? 0m,
+            OpenInterest = ticker?.OpenInterest ?? 0m, Volume24h = ticker?.Volume24h ?? 0m,
+            GreeksUnknown = ticker is null || ticker.GreeksMissing, OpenInterestUnknown = ticker is null || ticker.OpenInterestMissing, VolumeUnknown = ticker is null || ticker.VolumeMissing,
+            SourceTimeUtc = ticker?.ObservedAtUtc,
         };
     }
 }
