@@ -213,9 +213,9 @@ public sealed class OptionChainPriceLine : FrameworkElement
         var host = FindDescendant<ScrollContentPresenter>(grid);
         if (host is null)
             return null;
-        var hp = host.TranslatePoint(new Point(0, 0), this);
-        var hb = host.TranslatePoint(new Point(host.ActualWidth, host.ActualHeight), this);
-        var viewport = new Rect(hp, hb);
+        var hostTopLeft = host.TranslatePoint(new Point(0, 0), this);
+        var hostBottomRight = host.TranslatePoint(new Point(host.ActualWidth, host.ActualHeight), this);
+        var viewport = new Rect(hostTopLeft, hostBottomRight);
         // A price between rows that are scrolled out of view yields no line rather than one drawn
         // at the viewport edge.
         if (liveY is { } lined && (lined < viewport.Top || lined > viewport.Bottom)) return null;
@@ -226,18 +226,18 @@ public sealed class OptionChainPriceLine : FrameworkElement
 
         var strikeColumn = grid.Columns.FirstOrDefault(c => c.SortMemberPath == nameof(OptionStrikeRow.Strike))
             ?? grid.Columns.FirstOrDefault(c => Equals(c.Header, "استرایک"));
-        double cx = viewport.Left + viewport.Width / 2;
+        double pillCenterX = viewport.Left + viewport.Width / 2;
         if (strikeColumn is not null)
         {
             var cell = Descendants<DataGridCell>(nearest).FirstOrDefault(c => c.Column == strikeColumn);
             if (cell is not null)
             {
-                var l = cell.TranslatePoint(new Point(0, 0), this).X;
-                var rr = cell.TranslatePoint(new Point(cell.ActualWidth, 0), this).X;
-                cx = (l + rr) / 2;
+                var cellLeft = cell.TranslatePoint(new Point(0, 0), this).X;
+                var cellRight = cell.TranslatePoint(new Point(cell.ActualWidth, 0), this).X;
+                pillCenterX = (cellLeft + cellRight) / 2;
             }
         }
-        return (liveY.Value, cx, viewport, located.PriceTop, located.PriceBottom);
+        return (liveY.Value, pillCenterX, viewport, located.PriceTop, located.PriceBottom);
     }
 
     /// <summary>
