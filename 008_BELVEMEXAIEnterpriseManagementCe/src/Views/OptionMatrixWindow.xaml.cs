@@ -49,14 +49,14 @@ public partial class OptionMatrixWindow:Window
    };
    _matrixView.TargetUpdated+=MatrixView_TargetUpdated;
    MatrixHost.Content=_matrixView;
-   BindMatrixAsync(initialLoad:true);
+   BindMatrix(initialLoad:true);
   }
   catch(Exception ex)
   {
    ShowLoadError(ex);
   }
  }
- private void BindMatrixAsync(bool initialLoad)
+ private void BindMatrix(bool initialLoad)
  {
   if(_matrixView is null||_isClosing)return;
   if(initialLoad)ShowInitialBusy("در حال محاسبه و انتقال داده‌های ماتریس...");
@@ -112,7 +112,7 @@ public partial class OptionMatrixWindow:Window
   var expression=BindingOperations.GetBindingExpression(_matrixView,OptionMatrixView.PresentationProperty);
   // If the binding is gone, it is recreated. Otherwise it is re-read asynchronously, and
   // TargetUpdated finishes the refresh.
-  if(expression is null)BindMatrixAsync(initialLoad:false);
+  if(expression is null)BindMatrix(initialLoad:false);
   else expression.UpdateTarget();
  }
  private void ShowInitialBusy(string message)
