@@ -9,7 +9,7 @@ namespace BELVEMEX.AI.Enterprise.Ict.Presentation.Chart
         // No trading here, so the order/position mouse paths are dead. The stand-ins keep the shared chart's
         // empty-state branches (singlePositionLine() === null) safe.
         public const string NoTradingStandIns =
-            "// BELVEMEX Lens has no order, position or price-line code (docs/belvemex-lens/DESIGN-FA.md, D1). The shared chart\r\n" +
+            "// BELVEMEX Lens has no order, position or price-line code. The shared chart\r\n" +
             "        // calls these from its mouse handlers and context menu; on this page there is never a line to find.\r\n" +
             "        function hitTestDraggableLine() { return null; }\r\n" +
             "        function hitTestActionLine() { return null; }\r\n" +
