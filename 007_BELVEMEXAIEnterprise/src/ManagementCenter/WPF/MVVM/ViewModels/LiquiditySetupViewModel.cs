@@ -498,17 +498,17 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
         LiquiditySetupTintBrush = tintBrush;
         // Only Alert and Signal show an arrow and a coloured direction; earlier states
         // show a grey "setup" label.
-        var counter = result.State is LiquidityReversalState.Alert or LiquidityReversalState.Signal;
+        var isArmed = result.State is LiquidityReversalState.Alert or LiquidityReversalState.Signal;
         LiquiditySetupDirectionText = result.Direction switch
         {
-            SetupDirection.Sell when counter => "▼ فروش",
-            SetupDirection.Buy when counter => "▲ خرید",
+            SetupDirection.Sell when isArmed => "▼ فروش",
+            SetupDirection.Buy when isArmed => "▲ خرید",
             SetupDirection.Sell => "ستاپ فروش",
             SetupDirection.Buy => "ستاپ خرید",
             _ => string.Empty,
         };
-        LiquiditySetupDirectionBrush = !counter ? "#FF90A4AE" : isSell ? "#FFC62828" : "#FF2E7D32";
-        LiquiditySetupDirectionHint = counter
+        LiquiditySetupDirectionBrush = !isArmed ? "#FF90A4AE" : isSell ? "#FFC62828" : "#FF2E7D32";
+        LiquiditySetupDirectionHint = isArmed
             ? "آمادهٔ " + who + ": قیمت به نقدینگی خورد، برگشت و به FVG رسید."
             : "این ستاپ خلاف روند است: بعد از برخورد قیمت به نقدینگی و برگشت، " + who + " پیشنهاد می\u200Cشود. هنوز سیگنال نیست.";
 
