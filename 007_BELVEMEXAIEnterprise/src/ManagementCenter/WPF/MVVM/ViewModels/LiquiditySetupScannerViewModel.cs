@@ -53,16 +53,15 @@ namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.ViewModels
             var scanner = new LiquidityReversalScanner(_fetcher, Logger);
             // The settings delegate is called per scan, so edits made between scans take effect on
             // the next run.
-            var res = await scanner.ScanAsync(symbols, SelectedInterval, _settings(), 400, 4, progress, ct);
             // Results are replaced rather than merged, so symbols missing from this scan
             // disappear.
-            _all = res.ToList();
+            _all = (await scanner.ScanAsync(symbols, SelectedInterval, _settings(), 400, 4, progress, ct)).ToList();
             ShowResults();
-            int setup = _all.Count(r => r.State == LiquidityReversalState.Signal);
-            int pend = _all.Count(r => r.State == LiquidityReversalState.Alert);
+            int signalCount = _all.Count(r => r.State == LiquidityReversalState.Signal);
+            int alertCount = _all.Count(r => r.State == LiquidityReversalState.Alert);
             // A result is counted as an error whenever Error is set, regardless of its State.
-            int errs = _all.Count(r => r.Error != null);
-            return $"کامل شد — {setup} سیگنال، {pend} هشدار، {errs} خطا، {_all.Count} نماد.";
+            int errorCount = _all.Count(r => r.Error != null);
+            return $"کامل شد — {signalCount} سیگنال، {alertCount} هشدار، {errorCount} خطا، {_all.Count} نماد.";
         }
 
         private void ShowResults()
