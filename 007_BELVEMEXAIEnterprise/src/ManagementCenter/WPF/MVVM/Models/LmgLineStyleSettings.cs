@@ -75,10 +75,10 @@ public sealed class LmgLineStyleSettings
             // The rows are rebuilt in default order with one row per default timeframe; saved
             // entries match on exact timeframe text, and extras or duplicates after the first are
             // ignored.
-            var headlines = Defaults()
+            var timeframes = Defaults()
                 .Select(fallback => loaded.Timeframes.FirstOrDefault(item => string.Equals(item?.Timeframe, fallback.Timeframe, StringComparison.Ordinal)) ?? fallback)
                 .ToList();
-            return new LmgLineStyleSettings { Timeframes = headlines };
+            return new LmgLineStyleSettings { Timeframes = timeframes };
         }
         catch { return new LmgLineStyleSettings(); }
     }
