@@ -121,14 +121,14 @@ public sealed class LiquidityLiveProjectionFactoryV1
         {
             Title = title,
             SourceTimeframeText = "Source TF: " + level.SourceTimeframe,
-            PivotTimeText = $"Pivot {zoneAbbrEn}: {Utc(level.PivotTimeUtc, displayZone)}",
-            ConfirmationTimeText = $"Confirmed {zoneAbbrEn}: {Utc(level.ConfirmedAtUtc, displayZone)}",
+            PivotTimeText = $"Pivot {zoneAbbrEn}: {DisplayTime(level.PivotTimeUtc, displayZone)}",
+            ConfirmationTimeText = $"Confirmed {zoneAbbrEn}: {DisplayTime(level.ConfirmedAtUtc, displayZone)}",
             FirstCloseText = "Close 1: " + Price(level.FirstOriginCandle.Close),
             SecondCloseText = "Close 2: " + Price(level.SecondOriginCandle.Close),
             StateText = "State: " + stateText,
             AlgorithmVersionText = "Algorithm: " + snapshot.AlgorithmVersion,
             MitigationTimeText = level.MitigatedAtUtc.HasValue
-                ? $"Mitigated {zoneAbbrEn}: {Utc(level.MitigatedAtUtc.Value, displayZone)}"
+                ? $"Mitigated {zoneAbbrEn}: {DisplayTime(level.MitigatedAtUtc.Value, displayZone)}"
                 : null,
             // The three branches keep MssConfirmationText null when there is no evidence. When no
             // broken swing price is recorded, the text shows the engulfed candle's high/low. Otherwise
@@ -136,10 +136,10 @@ public sealed class LiquidityLiveProjectionFactoryV1
             MssConfirmationText = level.MssEvidence is null
                 ? null
                 : !level.MssEvidence.BrokenSwingPrice.HasValue
-                    ? $"MSS {zoneAbbrEn}: {Utc(level.MssEvidence.ConfirmationCandle.CloseTimeUtc, displayZone)} • sweep+engulf prev H/L {Price(level.MssEvidence.EngulfedCandle.High)}/{Price(level.MssEvidence.EngulfedCandle.Low)} • close {Price(level.MssEvidence.ConfirmationCandle.Close)}"
-                    : $"MSS {zoneAbbrEn}: {Utc(level.MssEvidence.ConfirmationCandle.CloseTimeUtc, displayZone)} • sweep+engulf close {Price(level.MssEvidence.ConfirmationCandle.Close)} vs swing {Price(level.MssEvidence.BrokenSwingPrice.Value)}",
+                    ? $"MSS {zoneAbbrEn}: {DisplayTime(level.MssEvidence.ConfirmationCandle.CloseTimeUtc, displayZone)} • sweep+engulf prev H/L {Price(level.MssEvidence.EngulfedCandle.High)}/{Price(level.MssEvidence.EngulfedCandle.Low)} • close {Price(level.MssEvidence.ConfirmationCandle.Close)}"
+                    : $"MSS {zoneAbbrEn}: {DisplayTime(level.MssEvidence.ConfirmationCandle.CloseTimeUtc, displayZone)} • sweep+engulf close {Price(level.MssEvidence.ConfirmationCandle.Close)} vs swing {Price(level.MssEvidence.BrokenSwingPrice.Value)}",
             GapDetectionText = level.GapEvidence is not null
-                ? $"Gap {zoneAbbrEn}: {Utc(level.GapEvidence.ThirdCandle.CloseTimeUtc, displayZone)} • {Price(level.GapEvidence.LowerPrice)}–{Price(level.GapEvidence.UpperPrice)}"
+                ? $"Gap {zoneAbbrEn}: {DisplayTime(level.GapEvidence.ThirdCandle.CloseTimeUtc, displayZone)} • {Price(level.GapEvidence.LowerPrice)}–{Price(level.GapEvidence.UpperPrice)}"
                 : null,
             NarrativeFa = BuildNarrativeFa(level, displayZone, zoneLabelFa, liquidityOnly)
         };
@@ -206,10 +206,10 @@ public sealed class LiquidityLiveProjectionFactoryV1
             var liquidityLines = new List<string>
             {
                 "📊 خطِ نقدینگی — همهٔ زمان\u200Cها به\u200Cوقتِ " + zoneLabelFa + ":",
-                $"۱) ساخت: روی تایم\u200Cفریمِ {level.SourceTimeframe} یک پیوتِ {pivotWord} در {ShortUtc(level.PivotTimeUtc, displayZone)} تأیید شد؛ خط روی مرزِ بدنهٔ دو کندلِ مادر در قیمتِ {Price(level.LevelPrice)} کشیده شد — {liquiditySide}."
+                $"۱) ساخت: روی تایم\u200Cفریمِ {level.SourceTimeframe} یک پیوتِ {pivotWord} در {ShortDisplayTime(level.PivotTimeUtc, displayZone)} تأیید شد؛ خط روی مرزِ بدنهٔ دو کندلِ مادر در قیمتِ {Price(level.LevelPrice)} کشیده شد — {liquiditySide}."
             };
             liquidityLines.Add(level.MitigatedAtUtc.HasValue
-                ? "۲) لمس: قیمت در " + ShortUtc(level.MitigatedAtUtc.Value, displayZone) + " با شدو این خط را لمس کرد ⇒ خط فقط تا همان\u200Cجا رسم و کم\u200Cرنگ می\u200Cشود."
+                ? "۲) لمس: قیمت در " + ShortDisplayTime(level.MitigatedAtUtc.Value, displayZone) + " با شدو این خط را لمس کرد ⇒ خط فقط تا همان\u200Cجا رسم و کم\u200Cرنگ می\u200Cشود."
                 : "۲) لمس: هنوز لمس نشده — خط زنده است و رو به جلو ادامه دارد.");
             return string.Join("\n", liquidityLines);
         }
@@ -217,11 +217,11 @@ public sealed class LiquidityLiveProjectionFactoryV1
         var lines = new List<string>
         {
             "📊 چطور این LMG ساخته شد (نقدینگی ← MSS ← گپ) — همهٔ زمان\u200Cها به\u200Cوقتِ " + zoneLabelFa + ":",
-            $"۱) نقدینگی: روی تایم\u200Cفریمِ {level.SourceTimeframe} یک پیوتِ {pivotWord} در {ShortUtc(level.PivotTimeUtc, displayZone)} تأیید شد؛ خطِ نقدینگی روی مرزِ بدنهٔ دو کندلِ مادر در قیمتِ {Price(level.LevelPrice)} کشیده شد."
+            $"۱) نقدینگی: روی تایم\u200Cفریمِ {level.SourceTimeframe} یک پیوتِ {pivotWord} در {ShortDisplayTime(level.PivotTimeUtc, displayZone)} تأیید شد؛ خطِ نقدینگی روی مرزِ بدنهٔ دو کندلِ مادر در قیمتِ {Price(level.LevelPrice)} کشیده شد."
         };
 
         lines.Add(level.MitigatedAtUtc.HasValue
-            ? $"۲) لمس: قیمت در {ShortUtc(level.MitigatedAtUtc.Value, displayZone)} با شدو این خط را جارو کرد ⇒ سناریوی {scenarioDirection} آغاز شد."
+            ? $"۲) لمس: قیمت در {ShortDisplayTime(level.MitigatedAtUtc.Value, displayZone)} با شدو این خط را جارو کرد ⇒ سناریوی {scenarioDirection} آغاز شد."
             : "۲) لمس: هنوز قیمت این خط را لمس نکرده — خطِ نقدینگیِ «فعال»، منتظرِ برخوردِ قیمت.");
 
         // Step 3 has three cases. With evidence, it describes the engulfing candle. When the level
@@ -230,7 +230,7 @@ public sealed class LiquidityLiveProjectionFactoryV1
         if (level.MssEvidence is not null)
         {
             MssEvidenceV1 mss = level.MssEvidence;
-            lines.Add($"۳) شکستِ ساختار (MSS): همان کندلِ لمس، بازهٔ های/لوی کندلِ قبل ({Price(mss.EngulfedCandle.High)}/{Price(mss.EngulfedCandle.Low)}) را کامل بلعید و {(isHigh ? "قرمز" : "سبز")} بست ({Price(mss.ConfirmationCandle.Close)}) ⇒ در {ShortUtc(mss.ConfirmationCandle.CloseTimeUtc, displayZone)} تأیید شد.");
+            lines.Add($"۳) شکستِ ساختار (MSS): همان کندلِ لمس، بازهٔ های/لوی کندلِ قبل ({Price(mss.EngulfedCandle.High)}/{Price(mss.EngulfedCandle.Low)}) را کامل بلعید و {(isHigh ? "قرمز" : "سبز")} بست ({Price(mss.ConfirmationCandle.Close)}) ⇒ در {ShortDisplayTime(mss.ConfirmationCandle.CloseTimeUtc, displayZone)} تأیید شد.");
         }
         else if (level.Status != LiquidityLevelStatusV1.Active)
         {
@@ -277,7 +277,7 @@ public sealed class LiquidityLiveProjectionFactoryV1
     /// Converts to UTC first and then into the display zone, with minute precision and invariant
     /// culture, so the output does not depend on the server's culture.
     /// </summary>
-    private static string ShortUtc(DateTimeOffset value, TimeZoneInfo zone)
+    private static string ShortDisplayTime(DateTimeOffset value, TimeZoneInfo zone)
     {
         return TimeZoneInfo.ConvertTime(value.ToUniversalTime(), zone).ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture);
     }
@@ -340,10 +340,9 @@ public sealed class LiquidityLiveProjectionFactoryV1
     }
 
     /// <summary>
-    /// Same conversion as ShortUtc but with seconds. Despite the name, the result is in the display
-    /// zone, which is UTC only when no zone was passed.
+    /// Same conversion as ShortDisplayTime but with seconds.
     /// </summary>
-    private static string Utc(DateTimeOffset value, TimeZoneInfo zone)
+    private static string DisplayTime(DateTimeOffset value, TimeZoneInfo zone)
     {
         return TimeZoneInfo.ConvertTime(value.ToUniversalTime(), zone).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
     }
