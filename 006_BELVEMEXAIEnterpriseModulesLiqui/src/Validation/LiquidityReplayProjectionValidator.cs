@@ -233,12 +233,12 @@ public static class LiquidityReplayProjectionValidator
         }
         // Any direction, state or scenario timestamp needs a scenarioId, and a scenarioId needs
         // both direction and state. This stops partial scenario evidence from reaching the chart.
-        var scenarioEvidenceSupplied = !string.IsNullOrWhiteSpace(level.ScenarioId);
-        if (!scenarioEvidenceSupplied && (level.Direction is not null || level.ScenarioState is not null))
+        var hasScenarioId = !string.IsNullOrWhiteSpace(level.ScenarioId);
+        if (!hasScenarioId && (level.Direction is not null || level.ScenarioState is not null))
             errors.Add($"{path}.direction and scenarioState require scenarioId.");
-        if (scenarioEvidenceSupplied && (level.Direction is null || level.ScenarioState is null))
+        if (hasScenarioId && (level.Direction is null || level.ScenarioState is null))
             errors.Add($"{path}.scenarioId requires explicit direction and scenarioState.");
-        if (!scenarioEvidenceSupplied && (level.MssConfirmedAtUtc is not null || level.GapDetectedAtUtc is not null))
+        if (!hasScenarioId && (level.MssConfirmedAtUtc is not null || level.GapDetectedAtUtc is not null))
             errors.Add($"{path} cannot contain scenario evidence without scenarioId.");
         Utc(level.PivotTimeUtc, $"{path}.pivotTimeUtc", errors);
         Utc(level.ConfirmedAtUtc, $"{path}.confirmedAtUtc", errors);
