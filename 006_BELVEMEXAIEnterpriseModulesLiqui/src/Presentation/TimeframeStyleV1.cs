@@ -87,9 +87,9 @@ public sealed record TimeframeStyleV1
     {
         if (overrides is null || overrides.Count == 0)
             return For(sourceTimeframe);
-        foreach (var o in overrides)
-            if (string.Equals(o?.Timeframe, sourceTimeframe, StringComparison.Ordinal))
-                return o;
+        foreach (var candidate in overrides)
+            if (string.Equals(candidate?.Timeframe, sourceTimeframe, StringComparison.Ordinal))
+                return candidate;
         return For(sourceTimeframe);
     }
 
