@@ -80,7 +80,7 @@ public static class LensHttp
 
 /// <summary>
 /// Every bar comes out of the ingestion store on the license node, so every
-/// engineer binds the same data and a backtest stays truthful (§1.4). Behind
+/// engineer binds the same data and a backtest stays truthful. Behind
 /// <see cref="IMarketDataFetcher"/> nothing goes to the exchange — a library
 /// author writes against the interface and never feels the difference.
 /// </summary>
@@ -140,9 +140,9 @@ public sealed class LensMarketDataFetcher : IMarketDataFetcher
             // Number of base bars per aggregated bar; for example, an aggregated kind of 4 hours
             // over a 1-hour base gives 4. The division assumes the aggregated span is a whole
             // multiple of the base span.
-            var per = (int)(interval.ToTimeSpan().Ticks / baseInterval.ToTimeSpan().Ticks);
+            var baseBarsPerBar = (int)(interval.ToTimeSpan().Ticks / baseInterval.ToTimeSpan().Ticks);
             var bars = CandleAggregator.ResampleCandles(
-                await GetRecentCandlesAsync(symbol, baseInterval, (count + 1) * per, cancellationToken)
+                await GetRecentCandlesAsync(symbol, baseInterval, (count + 1) * baseBarsPerBar, cancellationToken)
                     .ConfigureAwait(false), interval);
             // Only the newest count bars are kept, so a partial oldest bucket is dropped when
             // there are more than enough.
@@ -239,8 +239,7 @@ public sealed class LensMarketDataFetcher : IMarketDataFetcher
     }
 
     /// <summary>
-    /// The instrument gives this engineer's activation the owner's categories
-    /// (§5.4).
+    /// The instrument gives this engineer's activation the owner's categories.
     /// </summary>
     public async Task<LensInstrumentAnswer?> InstrumentAsync(string symbol, CancellationToken cancellationToken = default) =>
         (await InstrumentsAsync(cancellationToken).ConfigureAwait(false)).TryGetValue(symbol, out var instrument)
@@ -330,7 +329,7 @@ public sealed class LensMarketDataFetcher : IMarketDataFetcher
     private static long UnixMs(DateTime utc) =>
         new DateTimeOffset(DateTime.SpecifyKind(utc, DateTimeKind.Utc)).ToUnixTimeMilliseconds();
 
-    /// <summary>A ledger that kept seconds for an early day (§5.3) still yields milliseconds.</summary>
+    /// <summary>A ledger that kept seconds for an early day still yields milliseconds.</summary>
     private static long UnixMs(long candleTime) =>
         candleTime <= 9_999_999_999L ? candleTime * 1000 : candleTime;
 }
