@@ -22,7 +22,7 @@ namespace App.OptionPayoff
             Func<DateTime> utcNow = () => _time.GetUtcNow().UtcDateTime;
             Chain = new OptionChainViewModel(data, null, utcNow);
             Strategy = new OptionStrategyBuilderViewModel(Chain, data, null, null);
-            Scanner = new OptionScannerViewModel(Chain, data, Strategy, null, () => DateOnly.FromDateTime(TehranMarketClock.ToTehran(utcNow())), utcNow);
+            Scanner = new OptionScannerViewModel(Chain, data, Strategy, null, () => TehranToday, utcNow);
             OptionViewOnlyDesk.Apply(Strategy, Scanner);
             Chain.ShowRial = settings.ShowRial;
             LabChain = new OptionChainFiguresModel(Chain, data, history ?? EmptyPriceHistory.Instance, settings, utcNow);
@@ -53,7 +53,7 @@ namespace App.OptionPayoff
             Refresh = new RefreshIntervalViewModel(settings, data);
             ContractPage = new OptionContractViewModel(Chain, LabChain, history as global::MemoryUtilities.IOrderBookProvider, history as global::MemoryUtilities.IDailyBarProvider,
                 utcNow, MarginModel);
-            Radar = new global::App.Core.OptionRadarViewModel(Chain, data, Strategy, () => DateOnly.FromDateTime(TehranMarketClock.ToTehran(utcNow())), utcNow, StockBook);
+            Radar = new global::App.Core.OptionRadarViewModel(Chain, data, Strategy, () => TehranToday, utcNow, StockBook);
             Header = new OptionChainStatusViewModel(Chain, data);
             Chain.PropertyChanged += OnChainChanged;
             this.RefreshClock();
