@@ -152,4 +152,27 @@ public class RuleTests
         var asia = LiquidityReversalSetupEngine.Evaluate(inputs, JobTests.LiqSettings with { UseKillZone = true, KillZones = [IctKillZoneType.Asia] });
         Assert.Equal((LiquidityReversalState.WaitingForLiquidity, SetupStageStatus.Blocked, null), (asia.State, asia.Stages[5].Status, asia.SignalPrice));
     }
+
+    static decimal[] Prices(LiquidityReversalResult r, LiquidityLevelKind high, LiquidityLevelKind low)
+        => r.Levels.Where(l => l.Kind == high || l.Kind == low).Select(l => l.Price).ToArray();
+
+    [Fact]
+    public void LiquidityEngine_PreviousKillZoneOverTheSpringDstChange()
+    {
+        // Hourly from 2024-03-10 11:00 UTC, mids 100..124: now is 2024-03-11 12:00 UTC. London 02:00 ET does not
+        // exist on 10 March; the last finished window is London on 11 March, 06:00–09:00 UTC: candles 19–21.
+        var cs = Mids(100, 124).Select(c => c with { Time = c.Time + 1667 * H }).ToList();
+        var r = LiquidityReversalSetupEngine.Evaluate(new() { Candles = cs }, new LiquidityReversalSettings());
+        Assert.Equal([122m, 118m], Prices(r, LiquidityLevelKind.PreviousKillZoneHigh, LiquidityLevelKind.PreviousKillZoneLow));
+    }
+
+    [Fact]
+    public void LiquidityEngine_PreviousWeekWhenTheLastCandleEndsOnMondayMidnight()
+    {
+        // Daily candles Monday 1 to Sunday 14 January 2024, highs 101 + i and lows 99 + i; now is Monday 15 00:00,
+        // so the previous week is 1–7 January.
+        var days = Mids(100, 113).Select((c, i) => c with { Time = T0 + i * 86400 }).ToList();
+        var r = LiquidityReversalSetupEngine.Evaluate(new() { Candles = days }, JobTests.LiqSettings with { UsePreviousWeek = true });
+        Assert.Equal([107m, 99m], Prices(r, LiquidityLevelKind.PreviousWeekHigh, LiquidityLevelKind.PreviousWeekLow));
+    }
 }

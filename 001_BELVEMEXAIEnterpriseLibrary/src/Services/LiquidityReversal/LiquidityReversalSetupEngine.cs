@@ -149,8 +149,8 @@ public static class LiquidityReversalSetupEngine
 
         if (settings.UsePreviousWeek)
         {
-            // Truncates now to midnight UTC of the current day.
-            var dayStart = now / DaySeconds * DaySeconds;
+            // Midnight UTC of the last candle's day, as for the previous day below.
+            var dayStart = (now - 1) / DaySeconds * DaySeconds;
             var dow = (int)DateTimeOffset.FromUnixTimeSeconds(dayStart).DayOfWeek; // 0 = یکشنبه
             // شروعِ هفتهٔ ایزو (دوشنبه ۰۰:۰۰ UTC) بازِ قدیمی‌تر یا برابر با امروز
             var thisWeek = dayStart - ((dow + 6) % 7) * DaySeconds;
@@ -238,8 +238,8 @@ public static class LiquidityReversalSetupEngine
                 // minutes are added. For example, start 1200 and end 120 end at 02:00 the next
                 // local day.
                 var toLocal = day.AddMinutes(end > start ? end : end + 1440);
-                long fromSec = new DateTimeOffset(TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(fromLocal, DateTimeKind.Unspecified), tz)).ToUnixTimeSeconds();
-                long toSec = new DateTimeOffset(TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(toLocal, DateTimeKind.Unspecified), tz)).ToUnixTimeSeconds();
+                long fromSec = new DateTimeOffset(fromLocal, tz.GetUtcOffset(fromLocal)).ToUnixTimeSeconds();
+                long toSec = new DateTimeOffset(toLocal, tz.GetUtcOffset(toLocal)).ToUnixTimeSeconds();
                 if (toSec > now) continue;            // هنوز تمام نشده
                 // The latest-ending finished window wins, whichever day or session it belongs to.
                 if (best is null || toSec > best.Value.To)
