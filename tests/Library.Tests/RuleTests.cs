@@ -86,6 +86,38 @@ public class RuleTests
         Assert.Equal((false, false), (ema.Step0_Ema200.IsConfirmed, ema.Step1_Trend.IsConfirmed));
     }
 
+    [Fact]
+    public void IctStrategyEngine_StepsCutOffByAGapAreNotConfirmed()
+    {
+        // Step 3 off: steps 1 and 2 run, step 3 counts as off, steps 4 to 7 were asked for but never ran.
+        var r = IctStrategyEngine.Evaluate(Ict, strength: 2, useEma200Filter: false, skipKillZoneFilter: true,
+            enabledPhases: IctPhaseFlags.All & ~IctPhaseFlags.SwingLevel);
+        Assert.Equal((false, 3, null), (r.AllStepsConfirmed, r.ConfirmedStepCount, r.Signal));
+    }
+
+    [Fact]
+    public void IctStrategyEngine_LegacyReentryNeedsAReturnAfterTheGap()
+    {
+        // Up to candle 23 (close 114.5) nothing came back into the gap 108–109 after its middle and third candles (20, 21).
+        var legacy = IctStrategyEngine.Evaluate(Ict.Take(24).ToList(), strength: 2, maxRiskPercent: 5m, useEma200Filter: false,
+            skipKillZoneFilter: true, enterOnTouchCe: false, signalFreshnessMaxPct: 0m);
+        Assert.Equal((true, false), (legacy.Step5_Gap.IsConfirmed, legacy.Step6_Reentry.IsConfirmed));
+        // A later wick down to the gap's top (109) is a return.
+        var back = IctStrategyEngine.Evaluate(Ict.Take(24).ToList().Add(114.5m, 115, 109, 114.8m), strength: 2, maxRiskPercent: 5m,
+            useEma200Filter: false, skipKillZoneFilter: true, enterOnTouchCe: false, signalFreshnessMaxPct: 0m);
+        Assert.True(back.Step6_Reentry.IsConfirmed);
+    }
+
+    [Fact]
+    public void IctStrategyEngine_MssInTheNewYorkAfternoon()
+    {
+        // 15-minute candles: the outside bar (19) at 13:00 New York, the last candle at 14:45, both in the PM kill zone.
+        var pm = Ict.Select((c, i) => c with { Time = T0 + 13 * H + (i + 1) * 900 }).ToList();
+        var r = IctStrategyEngine.Evaluate(pm, strength: 2, maxRiskPercent: 5m, useEma200Filter: false,
+            enabledKillZones: [IctKillZoneType.NewYorkPm]);
+        Assert.Equal((true, true, 108.5m), (r.Step2_KillZone.IsConfirmed, r.Step4_Mss.IsConfirmed, r.Signal?.SuggestedEntry));
+    }
+
     const string BosBullish = """{"indicator":"BOS","field":"Direction","operator":"==","value":"Bullish","required":true}""";
 
     static TradingSetupVersion Version(params string[] conditions) => Version(0, conditions);

@@ -239,7 +239,7 @@ public static class IctStrategyEngine
         // STEP 1: Market Structure / Trend
         // ════════════════════════════════════════════════════════════════════
         if (!IctPhaseFlagsExt.IsEnabled(flags, IctPhase.Step1_Trend) && !skipTrendFilter)
-            return BuildBypassFromPhase(1, step0);
+            return BuildBypassFromPhase(1, enabledPhases, step0);
 
         IctStepResult step1;
         bool trendIsBullish;
@@ -317,7 +317,7 @@ public static class IctStrategyEngine
         // STEP 2: Kill Zone (Time Window)
         // ════════════════════════════════════════════════════════════════════
         if (!IctPhaseFlagsExt.IsEnabled(flags, IctPhase.Step2_KillZone))
-            return BuildBypassFromPhase(2, step0, step1, direction: signalDirection);
+            return BuildBypassFromPhase(2, enabledPhases, step0, step1, direction: signalDirection);
 
         IctStepResult step2;
         string activeKillZone;
@@ -344,7 +344,7 @@ public static class IctStrategyEngine
         // STEP 3: Swing Level
         // ════════════════════════════════════════════════════════════════════
         if (!IctPhaseFlagsExt.IsEnabled(flags, IctPhase.Step3_SwingLevel))
-            return BuildBypassFromPhase(3, step0, step1, step2, direction: signalDirection, activeKillZone: activeKillZone);
+            return BuildBypassFromPhase(3, enabledPhases, step0, step1, step2, direction: signalDirection, activeKillZone: activeKillZone);
 
         var (step3, _, sweep) = EvaluateSwingLevel(candles, strength, isBullish);
         if (!step3.IsConfirmed)
@@ -362,10 +362,10 @@ public static class IctStrategyEngine
         // STEP 4: Market Structure Shift (MSS)
         // ════════════════════════════════════════════════════════════════════
         if (!IctPhaseFlagsExt.IsEnabled(flags, IctPhase.Step4_Mss))
-            return BuildBypassFromPhase(4, step0, step1, step2, step3, direction: signalDirection, activeKillZone: activeKillZone);
+            return BuildBypassFromPhase(4, enabledPhases, step0, step1, step2, step3, direction: signalDirection, activeKillZone: activeKillZone);
 
         var (step4, mss) = EvaluateMss(candles, isBullish, skipKillZoneFilter, mssMinBodyMultiplier,
-            maxMssAgeSeconds, killZoneWindows, useStructureBreakMss, strength);
+            maxMssAgeSeconds, enabledKillZones, killZoneWindows, useStructureBreakMss, strength);
         // A confirmed step with no MSS value is still treated as a failure.
         if (!step4.IsConfirmed || !mss.HasValue)
             return new IctEvaluationResult
@@ -437,7 +437,7 @@ public static class IctStrategyEngine
                 };
             }
             // Without MSS entry mode, a disabled FVG phase ends the run with no signal.
-            return BuildBypassFromPhase(5, step0, step1, step2, step3, step4, direction: signalDirection, activeKillZone: activeKillZone);
+            return BuildBypassFromPhase(5, enabledPhases, step0, step1, step2, step3, step4, direction: signalDirection, activeKillZone: activeKillZone);
         }
 
         var (step5, gap) = EvaluateGapInsideMss(candles, mssValue, isBullish, fvgOverlapBufferPct, minFvgWidthPercent);
@@ -460,7 +460,7 @@ public static class IctStrategyEngine
         // STEP 6: Re-entry into FVG
         // ════════════════════════════════════════════════════════════════════
         if (!IctPhaseFlagsExt.IsEnabled(flags, IctPhase.Step6_Reentry))
-            return BuildBypassFromPhase(6, step0, step1, step2, step3, step4, step5, direction: signalDirection, activeKillZone: activeKillZone);
+            return BuildBypassFromPhase(6, enabledPhases, step0, step1, step2, step3, step4, step5, direction: signalDirection, activeKillZone: activeKillZone);
 
         IctStepResult step6 = EvaluateGapReentry(candles, gapValue, isBullish, currentPrice, enterOnTouchCe);
         if (!step6.IsConfirmed)
@@ -517,7 +517,7 @@ public static class IctStrategyEngine
         // STEP 7: Signal
         // ════════════════════════════════════════════════════════════════════
         if (!IctPhaseFlagsExt.IsEnabled(flags, IctPhase.Step7_Signal))
-            return BuildBypassFromPhase(7, step0, step1, step2, step3, step4, step5, step6, signalDirection, activeKillZone);
+            return BuildBypassFromPhase(7, enabledPhases, step0, step1, step2, step3, step4, step5, step6, signalDirection, activeKillZone);
 
         var (step7, signal) = BuildSignal(candles, strength, isBullish, mssValue, gapValue, currentPrice,
             activeKillZone, sweep, tpMultiplier, maxRiskPercent, htfContext, capTpAtPreviousSwing,
@@ -564,10 +564,12 @@ public static class IctStrategyEngine
 
     /// <summary>
     /// Builds a result for a pipeline whose phases from <paramref name="fromPhase"/> on are disabled.
-    /// Gates that ran keep their results; the rest are marked confirmed as skipped.
+    /// Gates that ran keep their results; the rest are marked confirmed when disabled in
+    /// <paramref name="enabledPhases"/>, and not confirmed when enabled but cut off by a gap.
     /// </summary>
     private static IctEvaluationResult BuildBypassFromPhase(
         int fromPhase,
+        IctPhaseFlags enabledPhases,
         IctStepResult step0,
         IctStepResult? step1 = null,
         IctStepResult? step2 = null,
@@ -578,23 +580,21 @@ public static class IctStrategyEngine
         SetupDirection? direction = null,
         string activeKillZone = "")
     {
-        // Skipped steps count as confirmed, so AllStepsConfirmed can be true even though no signal
-        // exists.
-        var skipped = new IctStepResult
+        IctStepResult Skipped(IctPhase phase) => new()
         {
-            IsConfirmed = true,
+            IsConfirmed = !enabledPhases.IsEnabled(phase),
             Description = $"غیرفعال — رد شد (مرحله {fromPhase} و بعد در pipeline skip)"
         };
         return new IctEvaluationResult
         {
             Step0_Ema200 = step0,
-            Step1_Trend = step1 ?? skipped,
-            Step2_KillZone = step2 ?? skipped,
-            Step3_SwingLevel = step3 ?? skipped,
-            Step4_Mss = step4 ?? skipped,
-            Step5_Gap = step5 ?? skipped,
-            Step6_Reentry = step6 ?? skipped,
-            Step7_Signal = skipped,
+            Step1_Trend = step1 ?? Skipped(IctPhase.Step1_Trend),
+            Step2_KillZone = step2 ?? Skipped(IctPhase.Step2_KillZone),
+            Step3_SwingLevel = step3 ?? Skipped(IctPhase.Step3_SwingLevel),
+            Step4_Mss = step4 ?? Skipped(IctPhase.Step4_Mss),
+            Step5_Gap = step5 ?? Skipped(IctPhase.Step5_Fvg),
+            Step6_Reentry = step6 ?? Skipped(IctPhase.Step6_Reentry),
+            Step7_Signal = Skipped(IctPhase.Step7_Signal),
             ActiveKillZone = activeKillZone,
             SignalDirection = direction
         };
@@ -947,6 +947,7 @@ public static class IctStrategyEngine
         bool skipKillZoneFilter = false,
         decimal minBodyMultiplier = 1.5m,
         long maxMssAgeSeconds = 0,
+        IReadOnlyCollection<IctKillZoneType>? enabledKillZones = null,
         KillZoneWindows? killZoneWindows = null,
         bool useStructureBreakMss = false,
         int swingStrength = 2)
@@ -1009,10 +1010,8 @@ public static class IctStrategyEngine
             if (!skipKillZoneFilter)
             {
                 var shiftTimeUtc = DateTimeOffset.FromUnixTimeSeconds(shiftSeconds).UtcDateTime;
-                // Each MSS is checked against all standard kill zones (null list), not the
-                // caller's enabledKillZones. Because of this, NewYorkPm never qualifies an MSS
-                // here.
-                if (!EvaluateKillZone(shiftTimeUtc, null, killZoneWindows).Step.IsConfirmed)
+                // Each MSS is checked against the caller's enabledKillZones, as step 2 is.
+                if (!EvaluateKillZone(shiftTimeUtc, enabledKillZones, killZoneWindows).Step.IsConfirmed)
                 {
                     outsideKillZoneCount++;
                     continue;
@@ -1193,12 +1192,12 @@ public static class IctStrategyEngine
         bool hasPassed = isBullish ? currentPrice > gap.TopPrice : currentPrice < gap.BottomPrice;
 
         bool wasTouched = false;
-        for (int i = candles.Count - 1; i >= 0; i--)
+        for (int i = candles.Count - 1; i > 0; i--)
         {
             var candle = candles[i];
-            // The touch search walks back only to the gap's start time. Candles older than the gap
-            // can never count as a touch.
-            if (candle.Time < gap.StartTime)
+            // The touch search walks back only to the candle after the gap's third candle. The
+            // middle and third candles form the gap and always reach it, so they never count.
+            if (candles[i - 1].Time <= gap.StartTime)
                 break;
             if (candle.Low <= gap.TopPrice && candle.High >= gap.BottomPrice)
             {
