@@ -216,6 +216,29 @@ public class JobTests
     }
 
     [Fact]
+    public void TradingSetupDetector_KeepsTheIctSnapshot()
+    {
+        // The ICT signal carries no symbol; the scan gives it one and keeps step 1's zig-zag snapshot (trend up).
+        var scan = TradingSetupDetector.ScanAllSetupsWithEvaluation(Ict, strength: 2, symbol: "BTCUSDT", ictMaxRiskPercent: 5m,
+            useEma200Filter: false, skipKillZoneFilter: true, trendMode: TrendDetectionMode.ZigZag, zigZagStrength: 2,
+            enabledSetups: new HashSet<TradingSetupType> { TradingSetupType.IctStrategy });
+        var s = Assert.Single(scan.Signals);
+        using var doc = JsonDocument.Parse(s.ZigZagSnapshotJson!);
+        Assert.Equal(("BTCUSDT", "Up"), (s.Symbol, doc.RootElement.GetProperty("Direction").GetString()));
+    }
+
+    [Fact]
+    public void TradingSetupDetector_FindsABosObContinuation()
+    {
+        // The block 102.2–103.5 of OrderBlocks_CarryMitigationByConsumptionMode, then a close above the high 113 (a BOS)
+        // and a fall held above the block; the last close 103.55 is within 5% of the block's range above it.
+        var cs = Mids(100, 104, 102).Add(102, 103.5m, 101.8m, 102.2m, 102.2m, 106, 102, 105.8m, 105.8m, 107.5m, 104.5m, 107)
+            .Walk(108, 112, 109, 116, 105).Add(104.5m, 104.6m, 103.52m, 103.55m);
+        var s = TradingSetupDetector.DetectBosObContinuation(cs, 2)!;
+        Assert.Equal((SetupDirection.Bullish, 103.5m, 102.07m, 113m), (s.Direction, s.SuggestedEntry, s.SuggestedStopLoss, s.SuggestedTakeProfit1));
+    }
+
+    [Fact]
     public void SetupEvaluator_MatchesJsonConditions()
     {
         IndicatorRegistry.RegisterDefaults();

@@ -236,35 +236,12 @@ public static class TradingSetupDetector
         // تنظیم symbol/timeframe
         if (!string.IsNullOrEmpty(symbol) || !string.IsNullOrEmpty(timeframe))
         {
-            // Only signals missing a symbol or a timeframe are rebuilt, and each field keeps its
-            // own value if it already has one. The rebuild copies every property by hand, so a
-            // property added to TradingSetupSignal must also be added here or it is lost for these
-            // signals.
-            for (int i = 0; i < signals.Count; i++)
+            // A signal missing a symbol or a timeframe gets the scan's; a field that has a value
+            // keeps it.
+            foreach (var s in signals)
             {
-                var s = signals[i];
-                if (string.IsNullOrEmpty(s.Symbol) || string.IsNullOrEmpty(s.Timeframe))
-                    signals[i] = new TradingSetupSignal
-                    {
-                        SetupType = s.SetupType, Direction = s.Direction,
-                        Symbol = string.IsNullOrEmpty(s.Symbol) ? symbol : s.Symbol,
-                        Timeframe = string.IsNullOrEmpty(s.Timeframe) ? timeframe : s.Timeframe,
-                        Strength = s.Strength, CurrentPrice = s.CurrentPrice,
-                        SuggestedEntry = s.SuggestedEntry, SuggestedStopLoss = s.SuggestedStopLoss,
-                        SuggestedTakeProfit1 = s.SuggestedTakeProfit1, SuggestedTakeProfit2 = s.SuggestedTakeProfit2,
-                        RiskRewardRatio = s.RiskRewardRatio, DetectedAtUtc = s.DetectedAtUtc,
-                        EntryCandleIndex = s.EntryCandleIndex, EntryCandleTimestamp = s.EntryCandleTimestamp,
-                        ConfirmationCount = s.ConfirmationCount, MaxConfirmations = s.MaxConfirmations,
-                        Confirmations = s.Confirmations, Summary = s.Summary,
-                        EntryZoneDescription = s.EntryZoneDescription, SetupMetadata = s.SetupMetadata,
-                        LastCandleTimestamp = s.LastCandleTimestamp,
-                        CandleIntervalSeconds = s.CandleIntervalSeconds,
-                        FirstDetectedAtUtc = s.FirstDetectedAtUtc,
-                        FirstDetectedCandleIndex = s.FirstDetectedCandleIndex,
-                        FirstDetectedCandleTimestamp = s.FirstDetectedCandleTimestamp,
-                        FirstDetectedPrice = s.FirstDetectedPrice,
-                        MaxValidCandleAge = s.MaxValidCandleAge
-                    };
+                if (string.IsNullOrEmpty(s.Symbol)) s.Symbol = symbol;
+                if (string.IsNullOrEmpty(s.Timeframe)) s.Timeframe = timeframe;
             }
         }
 
@@ -299,7 +276,7 @@ public static class TradingSetupDetector
 
         // 2. اردر بلاک‌های تازه
         var obs = TechnicalIndicators.DetectOrderBlocksWithMitigationStatus(
-            candles, strength);
+            candles, strength, requireBOS: true);
 
         // جهت روند سراسری
         var latestBos = bosResults[^1];
