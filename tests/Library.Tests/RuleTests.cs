@@ -140,6 +140,18 @@ public class RuleTests
     }
 
     [Fact]
+    public void SetupEvaluator_TargetsFollowTheCorrectedStop()
+    {
+        IndicatorRegistry.RegisterDefaults();
+        var v = Version(BosBullish);
+        v.ExitRulesJson = """{"stopLoss":{"ref":"BOS.Level","offset":-3}}""";
+        // BOS level 109 + 3 = 112 is above the entry 107.5, so the stop becomes 107.5 × 0.98 = 105.35;
+        // both targets are 2R from it: 107.5 + 2 × 2.15 = 111.8.
+        var s = SetupEvaluator.Evaluate(Up, v, new TradingSetup { Name = "BOS + OB" }, "X", "1h", 2)!;
+        Assert.Equal((105.35m, 111.8m, 111.8m), (s.SuggestedStopLoss, s.SuggestedTakeProfit1, s.SuggestedTakeProfit2!.Value));
+    }
+
+    [Fact]
     public async Task LiquidityScanner_DropsTheOpenCandleAndReportsErrors()
     {
         var fetcher = new FixedFetcher(new() { ["AAA"] = Liquidity, ["NONE"] = [] });

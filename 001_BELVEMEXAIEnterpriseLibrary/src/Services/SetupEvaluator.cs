@@ -515,6 +515,12 @@ public static class SetupEvaluator
             stopLoss = obTop + obSize * 0.5m;
         }
 
+        // Guarantee directional validity
+        if (direction == SetupDirection.Long && stopLoss >= entryPrice)
+            stopLoss = entryPrice * 0.98m;
+        if (direction == SetupDirection.Short && stopLoss <= entryPrice)
+            stopLoss = entryPrice * 1.02m;
+
         // Take Profit 1: use named ref if specified, else fall back to directional heuristic
         decimal takeProfit1;
         if (!string.IsNullOrEmpty(exitRules.TakeProfit1Ref) && refLevels.TryGetValue(exitRules.TakeProfit1Ref, out var tp1RefBase))
@@ -536,8 +542,6 @@ public static class SetupEvaluator
 
         // Take Profit 2: multiplier-based projection (orthogonal to TP1 ref/directional heuristic)
         decimal? takeProfit2 = null;
-        // TP2 uses the stop before the directional correction below, so it can be based on a
-        // different distance than the returned stop.
         var distance = Math.Abs(entryPrice - stopLoss);
         if (distance > 0)
         {
@@ -546,12 +550,6 @@ public static class SetupEvaluator
                 ? entryPrice + distance * multiplier
                 : entryPrice - distance * multiplier;
         }
-
-        // Guarantee directional validity
-        if (direction == SetupDirection.Long && stopLoss >= entryPrice)
-            stopLoss = entryPrice * 0.98m;
-        if (direction == SetupDirection.Short && stopLoss <= entryPrice)
-            stopLoss = entryPrice * 1.02m;
 
         // A TP1 on the wrong side, for example a last swing high below entry, is replaced by a 2R
         // projection from the corrected stop.
