@@ -22,7 +22,7 @@ public sealed record OptionSymbol
         ["JAN", "FEB", "MAR", "APR", "MAY", "JUN", "JUL", "AUG", "SEP", "OCT", "NOV", "DEC"];
 
     // e.g. 8FEB26 — day (1–2), 3-letter month, 2-digit year.
-    static readonly Regex ExpiryPattern = new(@"^(\d{1,2})([A-Za-z]{3})(\d{2})$",
+    static readonly Regex ExpiryPattern = new(@"^([0-9]{1,2})([A-Za-z]{3})([0-9]{2})$",
         RegexOptions.Compiled);
 
     /// <summary>Original symbol string.</summary>
@@ -205,7 +205,7 @@ public sealed record OptionSymbol
         expiry = default;
         var t = s.Trim();
         if (t.Length != 6) return false;
-        foreach (var ch in t) if (!char.IsDigit(ch)) return false;
+        foreach (var ch in t) if (!char.IsAsciiDigit(ch)) return false;
 
         // 260606 reads as year 2026, month 06, day 06, at 08:00 UTC, the same instant as 6JUN26.
         var year = 2000 + int.Parse(t.Substring(0, 2), CultureInfo.InvariantCulture);
