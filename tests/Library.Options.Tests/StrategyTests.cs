@@ -183,6 +183,7 @@ public sealed class StrategyTests(StandInFixture f)
         Assert.Throws<ArgumentOutOfRangeException>(() => OptionTimeMatrixBuilder.Build(Workspace(), Today, [3000m], 0m));
         Assert.Throws<ArgumentOutOfRangeException>(() => OptionStrategyCatalog.Get((OptionStrategyKind)999));
         Assert.False(TsetmcOptionSymbol.TryParse("123-20260218-۲۸۰۰-C", out _)); // Persian digits in the strike
+        Assert.False(TsetmcOptionSymbol.TryParse("۱۲۳-20260218-2800-C", out _)); // Persian digits in the underlying code
         Assert.False(OptionSymbol.TryParse("BTC-۸FEB26-60000-C", out _)); // Persian digit in the expiry
         Assert.False(OptionSymbol.TryParse("BTC-۲۶0606-60000-C", out _)); // Persian digits in the YYMMDD expiry
     }

@@ -11,7 +11,7 @@ public sealed record TsetmcOptionSymbol( string UnderlyingInsCode,DateOnly Expir
     /// Strike allows up to eight decimals, matching the "0.########" format in Compose, so composed
     /// symbols parse back.
     /// </summary>
-    private static readonly Regex Shape = new("^(?<ua>\\d{1,25})-(?<d>\\d{8})-(?<k>\\d{1,15}(\\.\\d{1,8})?)-(?<t>[CP])$",
+    private static readonly Regex Shape = new("^(?<ua>[0-9]{1,25})-(?<d>[0-9]{8})-(?<k>[0-9]{1,15}(\\.[0-9]{1,8})?)-(?<t>[CP])$",
         RegexOptions.Compiled | RegexOptions.CultureInvariant);
 
     public string Symbol => Compose( UnderlyingInsCode,Expiry,Strike,IsCall );
@@ -51,7 +51,7 @@ public sealed record TsetmcOptionSymbol( string UnderlyingInsCode,DateOnly Expir
         var match = Shape.Match( text );
         if (!match.Success) return false;
         if (!DateOnly.TryParseExact( match.Groups["d"].Value,"yyyyMMdd",CultureInfo.InvariantCulture,DateTimeStyles.None,out var expiry )) return false;
-        // The regex limits the group to digits and one point, but its digit class also admits non-ASCII digits.
+        // The regex limits the group to ASCII digits and one point.
         if (!decimal.TryParse( match.Groups["k"].Value,NumberStyles.AllowDecimalPoint,CultureInfo.InvariantCulture,out var strike )) return false;
         if (strike <= 0) return false;
         symbol = new( match.Groups["ua"].Value,expiry,strike,match.Groups["t"].Value == "C" );
