@@ -130,7 +130,6 @@ public sealed class StrategyTests(StandInFixture f)
     [Fact]
     public void WorkspaceLink_RoundTripAndDamagedLink()
     {
-        // The link reads canonical symbols (BASE-DDMMMYY-STRIKE-C|P); TSETMC venue symbols are not among them.
         var ws = OptionStrategyWorkspace.Empty("btc", 61000m)
             .AddLeg(OptionWorkspaceLeg.Create("BTC-27MAR26-60000-C", OrderSide.Buy, 0.5m, 2500m, customEntryPrice: 2400m))
             .AddLeg(OptionWorkspaceLeg.Create("BTC-27MAR26-65000-C", OrderSide.Sell, 0.5m, 900m))
@@ -147,6 +146,14 @@ public sealed class StrategyTests(StandInFixture f)
         Assert.Contains("«x»", error);
         Assert.False(OptionWorkspaceLink.TryDecode(text.Replace(",S,", ",Q,"), out _, out error));
         Assert.False(OptionWorkspaceLink.TryDecode("BLZSW9|BTC||", out _, out _));
+    }
+
+    [Fact]
+    public void WorkspaceLink_RoundTripOfTsetmcLegs()
+    {
+        var ws = Workspace();
+        Assert.True(OptionWorkspaceLink.TryDecode(OptionWorkspaceLink.Encode(ws), out var back, out var error), error);
+        Assert.Equal(ws.Legs.Select(l => (l.Symbol, l.Shape, l.Underlying, l.MarketPremium)), back!.Legs.Select(l => (l.Symbol, l.Shape, l.Underlying, l.MarketPremium)));
     }
 
     [Fact]

@@ -109,7 +109,7 @@ public static class OptionWorkspaceLink
         foreach ((string legText, int index) in legItems.Select((t, i) => (t, i)))
         {
             // Decoding stops at the first bad leg, and only that leg's error is returned.
-            if (!TryDecodeLeg(legText, index, out OptionWorkspaceLeg? leg, out string? legError))
+            if (!TryDecodeLeg(legText, index, underlying, out OptionWorkspaceLeg? leg, out string? legError))
             {
                 error = legError;
                 return false;
@@ -184,7 +184,7 @@ public static class OptionWorkspaceLink
     /// <summary>
     /// یک پای لینک را می‌خواند: با نماد معتبر از شش فیلد اول؛ با نماد ناشناخته و دوازده فیلد از بلوک متعارف.
     /// </summary>
-    private static bool TryDecodeLeg(string legText, int index, out OptionWorkspaceLeg? leg, out string? error)
+    private static bool TryDecodeLeg(string legText, int index, string underlying, out OptionWorkspaceLeg? leg, out string? error)
     {
         leg = null;
         error = null;
@@ -203,7 +203,7 @@ public static class OptionWorkspaceLink
 
         // A parseable symbol always wins. A twelve-field leg with a valid symbol uses only the
         // first six fields and ignores its canonical block.
-        if (!OptionSymbol.TryParse(fields[0], out OptionSymbol? symbol) || symbol == null)
+        if (!OptionAnalysisSymbol.TryRead(fields[0], underlying, out OptionSymbol? symbol) || symbol == null)
         {
             // The canonical block is used only when the symbol cannot be parsed. Its own error, if
             // any, is left in error.
@@ -260,7 +260,7 @@ public static class OptionWorkspaceLink
         }
 
         // The link carries no other leg data, so every numeric argument after the entry price is
-        // zero and the last two are null.
+        // zero, the fee rate is null and the underlying label is the link's header.
         leg = OptionWorkspaceLeg.Create(
             symbol.Raw,
             side.Value,
@@ -269,7 +269,7 @@ public static class OptionWorkspaceLink
             entryPrice > 0m ? entryPrice : null,
             0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m, 0m,
             null,
-            null) with
+            underlying) with
         {
             Excluded = fields[5] == "1"
         };
