@@ -118,6 +118,7 @@ public sealed class MarketDataTests(StandInFixture f)
         Assert.Equal((Served(2026, 1, 10), 2950m), closes[^1]);
         var bars = TsetmcDailyBars.Parse(json);
         Assert.Equal(closes.Select(c => c.Close), bars.Select(b => b.Close));
+        Assert.Null(TsetmcDailyBars.AverageValue(bars.TakeLast(3).ToList())); // three bars are short of the five days
     }
 
     [Fact]

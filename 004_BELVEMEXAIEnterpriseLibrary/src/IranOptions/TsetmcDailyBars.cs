@@ -65,9 +65,7 @@ public static class TsetmcDailyBars
     {
         ArgumentNullException.ThrowIfNull(bars);
         // A non-positive window would divide by zero below, so it yields null instead.
-        if (bars.Count == 0 || days <= 0) return null;
-        // Fewer bars than days still averages what exists: three bars with days = 5 give their
-        // mean over three, not null.
+        if (bars.Count < days || days <= 0) return null;
         var window = bars.OrderByDescending(b => b.Date).Take(days).ToList();
         return window.Sum(b => b.Value) / window.Count;
     }
