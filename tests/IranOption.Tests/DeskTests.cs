@@ -131,6 +131,15 @@ public sealed class LabTests(StandIn f) : IClassFixture<StandIn>
     }
 
     [Fact]
+    public void Strike_label_heads_the_premiums_and_marks_only_the_atm_row()
+    {
+        // Names, strike, premiums behind "پرمیوم", then "ATM" on the at-the-money row alone.
+        var call = new OptionContract("ضخود1002", "193", true);
+        Assert.Equal<IReadOnlyList<string>>([["ضخود1002"], ["3,000"], ["پرمیوم", "193"], ["ATM"]], new StrikeLabel([call], "3,000", true).Parts);
+        Assert.Equal<IReadOnlyList<string>>([["ضخود1002"], ["3,200"], ["پرمیوم", "193"]], new StrikeLabel([call], "3,200", false).Parts);
+    }
+
+    [Fact]
     public async Task Margin_and_returns_of_a_two_leg_structure()
     {
         var desk = await f.DeskAsync();

@@ -34,10 +34,10 @@ internal sealed record class StrikeLabel(IReadOnlyList<OptionContract> Contracts
             // The strike group is always added, so Parts is never empty.
             groups.Add([Strike]);
             if (Contracts.Count > 0) {
-                groups.Add([AtmLabel, .. Interleave(Contracts.Select(o => o.Premium))]);
+                groups.Add([PremiumLabel, .. Interleave(Contracts.Select(o => o.Premium))]);
             }
             if (IsAtm) {
-                groups.Add([PremiumLabel]);
+                groups.Add([AtmLabel]);
             }
             return groups;
         }
