@@ -131,6 +131,7 @@ namespace App.OptionPayoff
             {
                 _restoring = false;
             }
+            _lastGoodOrder = OrderedColumns();
             // This save runs after the finally block on purpose; inside it, SaveLayout would
             // return without writing.
             SaveLayout();
