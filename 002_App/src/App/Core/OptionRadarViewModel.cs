@@ -490,11 +490,14 @@ internal sealed partial class OptionRadarViewModel : ViewModelBase
 
     private void OnChainChanged(object? sender, PropertyChangedEventArgs e)
     {
-        // Only a change of the money unit clears the results here. Other chain changes arrive
-        // through AnalysisUnitChanged.
+        // A change of the money unit or of the underlying clears the results here; the chain
+        // raises AnalysisUnitChanged only for the money unit.
         if (e.PropertyName == nameof(OptionChainViewModel.AnalysisMoneyUnit))
             Invalidate(Pick("واحد نمایش پول تغییر کرد. نتایج را دوباره محاسبه کنید.",
                 "The display money unit changed. Run the question again."));
+        else if (e.PropertyName == nameof(OptionChainViewModel.SelectedUnderlying))
+            Invalidate(Pick("نماد پایه، افق و واحد معاملات عوض شد. نتایج را دوباره محاسبه کنید.",
+                "The underlying, horizon or trading unit changed. Run the question again."));
     }
 
     private void LoadSelectedIntoLab()
