@@ -253,11 +253,7 @@ internal static class PayoffCalculator
         };
     }
 
-    /// <summary>
-    /// Money rounds with the default banker's rounding, unlike FormatNumeral, so a value of .5 can
-    /// round differently between the two.
-    /// </summary>
-    private static string Money(decimal value) => Math.Round(value, 0).ToString("#,##0", System.Globalization.CultureInfo.InvariantCulture) + "٫";
+    private static string Money(decimal value) => Math.Round(value, 0, MidpointRounding.AwayFromZero).ToString("#,##0", System.Globalization.CultureInfo.InvariantCulture) + "٫";
 
     private static string FormatNumeral(decimal value) => Math.Round(value, 0, MidpointRounding.AwayFromZero).ToString("#,##0", System.Globalization.CultureInfo.InvariantCulture);
 
