@@ -185,6 +185,13 @@ public sealed class LabTests(StandIn f) : IClassFixture<StandIn>
         Assert.Equal(loss, matrix.At(top, matrix.Dates.Count - 1).Pnl);
         Assert.Equal(Math.Round(loss / metrics.MaxProfit!.Value * 100m, 2), PayoffCalculator.ToDisplayValue(loss, PayoffCalculator.Units[^1], metrics, null));
     }
+
+    [Fact]
+    public void A_percent_cell_rounds_half_away_from_zero_and_ends_in_the_percent_sign()
+    {
+        // −12.5 percent of cost: −13, then "٪" (U+066A).
+        Assert.Equal("-13\u066A", PayoffCalculator.FormatValue(-12.5m, PayoffCalculator.Units[1]));
+    }
 }
 
 public sealed class RadarAndNamingTests(StandIn f) : IClassFixture<StandIn>
