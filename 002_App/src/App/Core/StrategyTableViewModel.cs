@@ -174,7 +174,7 @@ internal sealed class StrategyTableViewModel : ViewModelBase
                 _ivPercent / 100,
                 Rate ?? 0,
                 MoneyUnit,
-                _chain.SelectedUnderlying,
+                TsetmcJalali.Format(_today()),
                 _builder.FeePolicy)
             : MatrixTable.Empty(MatrixTable.PricingUnavailableCaption);
         // These values come from other objects and change without a setter here, so they are
