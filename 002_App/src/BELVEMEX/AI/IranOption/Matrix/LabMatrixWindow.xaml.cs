@@ -106,7 +106,7 @@ internal partial class LabMatrixWindow : Window
                 column.Sub,
                 column.IsExpiry ? ThemePalette.Deep : ThemePalette.Raised,
                 ThemePalette.Text,
-                column.Tooltip + (column.IsExpiry ? " — سررسید" : " — امروز"),
+                column.Tooltip + (column.IsExpiry ? " — سررسید" : ""),
                 bold: true);
         }
 
