@@ -83,6 +83,16 @@ public sealed class DeskTests(TsetmcStandIn standIn) : IClassFixture<TsetmcStand
     }
 
     [Fact]
+    public async Task Builder_rescales_freeform_strikes_on_a_unit_switch()
+    {
+        var chain = await standIn.ChainAsync();
+        var builder = CallSpread(chain);
+        chain.ShowRial = false;
+        // In toman: the 2800 strike is 280, plus the net debit 33.6 - 18.8.
+        Assert.Equal(294.8m, Assert.Single(builder.Metrics!.BreakEvens).Price);
+    }
+
+    [Fact]
     public async Task Scanner_scans_the_chain_and_resorts_its_rows()
     {
         var chain = await standIn.ChainAsync();
@@ -166,6 +176,17 @@ public sealed class DeskTests(TsetmcStandIn standIn) : IClassFixture<TsetmcStand
 
         editor.Remove();
         Assert.Equal(new OptionLegEditorResult(true, null), editor.BuildResult());
+    }
+
+    /// <summary>A freeform 2800/3000 call spread of one contract: 2800 bought at its ask, 3000 sold at its bid.</summary>
+    OptionStrategyBuilderViewModel CallSpread(OptionChainViewModel chain)
+    {
+        var builder = new OptionStrategyBuilderViewModel(chain, standIn.Data);
+        builder.ClearWorkspace();
+        OptionQuote low = chain.Strikes[0].Call, mid = chain.Strikes[1].Call;
+        builder.AddLegFromChain(low.Symbol, OrderSide.Buy, low.Bid, low.Ask, low.Mark);
+        builder.AddLegFromChain(mid.Symbol, OrderSide.Sell, mid.Bid, mid.Ask, mid.Mark);
+        return builder;
     }
 
     static OptionWorkspaceLeg Leg(decimal strike, OrderSide side, decimal premium) => OptionWorkspaceLeg.Create(

@@ -251,13 +251,15 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
             return;
         }
 
-        // Freeform legs are rebuilt onto a new workspace at the analysis price, with the symbol
-        // and custom entry price scaled by the same factor.
+        // Freeform legs are rebuilt onto a new workspace at the analysis price, with the symbol,
+        // strike, mid premium and custom entry price scaled by the same factor.
         var ws = OptionStrategyWorkspace.Empty(_workspace.Underlying, _chain.AnalysisUnderlyingPrice);
         foreach (var leg in _workspace.Legs)
             ws = ws.AddLeg(leg with
             {
                 Symbol = TsetmcDisplayUnit.RescaleSymbol(leg.Symbol, factor),
+                Strike = leg.Strike * factor,
+                MidPremium = leg.MidPremium * factor,
                 CustomEntryPrice = leg.CustomEntryPrice * factor
             });
         // سهم پای راهبرد نیست: قیمتش جداگانه با همان عامل مقیاس می‌شود.
