@@ -93,6 +93,19 @@ public sealed class DeskTests(TsetmcStandIn standIn) : IClassFixture<TsetmcStand
     }
 
     [Fact]
+    public async Task Builder_keeps_its_own_spot_when_the_chain_shows_another_underlying()
+    {
+        var chain = await standIn.ChainAsync();
+        var builder = CallSpread(chain);
+        var loaded = new TaskCompletionSource();
+        chain.QuotesUpdated += () => loaded.TrySetResult();
+        chain.SelectedUnderlying = "ذوب";
+        await loaded.Task;
+        // 2800 + (336 - 188) = 2948, against خودرو's 3000 rather than ذوب's 5200.
+        Assert.Equal("2,948 (-1.73%)", builder.BreakEvenText);
+    }
+
+    [Fact]
     public async Task Scanner_scans_the_chain_and_resorts_its_rows()
     {
         var chain = await standIn.ChainAsync();

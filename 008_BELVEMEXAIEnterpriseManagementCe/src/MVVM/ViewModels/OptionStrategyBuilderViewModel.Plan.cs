@@ -153,10 +153,12 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
             }
             else legs.Add(withFee);
         }
-        // A non-positive chain underlying price keeps the previous price rather than writing zero
-        // into the workspace.
-        if (changed || _workspace.UnderlyingPrice != _chain.AnalysisUnderlyingPrice)
-            _workspace = _workspace with { Legs = legs, UnderlyingPrice = _chain.AnalysisUnderlyingPrice > 0 ? _chain.AnalysisUnderlyingPrice : _workspace.UnderlyingPrice };
+        // The chain's underlying price is taken only while it is positive and the chain shows the
+        // workspace's own underlying; otherwise the workspace keeps its previous price.
+        var spot = _chain.AnalysisUnderlyingPrice > 0 && string.Equals(_chain.SelectedUnderlying, _workspace.Underlying, StringComparison.OrdinalIgnoreCase)
+            ? _chain.AnalysisUnderlyingPrice : _workspace.UnderlyingPrice;
+        if (changed || _workspace.UnderlyingPrice != spot)
+            _workspace = _workspace with { Legs = legs, UnderlyingPrice = spot };
     }
 
     /// <summary>
