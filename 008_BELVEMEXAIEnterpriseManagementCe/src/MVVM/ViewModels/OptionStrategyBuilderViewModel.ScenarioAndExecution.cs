@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Threading;
 using BELVEMEX.AI.Enterprise.Library.Enums;
+using BELVEMEX.AI.Enterprise.Library.IranOptions;
 using BELVEMEX.AI.Enterprise.Library.Logging;
 using BELVEMEX.AI.Enterprise.Library.Models;
 using BELVEMEX.AI.Enterprise.Library.Models.Options;
@@ -16,7 +17,7 @@ namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.ViewModels;
 /// </summary>
 public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOptionStrikeDragTarget
 {
-    private static DateOnly Today => DateOnly.FromDateTime(DateTime.UtcNow);
+    private static DateOnly Today => DateOnly.FromDateTime(TehranMarketClock.ToTehran(DateTime.UtcNow));
 
     // ── time-evaluation scenario ──────────────────────────────────────────────────────
 
