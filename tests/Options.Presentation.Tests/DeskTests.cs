@@ -106,6 +106,15 @@ public sealed class DeskTests(TsetmcStandIn standIn) : IClassFixture<TsetmcStand
     }
 
     [Fact]
+    public async Task Builder_gives_a_leg_moved_on_the_chart_its_mid()
+    {
+        var builder = CallSpread(await standIn.ChainAsync());
+        Assert.Equal(3200m, builder.MoveLeg(1, 3200m));
+        // 2800 bought at 336 against a mid of (316 + 336) / 2, 3200 sold at 111 against (111 + 118) / 2; 1000 shares.
+        Assert.Equal((10m + 3.5m) * 1000m, builder.Metrics!.LeggingCostUsd);
+    }
+
+    [Fact]
     public async Task Scanner_scans_the_chain_and_resorts_its_rows()
     {
         var chain = await standIn.ChainAsync();
