@@ -134,27 +134,8 @@ public sealed class LiquidityMssGapDebuggerViewModel
             InstantMode = _instantMode
         });
 
-    /// <summary>Re-projects the last engine's state in the newly selected display time zone.</summary>
-    void DisplayTimeZoneService.IReceiver.OnDisplayTimeZoneChanged(string ianaId)
-    {
-        var engine = _lastEngine;
-        if (engine is null)
-            return;
-        try
-        {
-            var zone = DisplayTimeZoneService.Resolve(ianaId);
-            var label = DisplayTimeZoneService.Label(ianaId);
-            var abbr = DisplayTimeZoneService.Abbr(ianaId);
-            var projection = engine.GetCurrentProjection(zone, label, abbr);
-            // The engine may be replaced while this runs; the projection still goes through
-            // ApplyProjection, which rejects it if the symbol no longer matches.
-            RunOnUi(() => ApplyProjection(projection));
-        }
-        catch (Exception exception)
-        {
-            Serilog.Log.Error(exception, "[LMG-VM] Reproject for timezone {Zone} failed: {Message}", ianaId, exception.Message);
-        }
-    }
+    /// <summary>Re-projects the last engine's state in the newly selected display time zone, through the current line styles.</summary>
+    void DisplayTimeZoneService.IReceiver.OnDisplayTimeZoneChanged(string ianaId) => RebuildProjectionFromLastSnapshot();
 
     public bool IsAvailable => true;
 
@@ -303,7 +284,8 @@ public sealed class LiquidityMssGapDebuggerViewModel
                 maxLevelsPerSourceTimeframe: MaxLevelsPerTimeframe,
                 displayZone: DisplayTimeZoneService.Resolve(null),
                 zoneLabelFa: DisplayTimeZoneService.CurrentLabel,
-                zoneAbbrEn: DisplayTimeZoneService.Abbr(null));
+                zoneAbbrEn: DisplayTimeZoneService.Abbr(null),
+                liquidityOnly: true);
             RunOnUi(() => ApplyProjection(projection));
         }
         catch (Exception exception)
@@ -445,8 +427,8 @@ public sealed class LiquidityMssGapDebuggerViewModel
     /// <summary>Highest timeframe first; within a timeframe, closest to the reference price (or highest price while none is known), then by level id.</summary>
     private IEnumerable<LiquidityLevelProjectionV1> OrderForPanel(IReadOnlyList<LiquidityLevelProjectionV1> levels)
     {
-        // Sorted by the timeframe style's Rank; a lower rank sorts first.
-        var byTimeframe = levels.OrderBy(level => TimeframeStyleV1.For(level.SourceTimeframe).Rank);
+        // Sorted by the timeframe style's Rank; a higher rank sorts first.
+        var byTimeframe = levels.OrderByDescending(level => TimeframeStyleV1.For(level.SourceTimeframe).Rank);
         // A reference price of zero means no candle has been merged yet, so rows fall back to
         // highest price first.
         var byPrice = _referencePrice > 0m
@@ -856,6 +838,7 @@ public sealed class LiquidityMssGapDebuggerViewModel
             var enabled = EnabledTimeframes;
             if (enabled.Count == 0)
             {
+                _pendingClosed.Clear();
                 Serilog.Log.Debug("[LMG-VM] All timeframe ticks are off — skipping fetch and detection.");
                 RunOnUi(ClearForNoEnabledTimeframes);
                 return;
