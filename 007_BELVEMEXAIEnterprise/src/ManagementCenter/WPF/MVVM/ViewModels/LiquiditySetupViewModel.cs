@@ -27,8 +27,9 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
     private LiquiditySetupPreferences? _liquiditySetupPrefs;
     private LiquidityReversalState? _liquiditySetupLastState;
     private IReadOnlyList<BELVEMEX.AI.Enterprise.Library.Models.CandleDto>? _liquiditySetupLowerCandles;
-    private long _liquiditySetupLowerFetchedFor;
+    private (string? Symbol, long Key) _liquiditySetupLowerFetchedFor;
     private KlineInterval? _liquiditySetupLowerInterval;
+    private string? _liquiditySetupLowerSymbol;
     private long _liquiditySetupLowerAlert;
     private bool _liquiditySetupFetching;
     private ICommand? _evaluateLiquiditySetupCommand;
@@ -192,7 +193,7 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
             var settings = CurrentLiquiditySetupSettings();
             var lower = LowerSetupInterval();
             var external = CollectSetupExternalLevels(tf);
-            var lowerCandles = lower is not null && lower == _liquiditySetupLowerInterval ? _liquiditySetupLowerCandles : null;
+            var lowerCandles = lower is not null && lower == _liquiditySetupLowerInterval && _host.Symbol == _liquiditySetupLowerSymbol ? _liquiditySetupLowerCandles : null;
             var result = LiquidityReversalSetupEngine.Evaluate(new LiquidityReversalInputs
             {
                 Candles = candles,
@@ -379,10 +380,10 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
 
     private async Task RefreshSetupLowerCandlesAsync(KlineInterval interval, long alertTime)
     {
-        // The fetch key mixes the alert time with the current minute, so the same alert is fetched
-        // again at most once per wall-clock minute; the busy flag also stops a second fetch while
-        // one is in flight.
-        var fetchKey = alertTime ^ DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 60L;
+        // The fetch key pairs the symbol with the alert time mixed with the current minute, so the
+        // same alert is fetched again at most once per wall-clock minute; the busy flag also stops
+        // a second fetch while one is in flight.
+        var fetchKey = (_host.Symbol, alertTime ^ DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 60L);
         if (_liquiditySetupFetching
             || fetchKey == _liquiditySetupLowerFetchedFor)
         {
@@ -400,7 +401,7 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
             try
             {
                 start = DateTimeOffset.FromUnixTimeSeconds(alertTime).UtcDateTime;
-                fetched = await _host.Fetcher.GetHistoricalDataAsync(_host.Symbol, interval, start, DateTime.UtcNow);
+                fetched = await _host.Fetcher.GetHistoricalDataAsync(fetchKey.Symbol, interval, start, DateTime.UtcNow);
                 var tf = (long)interval.ToTimeSpan().TotalSeconds;
                 var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
                 // Only fully closed lower-timeframe candles are kept: a 5-minute candle opened at
@@ -409,6 +410,7 @@ public sealed class LiquiditySetupViewModel : ViewModelBase
                     .Where(c => (c.Time > 9_999_999_999L ? c.Time / 1000L : c.Time) + tf <= now)
                     .ToList();
                 _liquiditySetupLowerInterval = interval;
+                _liquiditySetupLowerSymbol = fetchKey.Symbol;
                 _liquiditySetupLowerAlert = alertTime;
                 // Re-evaluates with the new lower candles; if the state is still Alert
                 // this calls back here, but the busy flag is still set, so no nested fetch starts.
