@@ -50,6 +50,7 @@ namespace BELVEMEX.AI.Enterprise.ManagementCenter.WPF.MVVM.ViewModels
 
         protected override async Task<string> RunScanAsync(IReadOnlyList<string> symbols, IProgress<int> progress, System.Threading.CancellationToken ct)
         {
+            _all = new();   // cleared with Results, so a stopped or failed scan leaves nothing for OnlyActive to bring back.
             var scanner = new LiquidityReversalScanner(_fetcher, Logger);
             // The settings delegate is called per scan, so edits made between scans take effect on
             // the next run.
