@@ -47,6 +47,24 @@ sealed class FirstPageMidFile(IMarketDataFetcher inner) : IMarketDataFetcher
     public Task<IReadOnlyList<string>> GetAllSymbolsAsync(CancellationToken ct = default) => inner.GetAllSymbolsAsync(ct);
 }
 
+/// <summary>A server on which BTCUSDT's 10:10 bar (day one) has just opened, while a 2-second poll saw 10:09 at H 96135 / C 96100.</summary>
+sealed class HeldBarPolledEarly(IMarketDataFetcher inner) : IMarketDataFetcher
+{
+    internal const long Held = LensTests.FileStart + 36540;
+    public async Task<IReadOnlyList<CandleDto>> GetRecentCandlesAsync(string s, KlineInterval i, int count, CancellationToken ct = default)
+    {
+        var bars = (await inner.GetHistoricalDataAsync(s, i, LensTests.At(Held - 600), LensTests.At(Held), ct)).ToList();
+        bars[^1] = bars[^1] with { High = 96135, Close = 96100 };
+        return bars;
+    }
+    public Task<IReadOnlyList<CandleDto>> GetHistoricalDataAsync(string s, KlineInterval i, DateTime a, DateTime b, CancellationToken ct = default) =>
+        inner.GetHistoricalDataAsync(s, i, a, b, ct);
+    public async Task<CandleDto?> GetLatestCandleAsync(string s, KlineInterval i, CancellationToken ct = default) =>
+        (await inner.GetHistoricalDataAsync(s, i, LensTests.At(Held + 60), LensTests.At(Held + 60), ct))[0];
+    public Task<bool> IsSymbolValidAsync(string s, CancellationToken ct = default) => inner.IsSymbolValidAsync(s, ct);
+    public Task<IReadOnlyList<string>> GetAllSymbolsAsync(CancellationToken ct = default) => inner.GetAllSymbolsAsync(ct);
+}
+
 public sealed class LensTests : IAsyncLifetime
 {
     internal const long FileStart = 1736121600, FileEnd = FileStart + 2 * 86400; // stubs/data/lens/candles.csv: 2 days of 1-minute bars
@@ -113,6 +131,18 @@ public sealed class LensTests : IAsyncLifetime
         Assert.Equal([ChartChange.Loaded, ChartChange.Older, ChartChange.Newer, ChartChange.FormingCandle], changes);
         Assert.Equal(2, _page.Scripts.Count(s => s.StartsWith("prependHistory(")));
         Assert.StartsWith("updateCandle(", _page.Scripts[^1]);
+    }
+
+    [Fact]
+    public async Task Chart_session_redraws_the_held_bar_with_its_final_values_when_the_next_one_opens()
+    {
+        var chart = new LensChartSession(new HeldBarPolledEarly(_fetcher), _page);
+        await chart.LoadAsync("BTCUSDT", KlineInterval.OneMinute, CancellationToken.None);
+        await chart.TickAsync(CancellationToken.None);
+
+        // candles.csv, BTCUSDT at 10:09: O 96127, H 96141, L 96043, C 96047; then 10:10 is drawn after it.
+        Assert.Equal((HeldBarPolledEarly.Held, 96141m, 96047m), (chart.Candles[^2].Time, chart.Candles[^2].High, chart.Candles[^2].Close));
+        Assert.Equal(HeldBarPolledEarly.Held + 60, chart.Candles[^1].Time);
     }
 
     [Fact]

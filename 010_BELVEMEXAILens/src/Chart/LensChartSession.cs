@@ -218,9 +218,9 @@ internal sealed class LensChartSession
     }
 
     /// <summary>
-    /// Asks for the bar that is open now or was opened most recently and draws it. When one or
-    /// more bars have been skipped — the server can restart while the chart is open — they are
-    /// fetched first and drawn in order, so no bar is left out.
+    /// Asks for the bar that is open now or was opened most recently and draws it. When it is a new
+    /// bar, the bar held before it is fetched again for its final values, together with any bars
+    /// skipped — the server can restart while the chart is open — and drawn in order first.
     /// </summary>
     public async Task<ChartTick> TickAsync(CancellationToken cancellationToken)
     {
@@ -238,21 +238,21 @@ internal sealed class LensChartSession
             if (candle.Time < _candles[^1].Time) return ChartTick.Nothing;
 
             int before = _candles.Count;
-            // A gap wider than one step means bars were skipped. For example, with the last bar at
-            // 3600, the latest at 14400 and a step of 3600, the bars 7200 through 10800 are
-            // fetched.
-            if (candle.Time - _candles[^1].Time > Step)
+            // A new bar means the held one has closed, and a gap wider than one step means bars
+            // were skipped. For example, with the last bar at 3600, the latest at 14400 and a step
+            // of 3600, the bars 3600 through 10800 are fetched.
+            if (candle.Time > _candles[^1].Time)
             {
-                var start = DateTimeOffset.FromUnixTimeSeconds(_candles[^1].Time + Step).UtcDateTime;
+                var start = DateTimeOffset.FromUnixTimeSeconds(_candles[^1].Time).UtcDateTime;
                 var end = DateTimeOffset.FromUnixTimeSeconds(candle.Time - Step).UtcDateTime;
                 var gap = await _fetcher.GetHistoricalDataAsync(Symbol, Interval, start, end,
                     cancellationToken);
                 if (generation != _generation) return ChartTick.Nothing;
 
-                // The filter is against the live last bar and the new candle, so nothing already
-                // held and nothing at or after the candle is redrawn. Bars are drawn one at a
-                // time, oldest first.
-                foreach (var missed in Ordered(gap.Where(c => c.Time > _candles[^1].Time && c.Time < candle.Time)))
+                // The filter is against the live last bar and the new candle, so of the bars held
+                // only the last is redrawn (DrawAsync replaces it), and nothing at or after the
+                // candle. Bars are drawn one at a time, oldest first.
+                foreach (var missed in Ordered(gap.Where(c => c.Time >= _candles[^1].Time && c.Time < candle.Time)))
                     if (!await DrawAsync(missed, generation)) return ChartTick.Nothing;
             }
 
