@@ -75,11 +75,9 @@ public sealed class DeskTests(TsetmcStandIn standIn) : IClassFixture<TsetmcStand
         builder.ClipboardWriter = text => link = text;
         builder.CopyStructureLink();
         Assert.Equal($"BLZSW1|خودرو|3000|{low.Symbol},B,1000,,{low.Ask},0;{mid.Symbol},S,1000,,{mid.Bid},0", link);
-        // The link decoder reads only standard venue symbols: TSETMC legs are refused, the desk stays as it was.
         var copy = new OptionStrategyBuilderViewModel(chain, standIn.Data) { ClipboardReader = () => link! };
         copy.LoadStructureLinkFromClipboard();
-        Assert.Empty(copy.Workspace.Legs);
-        Assert.StartsWith("لینک نامعتبر", copy.StatusMessage);
+        Assert.Equal(builder.Workspace.Legs.Select(l => l.Symbol), copy.Workspace.Legs.Select(l => l.Symbol));
     }
 
     [Fact]
