@@ -253,11 +253,11 @@ internal static class PayoffCalculator
         };
     }
 
-    private static string Money(decimal value) => Math.Round(value, 0, MidpointRounding.AwayFromZero).ToString("#,##0", System.Globalization.CultureInfo.InvariantCulture) + "٪";
+    private static string Money(decimal value) => FormatNumeral(value) + "٪";
 
     private static string FormatNumeral(decimal value) => Math.Round(value, 0, MidpointRounding.AwayFromZero).ToString("#,##0", System.Globalization.CultureInfo.InvariantCulture);
 
-    public static string FormatValue(decimal value, PnlDisplay unit) => !unit.IsPercent ? FormatNumeral(value) : Math.Round(value, 0, MidpointRounding.AwayFromZero).ToString("#,##0", System.Globalization.CultureInfo.InvariantCulture) + "٪";
+    public static string FormatValue(decimal value, PnlDisplay unit) => !unit.IsPercent ? FormatNumeral(value) : Money(value);
 
     public static (Color Background, Color Foreground) GetCellColors(decimal value, decimal maxAbs)
     {

@@ -182,7 +182,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
         var newLeg = OptionWorkspaceLeg.Create(
             nearest.contract.Symbol, leg.Side, leg.Quantity, nearest.premium,
             null, t.Bid1Price, t.Ask1Price, t.MarkPrice, t.Delta, t.Gamma, t.Vega, t.Theta,
-            t.MarkIv, t.Bid1Price > 0 && t.Ask1Price > 0 ? (t.Bid1Price + t.Ask1Price) / 2 : t.MarkPrice,
+            t.MarkIv, OptionStrategyPlanBuilder.ResolvePremium(OptionExecutionPricing.Mid, leg.Side, t.Bid1Price, t.Ask1Price, t.MarkPrice),
             nearest.contract.DeliveryFeeRate, _chain.SelectedUnderlying);
         _workspace = _workspace.ReplaceLeg(legIndex, newLeg);
         // The first leg that moves off the template switches the whole structure to freeform.

@@ -335,7 +335,7 @@ public sealed partial class OptionStrategyBuilderViewModel : ViewModelBase, IOpt
             var alt = OptionWorkspaceLeg.Create(c.Symbol, leg.Side, leg.Quantity, premium,
                 bid: t.Bid1Price, ask: t.Ask1Price, mark: t.MarkPrice,
                 delta: t.Delta, gamma: t.Gamma, vega: t.Vega, theta: t.Theta, markIv: t.MarkIv,
-                midPremium: t.Bid1Price > 0 && t.Ask1Price > 0 ? (t.Bid1Price + t.Ask1Price) / 2 : t.MarkPrice, deliveryFeeRate: c.DeliveryFeeRate, underlyingLabel: _chain.SelectedUnderlying);
+                midPremium: OptionStrategyPlanBuilder.ResolvePremium(OptionExecutionPricing.Mid, leg.Side, t.Bid1Price, t.Ask1Price, t.MarkPrice), deliveryFeeRate: c.DeliveryFeeRate, underlyingLabel: _chain.SelectedUnderlying);
             var label = (s.IsCall ? "CALL" : "PUT") + " · " + OptionSymbol.ToExpDate(s.ExpiryDate) + " @ " + OptionNumberFormat.Premium(premium);
             list.Add(new OptionLegAlternative(alt, label, sameExpiry ? "Switch" : "Expiry"));
         }
