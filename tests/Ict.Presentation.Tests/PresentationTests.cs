@@ -62,6 +62,10 @@ public class OverlayTests
         Assert.True(mss.GetArrayLength() > 0);
         Assert.Equal("background", mss[0].GetProperty("renderOrder").GetString());
         Assert.True(mss[0].GetProperty("h").GetDouble() >= mss[0].GetProperty("l").GetDouble());
+
+        var trend = IctOverlayRecipes.MultiTimeframeTrend(
+            IctOverlayRecipes.TrendTimeframes.ToDictionary(interval => interval, _ => (IReadOnlyList<CandleDto>)bars), 3);
+        Assert.Equal(IctOverlayRecipes.TrendTimeframes.Count, trend.TimeframeTrends.Count);
     }
 
     [Fact]

@@ -139,6 +139,13 @@ public sealed class DeskTests(TsetmcStandIn standIn) : IClassFixture<TsetmcStand
             scanner.Rows.Select(r => r.Candidate.Metrics.MaxProfit ?? 0));
         Assert.Equal(Enumerable.Range(1, scanner.Rows.Count), scanner.Rows.Select(r => r.Rank));
         Assert.Same(scanner.Rows[0], scanner.SelectedRow);
+
+        // A scan cancelled while the balance refresh is still awaited ends as cancelled, not running.
+        scanner.RefreshFreeBalanceAsync = ct => Task.Delay(Timeout.Infinite, ct);
+        var pending = scanner.ScanAsync();
+        scanner.CancelScan();
+        await pending;
+        Assert.Equal(OptionScanState.Idle, scanner.State);
     }
 
     [Fact]

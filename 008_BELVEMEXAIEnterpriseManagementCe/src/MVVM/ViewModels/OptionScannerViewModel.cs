@@ -661,16 +661,16 @@ public sealed partial class OptionScannerViewModel : ViewModelBase
         RaiseRowsChanged();
         SetStatus("در حال گرفتن تیک‌ها...", "#FF546E7A");
         // موجودی به‌روز — خطایش نادیده گرفته می‌شود و اسکن ادامه می‌یابد
-        var refreshBalance = RefreshFreeBalanceAsync;
-        if (refreshBalance is not null)
-        {
-            // A failed balance refresh must not block the scan, so errors are swallowed here.
-            // Cancellation is let through so that it still ends the scan.
-            try { await refreshBalance(token); }
-            catch (Exception ex) when (ex is not OperationCanceledException) { }
-        }
         try
         {
+            var refreshBalance = RefreshFreeBalanceAsync;
+            if (refreshBalance is not null)
+            {
+                // A failed balance refresh must not block the scan, so errors are swallowed here.
+                // Cancellation is let through so that it still ends the scan.
+                try { await refreshBalance(token); }
+                catch (Exception ex) when (ex is not OperationCanceledException) { }
+            }
             var today = _today();
             var underlying = _chain.SelectedUnderlying;
             var contracts = _chain.AnalysisContracts;

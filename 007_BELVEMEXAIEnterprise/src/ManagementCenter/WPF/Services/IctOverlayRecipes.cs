@@ -102,8 +102,9 @@ public static class IctOverlayRecipes
         return blocks.Where(ob => !ob.IsMitigated).ToList();
     }
 
-    /// <summary>The intervals analysed by the multi-timeframe trend.</summary>
-    public static IReadOnlyList<KlineInterval> TrendTimeframes { get; }
+    /// <summary>The intervals analysed by the multi-timeframe trend, one from each weight tier.</summary>
+    public static IReadOnlyList<KlineInterval> TrendTimeframes { get; } =
+        [KlineInterval.OneHour, KlineInterval.FourHours, KlineInterval.OneDay];
 
     /// <summary>
     /// Each interval's candles are keyed by interval; the strength applies to every timeframe
